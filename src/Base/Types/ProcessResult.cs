@@ -1,0 +1,9 @@
+namespace Shared.Base.Types;
+
+public enum ProcessResult
+{
+    Success,
+    Failed,
+    Aborted,
+    Continue
+}
