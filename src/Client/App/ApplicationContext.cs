@@ -78,7 +78,7 @@ public class ApplicationContext : IAsyncDisposable
     private static void SetShimLogging()
     {
         // Native logging is hooked only at Debug level or more verbose.
-        if (Log.Level > Debug.Log.LogLevel.Debug)
+        if (Log.Level > Debug.LogLevel.Debug)
         {
             return;
         }

@@ -22,7 +22,7 @@ namespace Shared.Client.Logic
     /// </summary>
     public class SessionCollectionLogic(SessionLogicFactory sessionLogicFactory, SessionCollection sessionCollection, IClientIdleLogic idleLogic) : IAsyncDisposable
     {      
-        public event Action OnSendCurrentState;
+        public event System.Action OnSendCurrentState;
         public event FinishProfileSwitchDelegate OnFinishProfileSwitch;
         public event Action<string> OnProfileSelected;
 
@@ -298,7 +298,7 @@ namespace Shared.Client.Logic
             CurrentSessionLogic?.Resume();
         }
 
-        public void Logout(bool removeCredentials, ErrorMessage errorMessage)
+        public void Logout(bool removeCredentials, ErrorMessage errorMessage = null)
         {
             CurrentSessionLogic?.Logout(removeCredentials, errorMessage);
             // Raised even when there is no current session.

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Shared.Client.App.Interfaces;
 using Shared.Client.DeviceClaims.Interfaces;
-using Shared.Client.Events;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Controller.Contracts.Error;
 using Shared.Client.Logic.Components.Controller.Exceptions;

@@ -621,7 +621,7 @@ namespace Shared.Client.Logic.Components.Controller
             return _controllerApi.InitializeOnBoardingOtpSeed(_identityProvider);
         }
 
-        private static bool IsMobile => OperatingSystem.IsAndroid() || OperatingSystem.IsIOS();
+        private static bool IsMobile => System.OperatingSystem.IsAndroid() || System.OperatingSystem.IsIOS();
 
         // may take ~2s to resolve
         public async Task<bool> IsDnsResponsive()

@@ -33,6 +33,15 @@ namespace Shared.Client.Logic.Components.Session
         public event SitesUnreachableUpdated? OnSitesUnreachableUpdated;
         public event Action? OnWebStatusUpdated;
 
+        /// <summary>
+        /// The entitlements of each site, by site name, as they are written to entitlements.json.
+        /// </summary>
+        public Dictionary<string, List<EntitlementContract>> GetEntitlementsContracts()
+        {
+            return SiteEntitlements.GroupBy(site => site.Name)
+                .ToDictionary(group => group.Key, group => group.SelectMany(site => site.Entitlements).ToList());
+        }
+
         public void OnNewVpnStatus(bool connected, string ipv4, string ipv6)
         {
             SessionDetails.Connected = connected;

@@ -16,13 +16,11 @@ using Shared.Client.App.Interfaces;
 using Shared.Client.DeviceClaims;
 using Shared.Client.Extensions;
 using Shared.Client.Logic.Components.Controller.Contracts;
-using Shared.Client.Logic.Components.Controller.Events;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.AutoUpdate;
 using Shared.Client.Logic.Components.AutoUpdate.Types;
 using Shared.Client.Logic.Components.ClientApps;
 using Shared.Client.Logic.Components.Controller;
-using Shared.Client.Logic.Components.ControllerEvent.Types;
 using Shared.Client.Logic.Components.Login;
 using Shared.Client.Logic.Components.Profiles;
 using Shared.Client.Logic.Components.Sites.Types;
@@ -613,7 +611,7 @@ namespace Shared.Client.Logic.Components.Session
 			await _statusProvider.NotifyOnProfileConfigurationsUpdatedAsync(
 				profileSettings,
 				ConfiguringCollectiveIdentifier,
-				enforce: true).ConfigureAwait(false);
+				applyProfilesDirectly: true).ConfigureAwait(false);
 		}
 
 		private bool HandleRefreshSelectedProfile()

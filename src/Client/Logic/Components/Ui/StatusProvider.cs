@@ -118,7 +118,7 @@ namespace Shared.Client.Logic.Components.Ui
         public event SamlLinkDelegate OnSendSamlLink;
         public event WeblinkActivatedDelegate OnSendWeblink;
         public event LogoutDelegate OnLogout;
-        public event Action OnWebStatusUpdated;
+        public event System.Action OnWebStatusUpdated;
         /// <summary>
         /// SessionCollectionLogic is not wired here; its handlers attach when the property is
         /// assigned.

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Gateway.Types;
-using Shared.Client.Logic.Components.IP;
 using Shared.Client.Logic.Components.Sites.Types;
 using Shared.Client.Logic.Components.VpnDriver.Contracts;
 using Shared.Client.Logic.Components.VpnDriver.Interfaces;

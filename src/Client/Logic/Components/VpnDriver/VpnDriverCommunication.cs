@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Evsatix.VpnWatchdogService.Types;
 using Shared.Base.Exceptions;
 using Shared.Client.Logic.Components.Gateway.Types;
 using Shared.Client.Logic.Components.Sites.Types;
@@ -244,7 +243,7 @@ public class VpnDriverCommunication
         // The check skips JSON serialization entirely when debug logging is off.
         if (Log.IsDebugEnabled)
         {
-            Log.Debug($"OnStatus: '{Json.Serializer.ToJson(sites)}'");
+            Log.Debug($"OnStatus: '{Utility.Json.Serializer.ToJson(sites)}'");
         }
 
         NotifyOnSiteStatusesChanged(new Sites.Types.Sites(sites), ip4, ip6);
@@ -254,7 +253,7 @@ public class VpnDriverCommunication
     {
         if (Log.IsTraceEnabled)
         {
-            Log.Trace($"'{Json.Serializer.ToJson(contract)}'");
+            Log.Trace($"'{Utility.Json.Serializer.ToJson(contract)}'");
         }
 
         // Every outgoing message carries the same id. Replies are routed by site id only; the id
@@ -267,7 +266,7 @@ public class VpnDriverCommunication
     {
         if (Log.IsDebugEnabled)
         {
-            Log.Debug($"'{id}', '{siteId}', '{Json.Serializer.ToJson(message)}'");
+            Log.Debug($"'{id}', '{siteId}', '{Utility.Json.Serializer.ToJson(message)}'");
         }
         OnSendToMessageReceived?.Invoke(siteId, message);
     }

@@ -44,7 +44,7 @@ namespace Shared.Client.Logic.Components.VpnDriver
                 return;
             }
 
-            var text = Json.Serializer.ToJson(message);
+            var text = Utility.Json.Serializer.ToJson(message);
             try
             {
                 _incomingMessages.Writer.TryWrite(text);

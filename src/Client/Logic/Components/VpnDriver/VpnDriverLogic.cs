@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Evsatix.VpnWatchdogService.Types;
 using Shared.Base.Exceptions;
 using Shared.Base.Types;
 using Shared.Client.Logic.Components.VpnDriver.Interfaces;

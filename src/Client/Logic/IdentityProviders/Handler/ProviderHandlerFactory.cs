@@ -25,7 +25,7 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
         /// The provider picks the handler type itself by calling back into this factory with the
         /// app settings.
         /// </summary>
-        public ProviderHandler CreateProviderHandler(IdentityProvider provider, bool isRemedy)
+        public ProviderHandler CreateProviderHandler(IdentityProvider provider, bool isRemedy = false)
         {
             return provider.CreateHandler(this, _appSettings, isRemedy);
         }

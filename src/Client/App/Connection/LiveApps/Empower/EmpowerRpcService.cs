@@ -5,8 +5,6 @@ using Shared.Client.Logic.Components.Ui;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
-using Shared.Client.App.Connection.LiveApps.Empower.Ui;
-using Shared.Client.App.Connection.LiveApps.Empower.View;
 using Shared.Debug;
 using StreamJsonRpc;
 

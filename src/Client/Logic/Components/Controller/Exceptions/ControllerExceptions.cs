@@ -1,4 +1,5 @@
 using System;
+using Shared.Http.Exceptions;
 
 namespace Shared.Client.Logic.Components.Controller.Exceptions
 {
@@ -24,6 +25,11 @@ namespace Shared.Client.Logic.Components.Controller.Exceptions
     /// </summary>
     public class RadiusReinitializeException : Exception
     {
+        public RadiusReinitializeException(HttpException exception, string? message) : base(exception.Message, exception)
+        {
+            ExtraMessage = message;
+        }
+
         public string ExtraMessage { get; }
     }
 }

@@ -10,7 +10,6 @@
 using Shared.Cryptography;
 using Shared.Client.App;
 using Shared.Client.App.Interfaces;
-using Shared.Client.Cryptography;
 using Shared.Client.Logic.Components.Controller.Interfaces;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
@@ -44,6 +43,21 @@ public class ConnectOidcLoginHandler : ConnectLoginHandler<ExternalLoginAction>
     /// is skipped.
     /// </summary>
     private bool _blockRetry;
+
+    public ConnectOidcLoginHandler(
+        IActionCenter actionCenter,
+        AppSettings appSettings,
+        IControllerLoginApi controllerLoginApi,
+        ISecureStorage secureStorage,
+        LoginData loginData,
+        ProviderHandlerFactory providerHandlerFactory,
+        OidcProvider provider)
+        : base(actionCenter, appSettings, controllerLoginApi, loginData)
+    {
+        _secureStorage = secureStorage;
+        _providerHandlerFactory = providerHandlerFactory;
+        _provider = provider;
+    }
     /// <summary>
     /// Lives across passes while an external login is waiting, and is null otherwise.
     /// </summary>

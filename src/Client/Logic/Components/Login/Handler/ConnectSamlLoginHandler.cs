@@ -1,6 +1,9 @@
 using System;
 using System.Threading.Tasks;
+using Shared.Client.App;
 using Shared.Client.Logic.Components.Controller.Contracts;
+using Shared.Client.Logic.Components.Controller.Interfaces;
+using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.Exceptions;
@@ -25,6 +28,19 @@ public class ConnectSamlLoginHandler : ConnectLoginHandler<ExternalLoginAction>
 
     private ProviderHandler? _providerHandler;
     private bool _tryProviderLogin;
+
+    public ConnectSamlLoginHandler(
+        IActionCenter actionCenter,
+        AppSettings appSettings,
+        IControllerLoginApi controllerLoginApi,
+        LoginData loginData,
+        ProviderHandlerFactory providerHandlerFactory,
+        SamlProvider provider)
+        : base(actionCenter, appSettings, controllerLoginApi, loginData)
+    {
+        _providerHandlerFactory = providerHandlerFactory;
+        _samlProvider = provider;
+    }
 
     protected override async Task HandleCancelAsync(ExternalLoginAction action)
     {

@@ -14,6 +14,14 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
         /// </summary>
         public Func<SignedData> CreateSignedDataFunction { get; }
 
+        public EnterPasswordCertificateAction(string id, string message, RemedyProperties remedyProperties,
+            Func<SignedData> createSignedDataFunction, string groupId)
+            : base(id, message, null, groupId)
+        {
+            RemedyProperties = remedyProperties;
+            CreateSignedDataFunction = createSignedDataFunction;
+        }
+
         public override string Type => STRING_TYPE;
         private const string STRING_TYPE = "enterPasswordCertificate";
     }

@@ -15,6 +15,14 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
         /// </summary>
         public Func<string, SignedData> CreateSignedDataFunction { get; }
 
+        public EnterPasswordCertificatePinAction(string id, string message, RemedyProperties remedyProperties,
+            Func<string, SignedData> createSignedDataFunction, string groupId)
+            : base(id, message, null, groupId)
+        {
+            RemedyProperties = remedyProperties;
+            CreateSignedDataFunction = createSignedDataFunction;
+        }
+
         public string Pin { get; set; }
 
         public override string Type => STRING_TYPE;

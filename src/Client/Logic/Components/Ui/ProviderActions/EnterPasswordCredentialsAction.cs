@@ -12,6 +12,12 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
 
         public string Password { get; set; }
 
+        public EnterPasswordCredentialsAction(string id, string message, RemedyProperties remedyProperties, string groupId)
+            : base(id, message, null, groupId)
+        {
+            RemedyProperties = remedyProperties;
+        }
+
         /// <summary>
         /// A set password shows as *** so the action can be logged; null or empty shows nothing.
         /// </summary>

@@ -8,6 +8,13 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
         public RemedyProperties RemedyProperties { get; }
         public string Name { get; }
 
+        public EnterPasswordExternalAction(string id, string name, string message, RemedyProperties remedyProperties, string groupId)
+            : base(id, message, null, groupId)
+        {
+            Name = name;
+            RemedyProperties = remedyProperties;
+        }
+
         /// <summary>
         /// This type string distinguishes it from the other enter-password actions.
         /// </summary>

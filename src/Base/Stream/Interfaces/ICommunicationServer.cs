@@ -1,0 +1,6 @@
+namespace Shared.Base.Stream.Interfaces;
+
+public interface ICommunicationServer : IDisposable
+{
+    event ConnectionOpenDelegate OnConnectionOpen;
+}

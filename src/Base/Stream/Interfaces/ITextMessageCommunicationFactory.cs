@@ -1,0 +1,5 @@
+namespace Shared.Base.Stream.Interfaces;
+
+public interface ITextMessageCommunicationFactory
+{
+}

@@ -1,0 +1,7 @@
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts
+{
+    public class RespondGenericContract
+    {
+        public string? Id { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts
+{
+    public class VerifyUserApprovalContract
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming
+{
+    public interface IIncomingContractLogic<TContract>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Shared.Client.Tokens;
+
+namespace Shared.Client.App.Interfaces;
+
+public interface IConfiguratorManager
+{
+    Credentials? GetCredentials();
+    void ReloadConfiguration();
+}

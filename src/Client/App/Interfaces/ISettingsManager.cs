@@ -1,0 +1,25 @@
+using Shared.Client.App.Configuration;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+
+namespace Shared.Client.App.Interfaces;
+
+public interface ISettingsManager
+{
+    string ScriptsPath { get; }
+    string Profile { get; set; }
+    bool IsService { get; }
+    bool IsWeb { get; }
+    bool ProtectionProfileMode { get; }
+    bool UseSafariForAuthentication { get; }
+    bool HasPendingVersionUpdate { get; set; }
+    bool AutoStart { get; set; }
+    bool AutoSaml { get; set; }
+    bool PinCaching { get; set; }
+    bool NoIntroMessage { get; set; }
+    IReadOnlyList<string> ProfilesControlledByAdminCollectives { get; set; }
+    TimeoutSettings TimeoutSettings { get; }
+    UiControllerSettingsContract UiControllerSettings { set; }
+    void AddOrUpdateConfirmedMessageOfTheDay(string collective, string message);
+    bool IsConfirmedMessageOfTheDay(string collective, string message);
+    void Wipe();
+}

@@ -1,0 +1,7 @@
+namespace Shared.Client.App;
+
+public enum ProfileSwitching
+{
+    Done,
+    Switching
+}

@@ -1,0 +1,7 @@
+namespace Shared.Client.App;
+
+public class SwitchingProfileInformation
+{
+    public ProfileSwitching SwitchingStatus { get; set; }
+    public DateTimeOffset Timestamp { get; set; }
+}

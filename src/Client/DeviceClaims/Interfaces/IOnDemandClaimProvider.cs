@@ -1,0 +1,5 @@
+namespace Shared.Client.DeviceClaims.Interfaces;
+
+public interface IOnDemandClaimProvider
+{
+}

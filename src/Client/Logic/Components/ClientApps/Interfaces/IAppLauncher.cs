@@ -1,0 +1,5 @@
+namespace Shared.Client.Logic.Components.ClientApps.Interfaces;
+
+public interface IAppLauncher
+{
+}

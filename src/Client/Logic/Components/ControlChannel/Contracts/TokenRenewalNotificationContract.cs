@@ -1,0 +1,7 @@
+namespace Shared.Client.Logic.Components.ControlChannel.Contracts;
+
+public class TokenRenewalNotificationContract
+{
+    public string Id { get; set; }
+    public int TimeLeft { get; set; }
+}

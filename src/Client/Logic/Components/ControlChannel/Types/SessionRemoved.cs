@@ -1,0 +1,8 @@
+namespace Shared.Client.Logic.Components.ControlChannel.Types;
+
+public class SessionRemoved
+{
+    public SessionRemoved(string reason)
+    {
+    }
+}

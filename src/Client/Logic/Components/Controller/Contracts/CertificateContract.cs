@@ -1,0 +1,7 @@
+namespace Shared.Client.Logic.Components.Controller.Contracts
+{
+    public class CertificateContract
+    {
+        public string? Certificate { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Client.Logic.Components.Controller.Contracts.Error
+{
+    public class AuthenticationErrorContract : RestErrorContract
+    {
+        public string? FailureType { get; set; }
+    }
+}

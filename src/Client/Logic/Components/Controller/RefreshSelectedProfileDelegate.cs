@@ -1,0 +1,4 @@
+namespace Shared.Client.Logic.Components.Controller
+{
+    public delegate bool RefreshSelectedProfileDelegate();
+}

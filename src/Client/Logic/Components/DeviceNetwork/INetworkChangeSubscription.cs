@@ -1,0 +1,5 @@
+namespace Shared.Client.Logic.Components.DeviceNetwork;
+
+public interface INetworkChangeSubscription : IDisposable
+{
+}

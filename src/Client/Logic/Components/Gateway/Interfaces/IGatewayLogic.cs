@@ -1,0 +1,6 @@
+namespace Shared.Client.Logic.Components.Gateway.Interfaces
+{
+	public interface IGatewayLogic : IDisposable
+	{
+	}
+}

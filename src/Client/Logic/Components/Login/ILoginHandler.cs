@@ -1,0 +1,5 @@
+namespace Shared.Client.Logic.Components.Login;
+
+public interface ILoginHandler
+{
+}

@@ -1,0 +1,14 @@
+namespace Shared.Client.Logic.Components.Ui.ProviderActions
+{
+    public class ReasonAction : UserAction
+    {
+        public ReasonAction(string id, string claimsSuffix, string message, string displayName, string? groupId) : base(id, message, default!)
+        {
+            ClaimsSuffix = claimsSuffix;
+        }
+
+        public string ClaimsSuffix { get; }
+        public string? Reason { get; set; }
+        public override string Type { get; }
+    }
+}

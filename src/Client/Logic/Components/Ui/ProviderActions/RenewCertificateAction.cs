@@ -1,0 +1,7 @@
+namespace Shared.Client.Logic.Components.Ui.ProviderActions
+{
+    public class RenewCertificateAction : RenewUserAction
+    {
+        public override string Type { get; }
+    }
+}

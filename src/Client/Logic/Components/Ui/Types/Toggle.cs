@@ -1,0 +1,10 @@
+namespace Shared.Client.Logic.Components.Ui.Types
+{
+    public enum Toggle
+    {
+        ControlledByUser,
+        Enabled,
+        Disabled,
+        Show
+    }
+}

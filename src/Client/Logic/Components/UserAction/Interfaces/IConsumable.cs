@@ -1,0 +1,5 @@
+namespace Shared.Client.Logic.Components.UserAction.Interfaces;
+
+public interface IConsumable
+{
+}

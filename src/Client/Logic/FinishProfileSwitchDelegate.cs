@@ -1,0 +1,3 @@
+namespace Shared.Client.Logic;
+
+public delegate void FinishProfileSwitchDelegate();

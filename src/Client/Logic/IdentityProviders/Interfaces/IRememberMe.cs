@@ -1,0 +1,6 @@
+namespace Shared.Client.Logic.IdentityProviders.Interfaces;
+
+public interface IRememberMe
+{
+    bool RememberMe { get; }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Client.Logic;
+
+public enum LogicStatus
+{
+    Idle,
+    Working
+}

@@ -1,0 +1,9 @@
+namespace Shared.Client.Logic.Provider.Interfaces
+{
+    public enum CertificationForceUpdate
+    {
+        NoUpdate,
+        VpnCert,
+        NextCaCert
+    }
+}

@@ -1,0 +1,6 @@
+namespace Shared.Client.Service;
+
+public class SamlTokenContract
+{
+    public string SAMLResponse { get; set; }
+}

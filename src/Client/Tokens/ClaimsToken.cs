@@ -1,0 +1,7 @@
+namespace Shared.Client.Tokens;
+
+public class ClaimsToken
+{
+    public string Token { get; }
+    public ClaimsTokenInfo Info { get; }
+}

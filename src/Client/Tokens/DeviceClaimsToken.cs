@@ -1,0 +1,5 @@
+namespace Shared.Client.Tokens;
+
+public class DeviceClaimsToken
+{
+}

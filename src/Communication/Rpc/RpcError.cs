@@ -1,0 +1,7 @@
+namespace Shared.Communication.Rpc;
+
+public class RpcError
+{
+    public int Code { get; set; }
+    public string? Message { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Shared.FIDO2;
+
+public class Fido2Handler
+{
+}

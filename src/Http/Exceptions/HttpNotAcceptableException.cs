@@ -1,0 +1,5 @@
+namespace Shared.Http.Exceptions;
+
+public class HttpNotAcceptableException : HttpException
+{
+}

@@ -1,0 +1,6 @@
+namespace Shared.Service.Configurator.Contracts;
+
+public class StatusContract
+{
+	public bool? ShowDetails { get; set; }
+}

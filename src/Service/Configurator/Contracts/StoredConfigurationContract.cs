@@ -1,0 +1,5 @@
+namespace Shared.Service.Configurator.Contracts;
+
+public class StoredConfigurationContract
+{
+}

@@ -1,0 +1,3 @@
+namespace Shared.Vpn;
+
+public delegate void ConnectionChangedDelegate(bool connected);

@@ -1,0 +1,3 @@
+namespace Shared.Vpn;
+
+public delegate void ControlChannelMessageReceivedDelegate(string siteId, object message);

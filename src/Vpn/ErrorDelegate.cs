@@ -1,0 +1,3 @@
+namespace Shared.Vpn;
+
+public delegate void ErrorDelegate(VpnErrorCode code, string message);

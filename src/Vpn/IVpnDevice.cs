@@ -1,0 +1,5 @@
+namespace Shared.Vpn;
+
+public interface IVpnDevice
+{
+}

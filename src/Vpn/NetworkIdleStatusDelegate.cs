@@ -1,0 +1,3 @@
+namespace Shared.Vpn;
+
+public delegate void NetworkIdleStatusDelegate(uint secondsIdle);

@@ -1,0 +1,13 @@
+namespace Shared.Vpn;
+
+public enum VpnErrorCode
+{
+    None,
+    IntegrityCheckFailed,
+    BadClientCertificate,
+    BadServerCertificate,
+    BadCACertificate,
+    ServerNameError,
+    CrlMissing,
+    CrlCertRevoked
+}
