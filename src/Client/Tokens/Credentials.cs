@@ -1,3 +1,4 @@
+using System.Text;
 using Shared.Cryptography;
 
 namespace Shared.Client.Tokens;
@@ -12,5 +13,9 @@ public class Credentials
 
     public string Username { get; }
     public SecureBytes SecurePassword { get; }
-    public string Password => throw new NotImplementedException();
+
+    /// <summary>
+    /// The password as text (UTF-8 decoded), for the requests that send it.
+    /// </summary>
+    public string Password => Encoding.UTF8.GetString(SecurePassword.Bytes);
 }

@@ -2,17 +2,20 @@ using Shared.Client.Logic.Components.Controller.Contracts;
 
 namespace Shared.Client.Tokens;
 
+/// <summary>
+/// The site an entitlement token is for, as the authorization reply describes it.
+/// </summary>
 public class EntitlementSiteInfo
 {
-    public string Id { get; }
-    public string Name { get; }
-    public string? Description { get; }
-    public int ApiVersion { get; }
-    public string? SpaKey { get; }
-    public string? SpaKeyName { get; }
-    public List<string>? Routes { get; }
-    public List<string>? ExcludedRoutes { get; }
-    public bool EntitlementBasedRouting { get; }
-    public List<EntitlementSiteGateway> Gateways { get; }
-    public List<ConnectionBrokerContract> ConnectionBrokers { get; }
+    public string Id { get; init; }
+    public string Name { get; init; }
+    public string? Description { get; init; }
+    public int ApiVersion { get; init; }
+    public string? SpaKey { get; init; }
+    public string? SpaKeyName { get; init; }
+    public List<string>? Routes { get; init; }
+    public List<string>? ExcludedRoutes { get; init; }
+    public bool EntitlementBasedRouting { get; init; }
+    public List<EntitlementSiteGateway> Gateways { get; init; }
+    public List<ConnectionBrokerContract> ConnectionBrokers { get; init; }
 }
