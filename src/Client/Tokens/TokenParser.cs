@@ -18,7 +18,8 @@
  *   "expires"      ISO 8601 date-time with offset, e.g. "2026-01-31T12:00:00Z"
  *   "allocatedIp"  {"v4": string, "v6": string}, the addresses allocated on that site
  *   "entitlements" [{"name", "policyNames" [..], "primarySite", "conditions", "actions",
- *                  "appShortcut", "appShortcuts"}]
+ *                  "appShortcut", "appShortcuts"}]; ControllerApi reads "policyNames" unchecked,
+ *                  so each entitlement carries it (possibly empty)
  * ("issued", "claimsTokenId", "gatewayIds" and "entitlementScripts" are carried but not read.)
  * Only sites that come with an entitlement token count as entitled.
  *

@@ -13,6 +13,8 @@ namespace Shared.Client.Logic.Provider.Interfaces
         string VpnCertificate { get; }
         CertificationForceUpdate CertificationForceUpdate { get; set; }
         string RetrieveCaCertificate(ControllerUrl controllerUrl, ICaCertificateFetcher fetcher, ISecureStorage storage, bool throwIfNotStoredInSystem);
+        // ControllerLogic's timed refresh (jobs.md B2) checks for a next CA through this.
+        void RetrieveNextCaCertificate(ControllerUrl controllerUrl, ICaCertificateFetcher fetcher);
         void CleanLoginTokens();
         SpaConfig GetSpa(EntitlementToken entitlementToken);
         bool RetrieveVpnCertificate(IVpnCertificateFetcher fetcher, ISecureStorage storage, string storageName);
