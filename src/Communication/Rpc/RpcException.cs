@@ -2,7 +2,7 @@ namespace Shared.Communication.Rpc;
 
 public class RpcException : Exception
 {
-    public RpcException(RpcError rpcError)
+    public RpcException(RpcError rpcError) : base(rpcError.ToString())
     {
         RpcError = rpcError;
     }
