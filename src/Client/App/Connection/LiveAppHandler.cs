@@ -6,22 +6,54 @@ namespace Shared.Client.App.Connection;
 
 public class LiveAppHandler
 {
+    private readonly EmpowerLiveAppFactory _empowerLiveAppFactory;
+    private readonly bool _quitOnConnectionLost;
+    private readonly Action _onShutdown;
+    private readonly List<EmpowerLiveApp> _liveApps = new();
+
     public LiveAppHandler(EmpowerLiveAppFactory empowerLiveAppFactory, bool quitOnConnectionLost, Action onShutdown)
     {
+        _empowerLiveAppFactory = empowerLiveAppFactory;
+        _quitOnConnectionLost = quitOnConnectionLost;
+        _onShutdown = onShutdown;
     }
 
     public EmpowerLiveApp? CreateLiveApp(ITextMessageCommunication connection)
     {
-        throw new NotImplementedException();
+        var liveApp = _empowerLiveAppFactory.Create(connection);
+        lock (_liveApps)
+        {
+            _liveApps.Add(liveApp);
+        }
+        return liveApp;
     }
 
-    public Task<bool> PingAsync(int timeoutMilliseconds)
+    /// <summary>
+    /// True when a UI answers within the timeout; with no UI connected none answers.
+    /// </summary>
+    public async Task<bool> PingAsync(int timeoutMilliseconds)
     {
-        throw new NotImplementedException();
+        EmpowerLiveApp[] liveApps;
+        lock (_liveApps)
+        {
+            liveApps = _liveApps.ToArray();
+        }
+        var answers = await Task.WhenAll(liveApps.Select(liveApp => liveApp.PingAsync(timeoutMilliseconds)));
+        return answers.Contains(true);
     }
 
+    /// <summary>
+    /// Forgets every live app; with killConnections their connections are closed too.
+    /// </summary>
     public void Dispose(bool killConnections)
     {
-        throw new NotImplementedException();
+        lock (_liveApps)
+        {
+            if (killConnections)
+            {
+                _liveApps.ForEach(liveApp => liveApp.Dispose());
+            }
+            _liveApps.Clear();
+        }
     }
 }

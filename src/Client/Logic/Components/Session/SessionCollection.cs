@@ -6,7 +6,7 @@ namespace Shared.Client.Logic.Components.Session
     {
         public event System.Action<ISessionLogic>? OnSessionChanging;
         public event System.Action? OnStartProfileSwitch;
-        public List<ISessionLogic> SessionLogics { get; }
+        public List<ISessionLogic> SessionLogics { get; } = new();
         public ISessionLogic CurrentSessionLogic { get; set; }
         public IEnumerable<Profile> Profiles { get; }
         public Profile? SelectedProfile { get; }
@@ -51,9 +51,18 @@ namespace Shared.Client.Logic.Components.Session
             throw new NotImplementedException();
         }
 
-        public Task ClearSessionsAsync()
+        /// <summary>
+        /// Each session leaves the list and the current slot before it is disposed.
+        /// </summary>
+        public async Task ClearSessionsAsync()
         {
-            throw new NotImplementedException();
+            var sessionLogics = SessionLogics.ToList();
+            SessionLogics.Clear();
+            CurrentSessionLogic = null!;
+            foreach (var sessionLogic in sessionLogics)
+            {
+                await sessionLogic.DisposeAsync().ConfigureAwait(false);
+            }
         }
     }
 }
