@@ -1,0 +1,93 @@
+using Client.Platform;
+using Shared.Client.App;
+using Shared.Client.App.Configuration;
+using Shared.Client.DeviceClaims.Implementations;
+using Shared.Client.DeviceClaims.Interfaces;
+using Shared.Client.Logic.Components.AutoUpdate;
+using Shared.Client.Logic.Components.VpnDriver;
+using Shared.Client.Logic.Factory;
+using Shared.Client.Logic.IdentityProviders.Handler;
+using Shared.Debug;
+using Shared.FIDO2;
+using Shared.Proxy;
+
+namespace Client;
+
+/// <summary>
+/// Builds the client from its options and runs it: the platform implementations, the logic
+/// factory of the variant, and the App with its UI listener.
+/// </summary>
+public static class ClientStart
+{
+    /// <summary>
+    /// How often the UI listener is checked, so that a UI can connect again after it was lost.
+    /// </summary>
+    public static TimeSpan ListenerCheckInterval { get; set; } = TimeSpan.FromSeconds(30);
+
+    /// <summary>
+    /// Also creates the data folder and points Log at its logs folder.
+    /// </summary>
+    public static AppConfiguration CreateAppConfiguration(ClientOptions options)
+    {
+        JsonFile.CreateOwnerOnlyDirectory(options.DataDirectory);
+        Log.Directory = Path.Combine(options.DataDirectory, "logs");
+        JsonFile.CreateOwnerOnlyDirectory(Log.Directory);
+
+        var isWeb = options.Variant == "web";
+        ISystemInformationProvider systemInformationProvider = isWeb
+            ? new WebSystemInformationProvider(Log.Directory)
+            : new SystemInformationProvider(options.DataDirectory);
+        return new AppConfiguration(
+            new SettingsManager(options.DataDirectory, isService: false, isWeb),
+            new SecureStorage(options.DataDirectory),
+            new PlatformTools(),
+            systemInformationProvider,
+            new ShortcutHandler(openLinksInUi: isWeb),
+            new Fido2Handler(),
+            new ExternalAuthenticationHandler());
+    }
+
+    public static LogicFactory CreateLogicFactory(ClientOptions options, AppConfiguration appConfig)
+    {
+        var driver = new DriverCommunicationFactory(options.DriverSocket);
+        return options.Variant switch
+        {
+            "lite" => LogicFactory.Proxy(appConfig, () => new ProxyVpnDriver(new NullProxyAutoConfig()),
+                new NullVersionUpdateLogic()),
+            "web" => LogicFactory.Web(appConfig, driver),
+            "mobile" => LogicFactory.Mobile(appConfig, () => new VpnDriver(driver, appConfig.PlatformTools)),
+            _ => new LogicFactory(appConfig, driver, new NullVersionUpdateLogic(), ClientType.Full)
+        };
+    }
+
+    public static App CreateApp(ClientOptions options, LogicFactory logicFactory)
+    {
+        return new App(logicFactory,
+            new TcpServiceListenerFactory(logicFactory.EmpowerLiveAppFactory, options.Port, options.Token));
+    }
+
+    /// <summary>
+    /// Runs until the business logic ends, by the UI's quit or by <paramref name="stop"/>, and
+    /// disposes the App in the end.
+    /// </summary>
+    public static async Task RunAsync(App app, LogicFactory logicFactory, CancellationToken stop)
+    {
+        await using var registration = stop.Register(logicFactory.StatusProvider.Shutdown);
+        try
+        {
+            var run = app.RunUntilExit();
+            while (await Task.WhenAny(run, Task.Delay(ListenerCheckInterval, stop)) != run)
+            {
+                if (!stop.IsCancellationRequested)
+                {
+                    await app.RestartServiceListenerIfNeededAsync();
+                }
+            }
+            await run;
+        }
+        finally
+        {
+            await app.DisposeAsync();
+        }
+    }
+}

@@ -1,0 +1,195 @@
+using System.Text;
+using Shared.Client.App.Interfaces;
+using Shared.Client.Tokens;
+using Shared.Cryptography;
+using Shared.Utility.Json;
+
+namespace Client.Platform;
+
+/// <summary>
+/// Certificates, credentials, refresh tokens and on-boarding cookies, kept in secure-storage.json
+/// under the data folder, which only its owner can read. The blob the web UI keeps is the text of
+/// that file.
+/// </summary>
+public class SecureStorage : ISecureStorage
+{
+    private readonly string _path;
+    private readonly object _lock = new();
+    private Stored _stored;
+
+    public SecureStorage(string dataDirectory)
+    {
+        _path = Path.Combine(dataDirectory, "secure-storage.json");
+        _stored = JsonFile.Read<Stored>(_path);
+    }
+
+    /// <summary>
+    /// Raised after the whole content was replaced from a blob.
+    /// </summary>
+    public event Action? OnReload;
+
+    public string? FetchOnBoardingCookie(string key) => Fetch(s => s.OnBoardingCookies, key);
+
+    /// <summary>
+    /// A null cookie removes the stored one.
+    /// </summary>
+    public void StoreOnBoardingCookie(string key, string? cookie)
+    {
+        Change(s =>
+        {
+            if (cookie == null)
+            {
+                s.OnBoardingCookies.Remove(key);
+            }
+            else
+            {
+                s.OnBoardingCookies[key] = cookie;
+            }
+        });
+    }
+
+    /// <summary>
+    /// The CA of a controller is placed here by whoever configures the machine; the client never
+    /// stores one itself. The caller decides what a missing CA means.
+    /// </summary>
+    public string? FetchCaCertificate(string host, bool throwIfNotStoredInSystem) => Fetch(s => s.CaCertificates, host);
+
+    public string? FetchNextCaCertificate(string host) => Fetch(s => s.NextCaCertificates, host);
+
+    public void StoreNextCaCertificate(string host, string certificate)
+    {
+        Change(s => s.NextCaCertificates[host] = certificate);
+    }
+
+    /// <summary>
+    /// The next CA becomes the host's CA, and the on-boarding cookies move from the old CA's key
+    /// prefix to the new one.
+    /// </summary>
+    public void MigrateNextCaCertificate(string host, string oldOnBoardingPrefix, string newOnBoardingPrefix)
+    {
+        Change(s =>
+        {
+            if (s.NextCaCertificates.Remove(host, out var next))
+            {
+                s.CaCertificates[host] = next;
+            }
+            foreach (var key in s.OnBoardingCookies.Keys.Where(k => k.StartsWith(oldOnBoardingPrefix)).ToList())
+            {
+                s.OnBoardingCookies.Remove(key, out var cookie);
+                s.OnBoardingCookies[newOnBoardingPrefix + key[oldOnBoardingPrefix.Length..]] = cookie!;
+            }
+        });
+    }
+
+    public string? FetchClientCertificate(string storageName) => Fetch(s => s.ClientCertificates, storageName);
+
+    public void StoreClientCertificate(string storageName, string certificate)
+    {
+        Change(s => s.ClientCertificates[storageName] = certificate);
+    }
+
+    public void RemoveClientCertificate(string storageName)
+    {
+        Change(s => s.ClientCertificates.Remove(storageName));
+    }
+
+    public Credentials? FetchCredentials(string profile)
+    {
+        lock (_lock)
+        {
+            return _stored.Credentials.TryGetValue(profile, out var stored)
+                ? new Credentials(stored.Username, new SecureBytes(Encoding.UTF8.GetBytes(stored.Password)))
+                : null;
+        }
+    }
+
+    public bool HasCredentials(string profile)
+    {
+        lock (_lock)
+        {
+            return _stored.Credentials.ContainsKey(profile);
+        }
+    }
+
+    public void StoreCredentials(Credentials credentials, string profile)
+    {
+        var stored = new StoredCredentials { Username = credentials.Username, Password = credentials.Password };
+        Change(s => s.Credentials[profile] = stored);
+    }
+
+    public void RemoveCredentials(string profile)
+    {
+        Change(s => s.Credentials.Remove(profile));
+    }
+
+    public string? FetchOidcRefreshToken(string providerName) => Fetch(s => s.OidcRefreshTokens, providerName);
+
+    public void StoreOidcRefreshToken(string providerName, string refreshTokenJson)
+    {
+        Change(s => s.OidcRefreshTokens[providerName] = refreshTokenJson);
+    }
+
+    public void RemoveOidcRefreshToken(string providerName)
+    {
+        Change(s => s.OidcRefreshTokens.Remove(providerName));
+    }
+
+    /// <summary>
+    /// Replaces everything with the blob's content.
+    /// </summary>
+    public void SaveFromBlob(string blob)
+    {
+        var stored = Serializer.ToObject<Stored>(blob) ?? new Stored();
+        lock (_lock)
+        {
+            _stored = stored;
+            JsonFile.Write(_path, _stored);
+        }
+        OnReload?.Invoke();
+    }
+
+    /// <summary>
+    /// Removes everything the client stored; the CA certificates placed by the administrator stay.
+    /// </summary>
+    public void Wipe()
+    {
+        lock (_lock)
+        {
+            _stored = new Stored { CaCertificates = _stored.CaCertificates };
+            JsonFile.Write(_path, _stored);
+        }
+    }
+
+    private string? Fetch(Func<Stored, Dictionary<string, string>> entries, string key)
+    {
+        lock (_lock)
+        {
+            return entries(_stored).GetValueOrDefault(key);
+        }
+    }
+
+    private void Change(Action<Stored> change)
+    {
+        lock (_lock)
+        {
+            change(_stored);
+            JsonFile.Write(_path, _stored);
+        }
+    }
+
+    private class StoredCredentials
+    {
+        public string Username = "";
+        public string Password = "";
+    }
+
+    private class Stored
+    {
+        public Dictionary<string, string> CaCertificates = new();
+        public Dictionary<string, string> NextCaCertificates = new();
+        public Dictionary<string, string> ClientCertificates = new();
+        public Dictionary<string, StoredCredentials> Credentials = new();
+        public Dictionary<string, string> OidcRefreshTokens = new();
+        public Dictionary<string, string> OnBoardingCookies = new();
+    }
+}

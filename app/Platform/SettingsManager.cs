@@ -1,0 +1,138 @@
+using Shared.Client.App.Configuration;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.App.Interfaces;
+
+namespace Client.Platform;
+
+/// <summary>
+/// The settings, kept in settings.json under the data folder. Every change is written at once.
+/// ProtectionProfileMode, UseSafariForAuthentication and the timeouts are set by an administrator
+/// in that file; the client only reads them.
+/// </summary>
+public class SettingsManager : ISettingsManager
+{
+    private readonly string _path;
+    private readonly object _lock = new();
+    private Stored _stored;
+
+    public SettingsManager(string dataDirectory, bool isService, bool isWeb)
+    {
+        _path = Path.Combine(dataDirectory, "settings.json");
+        ScriptsPath = Path.Combine(dataDirectory, "scripts");
+        IsService = isService;
+        IsWeb = isWeb;
+        _stored = JsonFile.Read<Stored>(_path);
+    }
+
+    public string ScriptsPath { get; }
+    public bool IsService { get; }
+    public bool IsWeb { get; }
+    public bool ProtectionProfileMode => _stored.ProtectionProfileMode;
+    public bool UseSafariForAuthentication => _stored.UseSafariForAuthentication;
+    public TimeoutSettings TimeoutSettings => _stored.TimeoutSettings;
+
+    public string Profile
+    {
+        get => _stored.Profile;
+        set => Change(s => s.Profile = value);
+    }
+
+    public bool HasPendingVersionUpdate
+    {
+        get => _stored.HasPendingVersionUpdate;
+        set => Change(s => s.HasPendingVersionUpdate = value);
+    }
+
+    public bool AutoStart
+    {
+        get => _stored.AutoStart;
+        set => Change(s => s.AutoStart = value);
+    }
+
+    public bool AutoSaml
+    {
+        get => _stored.AutoSaml;
+        set => Change(s => s.AutoSaml = value);
+    }
+
+    public bool PinCaching
+    {
+        get => _stored.PinCaching;
+        set => Change(s => s.PinCaching = value);
+    }
+
+    public bool NoIntroMessage
+    {
+        get => _stored.NoIntroMessage;
+        set => Change(s => s.NoIntroMessage = value);
+    }
+
+    public IReadOnlyList<string> ProfilesControlledByAdminCollectives
+    {
+        get => _stored.ProfilesControlledByAdminCollectives;
+        set => Change(s => s.ProfilesControlledByAdminCollectives = value.ToList());
+    }
+
+    public UiControllerSettingsContract UiControllerSettings
+    {
+        set => Change(s => s.UiControllerSettings = value);
+    }
+
+    /// <summary>
+    /// One confirmed message is kept per collective; a new message replaces the old one.
+    /// </summary>
+    public void AddOrUpdateConfirmedMessageOfTheDay(string collective, string message)
+    {
+        Change(s => s.ConfirmedMessagesOfTheDay[collective] = message);
+    }
+
+    public bool IsConfirmedMessageOfTheDay(string collective, string message)
+    {
+        lock (_lock)
+        {
+            return _stored.ConfirmedMessagesOfTheDay.TryGetValue(collective, out var confirmed) && confirmed == message;
+        }
+    }
+
+    /// <summary>
+    /// Back to the defaults. The administrator's entries stay, so a wipe cannot lift them.
+    /// </summary>
+    public void Wipe()
+    {
+        lock (_lock)
+        {
+            _stored = new Stored
+            {
+                ProtectionProfileMode = _stored.ProtectionProfileMode,
+                UseSafariForAuthentication = _stored.UseSafariForAuthentication,
+                TimeoutSettings = _stored.TimeoutSettings
+            };
+            JsonFile.Write(_path, _stored);
+        }
+    }
+
+    private void Change(Action<Stored> change)
+    {
+        lock (_lock)
+        {
+            change(_stored);
+            JsonFile.Write(_path, _stored);
+        }
+    }
+
+    private class Stored
+    {
+        public string Profile = "";
+        public bool ProtectionProfileMode;
+        public bool UseSafariForAuthentication;
+        public bool HasPendingVersionUpdate;
+        public bool AutoStart;
+        public bool AutoSaml;
+        public bool PinCaching;
+        public bool NoIntroMessage;
+        public List<string> ProfilesControlledByAdminCollectives = new();
+        public Dictionary<string, string> ConfirmedMessagesOfTheDay = new();
+        public UiControllerSettingsContract? UiControllerSettings;
+        public TimeoutSettings TimeoutSettings = new();
+    }
+}

@@ -1,0 +1,36 @@
+using Shared.Client.Logic.Components.ClientApps.Interfaces;
+using Shared.Client.Logic.Exceptions;
+using Shared.Utility;
+
+namespace Client.Platform;
+
+/// <summary>
+/// Opens app shortcuts in this machine's browser or URL handler. The web client hands every link
+/// to its UI instead, since the machine it runs on is not the user's; so does the desktop client
+/// when the link cannot be opened here.
+/// </summary>
+public class ShortcutHandler(bool openLinksInUi) : IShortcutHandler
+{
+    public event Action<string>? WeblinkActivated;
+
+    public bool HandleUrl(string uri)
+    {
+        if (!openLinksInUi)
+        {
+            try
+            {
+                if (ProcessExecution.OpenUrl(uri))
+                {
+                    return true;
+                }
+            }
+            catch (ErrorMessageException)
+            {
+                // OpenUrl logged the failure; the UI may still open the link.
+            }
+        }
+
+        WeblinkActivated?.Invoke(uri);
+        return WeblinkActivated != null;
+    }
+}
