@@ -1,15 +1,18 @@
 namespace Shared.Proxy
 {
+    /// <summary>
+    /// For a machine whose proxy settings can't be changed: it reports no proxy and keeps nothing.
+    /// </summary>
     public class NullProxyAutoConfig : IProxyAutoConfig
     {
         public OsProxyConfig GetOsProxyConfig()
         {
-            throw new NotImplementedException();
+            return new OsProxyConfig();
         }
 
         public void SetOsProxyConfig(OsProxyConfig config)
         {
-            throw new NotImplementedException();
+            // Deliberately nothing: there is no OS setting to write.
         }
     }
 }

@@ -2,10 +2,10 @@ namespace Shared.Proxy
 {
     public class OsProxyConfig
     {
-        public string AutoConfigUrl { get; set; }
+        public string AutoConfigUrl { get; set; } = "";
         public bool IsAutoConfigUrlEnabled { get; set; }
-        public ProxyServer HttpProxy { get; set; }
-        public int TotalProxies { get; }
+        public ProxyServer HttpProxy { get; set; } = new();
+        public int TotalProxies => HttpProxy.IsEnabled ? 1 : 0;
         public string? ProxyOverride { get; set; }
 
         public string GetProxyAutoConfigScript()
@@ -16,7 +16,7 @@ namespace Shared.Proxy
         public class ProxyServer
         {
             public bool IsEnabled { get; set; }
-            public string Server { get; set; }
+            public string Server { get; set; } = "";
             public int Port { get; set; }
         }
     }

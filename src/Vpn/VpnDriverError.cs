@@ -1,11 +1,14 @@
 namespace Shared.Vpn;
 
+/// <summary>
+/// The error the TLS shim reports for a failed connect.
+/// </summary>
 public struct VpnDriverError
 {
     public VpnErrorCode VpnErrorCode { get; set; }
 
     public string ToLogString()
     {
-        throw new NotImplementedException();
+        return $"{VpnErrorCode} ({(int)VpnErrorCode})";
     }
 }

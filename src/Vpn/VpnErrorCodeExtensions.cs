@@ -4,11 +4,11 @@ public static class VpnErrorCodeExtensions
 {
     public static bool IsBadClientCertificate(this VpnErrorCode code)
     {
-        throw new NotImplementedException();
+        return code == VpnErrorCode.BadClientCertificate;
     }
 
     public static bool IsBadCACertificate(this VpnErrorCode code)
     {
-        throw new NotImplementedException();
+        return code == VpnErrorCode.BadCACertificate;
     }
 }
