@@ -7,6 +7,6 @@ public static class ActionListExtensions
 {
     public static ILoginAction? FindFirstLoginAction(this List<IAction> actions)
     {
-        throw new NotImplementedException();
+        return actions.OfType<ILoginAction>().FirstOrDefault();
     }
 }

@@ -1,5 +1,9 @@
 namespace Shared.Client.Logic.Components.ClientApps.Interfaces;
 
+/// <summary>
+/// A site's source of client apps; it names the site when its apps change.
+/// </summary>
 public interface IClientAppSourceProvider
 {
+    event Action<string>? OnSourceChanged;
 }

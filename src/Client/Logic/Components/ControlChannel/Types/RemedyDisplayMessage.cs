@@ -1,17 +1,9 @@
-using Shared.Client.Logic.Components.UserAction.Interfaces;
-
 namespace Shared.Client.Logic.Components.ControlChannel.Types;
 
-public class RemedyDisplayMessage : IConsumable
+public class RemedyDisplayMessage : Remedy
 {
     public RemedyDisplayMessage(string message, string actionIdentifier, string? groupId)
+        : base(message, actionIdentifier, groupId)
     {
-        Message = message;
-        ActionIdentifier = actionIdentifier;
-        GroupId = groupId;
     }
-
-    public string Message { get; }
-    public string ActionIdentifier { get; }
-    public string? GroupId { get; }
 }

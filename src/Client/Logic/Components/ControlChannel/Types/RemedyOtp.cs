@@ -1,11 +1,14 @@
-using Shared.Client.Logic.Components.UserAction.Interfaces;
 using Shared.Client.Logic.Components.UserAction.Types;
 
 namespace Shared.Client.Logic.Components.ControlChannel.Types;
 
-public class RemedyOtp : IConsumable
+public class RemedyOtp : Remedy
 {
     public RemedyOtp(string message, RemedyProperties remedyProperties, string actionIdentifier, string? groupId)
+        : base(message, actionIdentifier, groupId)
     {
+        RemedyProperties = remedyProperties;
     }
+
+    public RemedyProperties RemedyProperties { get; }
 }

@@ -4,14 +4,20 @@ namespace Shared.Client.Logic.Components.Ui.Extensions
 {
     public static class LoginActionExtensions
     {
+        /// <summary>
+        /// Only login actions that can sign in by themselves have the flag; others are left alone.
+        /// </summary>
         public static void SetAutoLoginOngoingIfApplicable(this ILoginAction action, bool autoLoginOngoing)
         {
-            throw new NotImplementedException();
+            if (action is IAuthenticationsAction authenticationsAction)
+            {
+                authenticationsAction.AutoLoginOngoing = autoLoginOngoing;
+            }
         }
 
         public static void RemoveErrorMessage(this ILoginAction action)
         {
-            throw new NotImplementedException();
+            action.ErrorMessage = null;
         }
     }
 }

@@ -1,11 +1,19 @@
 namespace Shared.Client.Logic.Components.Ui.ProviderActions
 {
+    /// <summary>
+    /// Warns that the password expires; there is one such warning at a time.
+    /// </summary>
     public class PasswordExpirationAction : UserAction
     {
-        public PasswordExpirationAction(string message, string expires) : base(default!, message, default!)
+        private const string FixedId = "password-expiration";
+
+        public PasswordExpirationAction(string message, string expires) : base(FixedId, message, null)
         {
+            Expires = expires;
         }
 
-        public override string Type { get; }
+        public string Expires { get; }
+
+        public override string Type => "passwordExpiration";
     }
 }

@@ -2,6 +2,6 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
 {
     public class RenewCertificateAction : RenewUserAction
     {
-        public override string Type { get; }
+        public override string Type => "renewCertificate";
     }
 }

@@ -5,6 +5,7 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
     public class RenewCredentialsAction : RenewUserAction
     {
         public SecureBytes Password { get; set; }
-        public override string Type { get; }
+
+        public override string Type => "renewCredentials";
     }
 }

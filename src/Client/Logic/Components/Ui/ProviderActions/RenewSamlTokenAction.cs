@@ -4,8 +4,11 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
     {
         public RenewSamlTokenAction(string providerName)
         {
+            ProviderName = providerName;
         }
 
-        public override string Type { get; }
+        public string ProviderName { get; }
+
+        public override string Type => "renewSamlToken";
     }
 }

@@ -1,7 +1,9 @@
-using Shared.Client.Logic.Components.Ui.Types;
-
 namespace Shared.Client.Logic.Components.Ui.ProviderActions
 {
+    /// <summary>
+    /// An action the user answers in the UI, known by its id. A group id ties it to the other
+    /// choices of a one-of remedy.
+    /// </summary>
     public abstract class UserAction : ProcessingAction, IUserAction
     {
         protected UserAction(string id, string message, string? source, string? groupId = null)
@@ -9,7 +11,19 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
             Id = id;
             Message = message;
             Source = source;
+            if (groupId != null)
+            {
+                GroupIds.Add(groupId);
+            }
+
+            OnStateChange += state =>
+            {
+                State = state;
+                OnStateUpdated?.Invoke();
+            };
         }
+
+        public event System.Action? OnStateUpdated;
 
         public string Id { get; }
         public string Message { get; }
@@ -18,40 +32,24 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
         public bool Prioritized { get; set; }
         public string? Source { get; set; }
         public bool Dismissable { get; set; }
-        public bool NotSupported { get; }
-        public bool Processing { get; set; }
+        public bool NotSupported { get; protected init; }
         public bool ShowSuccessfulCheck { get; set; }
-        public ActionState State { get; }
-        public event System.Action? OnStateUpdated;
+        public ActionState State { get; private set; }
 
-        public Task ActivateAsync()
+        /// <summary>
+        /// Deliberately nothing for an action that has no activation of its own.
+        /// </summary>
+        public virtual Task ActivateAsync()
         {
-            throw new NotImplementedException();
+            return Task.CompletedTask;
         }
 
-        public Task DeactivateAsync()
+        /// <summary>
+        /// Deliberately nothing for an action that has no deactivation of its own.
+        /// </summary>
+        public virtual Task DeactivateAsync()
         {
-            throw new NotImplementedException();
-        }
-
-        public List<string> GroupIds { get; }
-        public ErrorMessage? ErrorMessage { get; set; }
-        public event Func<Task>? OnUserInputAsync;
-        public event Func<Task>? OnCancelAsync;
-
-        public Task SubmitAsync()
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task WaitForUserInputAsync()
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task FinishAsync()
-        {
-            throw new NotImplementedException();
+            return Task.CompletedTask;
         }
     }
 }

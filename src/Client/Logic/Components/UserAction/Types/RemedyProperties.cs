@@ -23,4 +23,9 @@ public class RemedyProperties
     public string ClaimSuffix { get; }
     public Guid ProviderId { get; }
     public string DisplayName { get; }
+
+    public override string ToString()
+    {
+        return $"ClaimSuffix: {ClaimSuffix}, ProviderId: {ProviderId}, DisplayName: {DisplayName}";
+    }
 }

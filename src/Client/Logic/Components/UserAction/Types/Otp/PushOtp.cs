@@ -2,7 +2,7 @@ namespace Shared.Client.Logic.Components.UserAction.Types.Otp;
 
 public class PushOtp : OtpSeedWithTimeout
 {
-    public PushOtp(bool sendPassword, int timeout)
+    public PushOtp(bool sendPassword, int timeout) : base(timeout)
     {
         SendPassword = sendPassword;
     }
