@@ -1,4 +1,5 @@
 using System.Net.NetworkInformation;
+using Shared.Base.Types;
 
 namespace Shared.Client.DeviceClaims.Interfaces;
 
@@ -7,6 +8,14 @@ public interface ISystemInformationProvider
     Os OsInformation { get; }
     DeviceInfo DeviceInfo { get; }
     IEnumerable<NetworkInterface> GetFilteredNetworkInterfaces();
+    bool IsAdmin();
+    string GetClientVersion();
+    string? GetLocale();
+    ComparableDictionary GetCustomClaims();
+    ComparableList GetMacAddresses();
+    ComparableList GetFilteredMacAddresses();
+    IEnumerable<string> GetDnsSuffixes();
+    bool IsFirewallEnabled();
 
     /// <summary>
     /// A provider that cannot read the DNS suffixes reports none, so no trusted network is found.
@@ -22,4 +31,9 @@ public interface ISystemInformationProvider
     void SetWebInformation(string locale, string osName, string? deviceId, object? browser)
     {
     }
+
+    /// <summary>
+    /// A provider that writes no logs of its own has none to add to a log package.
+    /// </summary>
+    IEnumerable<(string path, string prefix)> GetLogPaths() => Array.Empty<(string, string)>();
 }

@@ -14,5 +14,5 @@ public class LoginData
     public string? OnBoardingOtpMessage { get; set; }
     public IOtpSeed? OnBoardingOtpSeed { get; set; }
     public Toggle? ForceKeepMeSignedIn { get; set; }
-    public List<IConsumable> Consumables { get; }
+    public List<IConsumable> Consumables { get; } = new();
 }

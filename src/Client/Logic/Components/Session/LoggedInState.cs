@@ -4,9 +4,11 @@ namespace Shared.Client.Logic.Components.Session
 {
     public class LoggedInState : SessionLogicState
     {
+        private readonly int _connectingStatusTimeout;
+
         public LoggedInState(SessionLogic logic, int connectingStatusTimeout) : base(logic)
         {
-            throw new NotImplementedException();
+            _connectingStatusTimeout = connectingStatusTimeout;
         }
 
         public override Task ProcessAsync(Time currentTime)

@@ -1,8 +1,8 @@
 namespace Shared.Client.Logic.Components.Controller.Contracts
 {
     /// <summary>
-    /// "clientSettings" of the authorization reply: the same data as
-    /// ControllerDefinedClientSettings, so the parsed contract can be handed on as it is.
+    /// JSON "clientSettings" of the authorization reply. It carries the same settings the client
+    /// exposes as ControllerDefinedClientSettings, so TokenParser hands it on as that type.
     /// </summary>
     public class ClientSettingsContract : ControllerDefinedClientSettings
     {
