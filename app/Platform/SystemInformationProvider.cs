@@ -1,8 +1,11 @@
+using System.Globalization;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
+using Shared.Base.Types;
 using Shared.Client.DeviceClaims;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Debug;
+using Shared.Utility.Version;
 
 namespace Client.Platform;
 
@@ -40,10 +43,68 @@ public class SystemInformationProvider : ISystemInformationProvider
 
     public IEnumerable<string> GetFilteredDnsSuffixes()
     {
-        return GetFilteredNetworkInterfaces()
-            .Select(adapter => adapter.GetIPProperties().DnsSuffix)
+        return DnsSuffixes(GetFilteredNetworkInterfaces());
+    }
+
+    public IEnumerable<string> GetDnsSuffixes()
+    {
+        return DnsSuffixes(NetworkInterface.GetAllNetworkInterfaces());
+    }
+
+    public ComparableList GetMacAddresses()
+    {
+        return MacAddresses(NetworkInterface.GetAllNetworkInterfaces());
+    }
+
+    public ComparableList GetFilteredMacAddresses()
+    {
+        return MacAddresses(GetFilteredNetworkInterfaces());
+    }
+
+    public bool IsAdmin()
+    {
+        return Environment.IsPrivilegedProcess;
+    }
+
+    public string GetClientVersion()
+    {
+        return ApplicationVersion.Current().Version;
+    }
+
+    public string? GetLocale()
+    {
+        return CultureInfo.CurrentCulture.Name.ToLowerInvariant();
+    }
+
+    /// <summary>
+    /// This machine has no administrator-defined claims.
+    /// </summary>
+    public ComparableDictionary GetCustomClaims()
+    {
+        return new ComparableDictionary(new Dictionary<string, object?>());
+    }
+
+    /// <summary>
+    /// True when the kernel has netfilter tables loaded.
+    /// </summary>
+    public bool IsFirewallEnabled()
+    {
+        const string tables = "/proc/net/ip_tables_names";
+        return File.Exists(tables) && File.ReadAllText(tables).Trim().Length > 0;
+    }
+
+    private static IEnumerable<string> DnsSuffixes(IEnumerable<NetworkInterface> adapters)
+    {
+        return adapters.Select(adapter => adapter.GetIPProperties().DnsSuffix)
             .Where(suffix => !string.IsNullOrEmpty(suffix))
             .Distinct();
+    }
+
+    private static ComparableList MacAddresses(IEnumerable<NetworkInterface> adapters)
+    {
+        return new ComparableList(adapters.Select(adapter => adapter.GetPhysicalAddress().ToString())
+            .Where(address => address.Length > 0)
+            .Select(address => string.Join(":", address.Chunk(2).Select(pair => new string(pair))).ToLowerInvariant()));
     }
 
     /// <summary>
