@@ -49,10 +49,15 @@ public class SecureStorage : ISecureStorage
     }
 
     /// <summary>
-    /// The CA of a controller is placed here by whoever configures the machine; the client never
-    /// stores one itself. The caller decides what a missing CA means.
+    /// The CA of a controller, stored when a profile link for it was accepted, or placed here by
+    /// whoever configures the machine. The caller decides what a missing CA means.
     /// </summary>
     public string? FetchCaCertificate(string host, bool throwIfNotStoredInSystem) => Fetch(s => s.CaCertificates, host);
+
+    public void StoreCaCertificate(string host, string certificate)
+    {
+        Change(s => s.CaCertificates[host] = certificate);
+    }
 
     public string? FetchNextCaCertificate(string host) => Fetch(s => s.NextCaCertificates, host);
 
@@ -149,7 +154,8 @@ public class SecureStorage : ISecureStorage
     }
 
     /// <summary>
-    /// Removes everything the client stored; the CA certificates placed by the administrator stay.
+    /// Removes everything else the client stored; the CA certificates stay, since profiles and an
+    /// administrator's settings rely on them.
     /// </summary>
     public void Wipe()
     {

@@ -1,6 +1,7 @@
 using Shared.Client.App.Configuration;
 using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
 using Shared.Client.App.Interfaces;
+using Shared.Client.Logic.Components.Profiles;
 
 namespace Client.Platform;
 
@@ -35,6 +36,18 @@ public class SettingsManager : ISettingsManager
     {
         get => _stored.Profile;
         set => Change(s => s.Profile = value);
+    }
+
+    public IReadOnlyList<StoredProfile> Profiles
+    {
+        get => _stored.Profiles;
+        set => Change(s => s.Profiles = value.ToList());
+    }
+
+    public string? ProfileLink
+    {
+        get => _stored.ProfileLink;
+        set => Change(s => s.ProfileLink = value);
     }
 
     public bool HasPendingVersionUpdate
@@ -123,6 +136,8 @@ public class SettingsManager : ISettingsManager
     private class Stored
     {
         public string Profile = "";
+        public List<StoredProfile> Profiles = new();
+        public string? ProfileLink;
         public bool ProtectionProfileMode;
         public bool UseSafariForAuthentication;
         public bool HasPendingVersionUpdate;

@@ -1,3 +1,4 @@
+using Client.Platform;
 using Shared.Client.App;
 using Shared.Client.App.Interfaces;
 using Shared.Client.DeviceClaims.Implementations;
@@ -24,8 +25,9 @@ public class BusinessLogicTests
 
     public BusinessLogicTests()
     {
-        var settingsManager = Unused.Of<ISettingsManager>();
-        var secureStorage = Unused.Of<ISecureStorage>();
+        var data = Directory.CreateTempSubdirectory().FullName;
+        var settingsManager = new SettingsManager(data, isService: false, isWeb: false);
+        var secureStorage = new SecureStorage(data);
         var systemInformation = new NullSystemInformationProvider();
         var sessionCollection = new SessionCollection();
         var setup = new Setup(settingsManager, secureStorage, sessionCollection);

@@ -244,6 +244,7 @@ public class TokenTests
         public string? FetchOnBoardingCookie(string key) => throw new NotSupportedException();
         public void StoreOnBoardingCookie(string key, string? cookie) => throw new NotSupportedException();
         public string? FetchCaCertificate(string host, bool throwIfNotStoredInSystem) => throw new NotSupportedException();
+        public void StoreCaCertificate(string host, string certificate) => throw new NotSupportedException();
         public string? FetchNextCaCertificate(string host) => throw new NotSupportedException();
         public void StoreNextCaCertificate(string host, string certificate) => throw new NotSupportedException();
         public void MigrateNextCaCertificate(string host, string oldOnBoardingPrefix, string newOnBoardingPrefix) => throw new NotSupportedException();

@@ -8,6 +8,7 @@ public interface ISecureStorage
     string? FetchOnBoardingCookie(string key);
     void StoreOnBoardingCookie(string key, string? cookie);
     string? FetchCaCertificate(string host, bool throwIfNotStoredInSystem);
+    void StoreCaCertificate(string host, string certificate);
     string? FetchNextCaCertificate(string host);
     void StoreNextCaCertificate(string host, string certificate);
     void MigrateNextCaCertificate(string host, string oldOnBoardingPrefix, string newOnBoardingPrefix);

@@ -1,5 +1,6 @@
 using Shared.Client.App.Configuration;
 using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Profiles;
 
 namespace Shared.Client.App.Interfaces;
 
@@ -7,6 +8,12 @@ public interface ISettingsManager
 {
     string ScriptsPath { get; }
     string Profile { get; set; }
+    IReadOnlyList<StoredProfile> Profiles { get; set; }
+
+    /// <summary>
+    /// The profile link a configurator gave, which setup turns into a profile on RetrieveSetupAsync.
+    /// </summary>
+    string? ProfileLink { get; set; }
     bool IsService { get; }
     bool IsWeb { get; }
     bool ProtectionProfileMode { get; }

@@ -25,6 +25,12 @@ public interface ISystemInformationProvider
     bool IsAlwaysOn() => false;
 
     /// <summary>
+    /// Seconds since the user last used keyboard or mouse. A provider that cannot tell reports 0,
+    /// so only network inactivity can sign out on idle.
+    /// </summary>
+    int GetUserSecondsIdle() => 0;
+
+    /// <summary>
     /// Only the web client learns its system information from the UI; other providers read it
     /// from the machine and keep nothing of it.
     /// </summary>

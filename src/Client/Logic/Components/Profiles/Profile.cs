@@ -5,7 +5,8 @@ namespace Shared.Client.Logic.Components.Profiles;
 
 /// <summary>
 /// A stored connection profile: a controller, its pinned CA and the identity provider to sign in
-/// with. ExtractedId identifies it among the stored profiles.
+/// with. ExtractedId identifies it among the stored profiles. The fingerprint changes when the
+/// controller moves to its next CA.
 /// </summary>
 public class Profile
 {
@@ -22,7 +23,7 @@ public class Profile
 
     public string Name { get; }
     public string ExtractedId { get; }
-    public string CaFingerprint { get; }
+    public string CaFingerprint { get; set; }
     public ControllerUrl ControllerUrl { get; }
     public IdentityProvider IdentityProvider { get; }
     public ProfileGrouping? Grouping { get; }

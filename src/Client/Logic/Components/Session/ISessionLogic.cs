@@ -12,12 +12,14 @@ namespace Shared.Client.Logic.Components.Session
         Profile Profile { get; }
         ConnectionStatus ConnectionStatus { get; }
         bool IsSuspended { get; }
-        DateTimeOffset UnavailableAt { get; }
+        DateTimeOffset UnavailableAt { get; set; }
         IActionCenter ActionCenter { get; }
         SessionDetailsHandler SessionDetailsHandler { get; }
         ControllerDefinedClientSettings ClientSettings { get; }
         string HelpUrl { get; }
         Task ProcessAsync(Time currentTime);
+        Task<bool?> IsControllerReachable(CancellationToken cancellationToken);
+        Task EvaluateIdleTimeoutAsync(int userSecondsIdle, Time currentTime);
         Task SuspendAsync(bool manualSwitch = false);
         void Resume();
         void Logout(bool removeCredentials, ErrorMessage? errorMessage = null);

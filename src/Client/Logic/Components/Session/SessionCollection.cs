@@ -1,54 +1,158 @@
+using System.Collections.Concurrent;
 using Shared.Client.Logic.Components.Profiles;
 
 namespace Shared.Client.Logic.Components.Session
 {
+    /// <summary>
+    /// The configured profiles and their sessions. Setup changes profiles from any thread; the
+    /// changes reach the sessions through the queues, which SessionCollectionLogic empties in its
+    /// loop. A queued profile that was removed meanwhile is skipped. Sessions belong to the exact
+    /// Profile object they were made for.
+    /// </summary>
     public class SessionCollection
     {
+        private readonly object _lock = new();
+        private readonly List<Profile> _profiles = new();
+        private readonly ConcurrentQueue<Profile> _removals = new();
+        private readonly ConcurrentQueue<Profile> _additions = new();
+        private readonly ConcurrentQueue<Profile> _selections = new();
+        private ISessionLogic _currentSessionLogic;
+
         public event System.Action<ISessionLogic>? OnSessionChanging;
         public event System.Action? OnStartProfileSwitch;
         public List<ISessionLogic> SessionLogics { get; } = new();
-        public ISessionLogic CurrentSessionLogic { get; set; }
-        public IEnumerable<Profile> Profiles { get; }
-        public Profile? SelectedProfile { get; }
+
+        /// <summary>
+        /// Subscribers hear of a new session while the old one is still current.
+        /// </summary>
+        public ISessionLogic CurrentSessionLogic
+        {
+            get => _currentSessionLogic;
+            set
+            {
+                if (_currentSessionLogic == value)
+                {
+                    return;
+                }
+
+                OnSessionChanging?.Invoke(value);
+                _currentSessionLogic = value;
+            }
+        }
+
+        /// <summary>
+        /// A copy, so callers may remove profiles while they go through it.
+        /// </summary>
+        public IEnumerable<Profile> Profiles
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    return _profiles.ToList();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The profile chosen last, by the user or for them; null when it was removed.
+        /// </summary>
+        public Profile? SelectedProfile { get; set; }
+
+        public void AddProfile(Profile profile)
+        {
+            lock (_lock)
+            {
+                _profiles.Add(profile);
+            }
+            _additions.Enqueue(profile);
+        }
+
+        public void RemoveProfile(Profile profile)
+        {
+            lock (_lock)
+            {
+                _profiles.Remove(profile);
+                if (SelectedProfile == profile)
+                {
+                    SelectedProfile = null;
+                }
+            }
+            _removals.Enqueue(profile);
+        }
 
         public bool HasQueuedSessionSelections()
         {
-            throw new NotImplementedException();
+            return !_selections.IsEmpty;
         }
 
         public bool TryGetSessionLogic(Profile profile, out ISessionLogic sessionLogic)
         {
-            throw new NotImplementedException();
+            sessionLogic = SessionLogics.FirstOrDefault(s => s.Profile == profile);
+            return sessionLogic != null;
         }
 
+        /// <summary>
+        /// The sessions of the profile's group, or the profile's own session when it has no group.
+        /// </summary>
         public bool TryGetSessionLogics(Profile profile, out List<ISessionLogic> sessionLogics)
         {
-            throw new NotImplementedException();
+            sessionLogics = SessionLogics.Where(s => s.Profile == profile ||
+                                                     profile.Grouping != null && s.Profile.Grouping?.Name == profile.Grouping.Name)
+                .ToList();
+            return sessionLogics.Count > 0;
         }
 
         public bool TryDequeueSessionRemoval(out ISessionLogic sessionLogic)
         {
-            throw new NotImplementedException();
+            while (_removals.TryDequeue(out var profile))
+            {
+                if (TryGetSessionLogic(profile, out sessionLogic))
+                {
+                    return true;
+                }
+            }
+
+            sessionLogic = null!;
+            return false;
         }
 
-        public bool TryDequeueSessionAddition(out Profile profile)
+        public bool TryDequeueSessionAddition(out Profile profile) => TryDequeueConfigured(_additions, out profile);
+
+        public bool TryDequeueSessionSelection(out Profile profile) => TryDequeueConfigured(_selections, out profile);
+
+        /// <summary>
+        /// No profile means nothing to select. Otherwise it becomes the selected profile and the
+        /// switch counts as started.
+        /// </summary>
+        public void QueueSessionSelection(Profile? profile)
         {
-            throw new NotImplementedException();
+            if (profile == null)
+            {
+                return;
+            }
+
+            SelectedProfile = profile;
+            _selections.Enqueue(profile);
+            OnStartProfileSwitch?.Invoke();
         }
 
-        public bool TryDequeueSessionSelection(out Profile profile)
+        /// <summary>
+        /// The selected profile, else the one of highest weight (a profile without group counts
+        /// as 0), else the first configured; never the excluded one. Null when none is left.
+        /// </summary>
+        public Profile? GetFirstPrioritizedProfile(Profile? excludedProfile = null)
         {
-            throw new NotImplementedException();
-        }
+            lock (_lock)
+            {
+                var candidates = _profiles.Where(p => p != excludedProfile).ToList();
+                if (SelectedProfile != null && candidates.Contains(SelectedProfile))
+                {
+                    return SelectedProfile;
+                }
 
-        public void QueueSessionSelection(Profile profile)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Profile GetFirstPrioritizedProfile(Profile? excludedProfile = null)
-        {
-            throw new NotImplementedException();
+                return candidates.OrderByDescending(p => p.Grouping?.Weight ?? 0).FirstOrDefault();
+            }
         }
 
         /// <summary>
@@ -63,6 +167,22 @@ namespace Shared.Client.Logic.Components.Session
             {
                 await sessionLogic.DisposeAsync().ConfigureAwait(false);
             }
+        }
+
+        private bool TryDequeueConfigured(ConcurrentQueue<Profile> queue, out Profile profile)
+        {
+            while (queue.TryDequeue(out profile!))
+            {
+                lock (_lock)
+                {
+                    if (_profiles.Contains(profile))
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return false;
         }
     }
 }
