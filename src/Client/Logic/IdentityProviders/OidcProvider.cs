@@ -21,6 +21,10 @@ public class OidcProvider : IdentityProvider
     public bool GoogleWantsRefreshToken { get; }
     public string? GoogleClientSecret { get; }
 
+    public override bool RequireUiAction => true;
+
+    protected override string? UserName => Username;
+
     public void UpdateDetails(ProviderNameObject? providerDetails)
     {
         throw new NotImplementedException();

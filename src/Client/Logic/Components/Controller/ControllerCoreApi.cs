@@ -1,5 +1,6 @@
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.Controller.Contracts;
+using Shared.Client.Logic.Components.Controller.Factory;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.UserAction.Types;
 using Shared.Client.Logic.Components.UserAction.Types.Otp;
@@ -9,113 +10,114 @@ using Shared.Client.Tokens;
 
 namespace Shared.Client.Logic.Components.Controller
 {
+    /// <summary>
+    /// Holds the fetcher of the current controller and hands each call to it. Initialize replaces
+    /// the fetcher; until then, and after CleanUp, a call throws InvalidOperationException.
+    /// </summary>
     public class ControllerCoreApi
     {
+        private readonly OverrideSrcIpProvider _overrideSrcIpProvider;
+        private readonly int _connectionTimeout;
+        private readonly ControllerFetcherFactory _fetcherFactory = new();
+        private IControllerFetcher? _fetcher;
+
         public ControllerCoreApi(OverrideSrcIpProvider overrideSrcIpProvider, int connectionTimeout)
         {
+            _overrideSrcIpProvider = overrideSrcIpProvider;
+            _connectionTimeout = connectionTimeout;
         }
 
-        public bool IsInitialized { get; }
-        public ControllerUrl ControllerUrl { get; }
+        public bool IsInitialized => _fetcher != null;
+        public ControllerUrl ControllerUrl { get; private set; }
+
+        private IControllerFetcher Fetcher =>
+            _fetcher ?? throw new InvalidOperationException("The controller connection is not initialized.");
 
         public void CleanUp()
         {
-            throw new NotImplementedException();
+            _fetcher?.Dispose();
+            _fetcher = null;
         }
 
-        public void ResetConnection()
-        {
-            throw new NotImplementedException();
-        }
+        public void ResetConnection() => _fetcher?.ResetConnection();
 
-        public void Initialize(ControllerUrl controllerUrl, string caCertificate)
-        {
-            throw new NotImplementedException();
-        }
+        public void Initialize(ControllerUrl controllerUrl, string caCertificate) =>
+            ReinitializeFetcher(controllerUrl, ControllerFetcherFactory.SupportedApi, caCertificate);
 
+        /// <summary>
+        /// The new fetcher connects first, so a controller whose certificate the CA does not
+        /// confirm throws here and the previous fetcher stays.
+        /// </summary>
         public void ReinitializeFetcher(ControllerUrl controllerUrl, int apiVersion, string caCertificate)
         {
-            throw new NotImplementedException();
+            var fetcher = CreateFetcher(controllerUrl, apiVersion, caCertificate);
+            try
+            {
+                fetcher.Connect();
+            }
+            catch
+            {
+                fetcher.Dispose();
+                throw;
+            }
+
+            CleanUp();
+            _fetcher = fetcher;
+            ControllerUrl = controllerUrl;
         }
 
-        public ProviderNameObject GetIdentityProviderByName(string name)
-        {
-            throw new NotImplementedException();
-        }
+        private IControllerFetcher CreateFetcher(ControllerUrl controllerUrl, int apiVersion, string? caCertificate) =>
+            _fetcherFactory.CreateControllerFetcher(apiVersion, controllerUrl, _overrideSrcIpProvider.OverrideSrcIp,
+                caCertificate, _connectionTimeout);
 
-        public ProviderNameObject GetIdentityProviderById(Guid id)
-        {
-            throw new NotImplementedException();
-        }
+        public ProviderNameObject GetIdentityProviderByName(string name) => Fetcher.GetProviderByName(name);
 
-        public List<DeviceScriptFileContract> DownloadScripts(ClaimsToken claimsToken, IEnumerable<string> scriptsToDownload)
-        {
-            throw new NotImplementedException();
-        }
+        public ProviderNameObject GetIdentityProviderById(Guid id) => Fetcher.GetProviderById(id);
 
-        public AuthenticationData GetClaimsToken(IdentityProvider provider, DeviceInfo deviceInfo, ClaimsToken claimsToken, string? onBoardingCookie)
-        {
-            throw new NotImplementedException();
-        }
+        public List<DeviceScriptFileContract> DownloadScripts(ClaimsToken claimsToken, IEnumerable<string> scriptsToDownload) =>
+            Fetcher.DownloadScripts(claimsToken, scriptsToDownload);
 
-        public AuthorizationData Authorize(ClaimsToken claimsToken, DeviceClaimsToken? deviceClaimsToken)
-        {
-            throw new NotImplementedException();
-        }
+        public AuthenticationData GetClaimsToken(IdentityProvider provider, DeviceInfo deviceInfo, ClaimsToken claimsToken, string? onBoardingCookie) =>
+            Fetcher.GetClaimsToken(provider, deviceInfo, claimsToken, onBoardingCookie);
 
-        public ClaimsToken RefreshClaimsToken(ClaimsToken claimsToken)
-        {
-            throw new NotImplementedException();
-        }
+        public AuthorizationData Authorize(ClaimsToken claimsToken, DeviceClaimsToken? deviceClaimsToken) =>
+            Fetcher.Authorize(claimsToken, deviceClaimsToken);
 
-        public IOtpSeed InitializeOtpSeed(ClaimsToken claimsToken, Guid providerId, string? password)
-        {
-            throw new NotImplementedException();
-        }
+        public ClaimsToken RefreshClaimsToken(ClaimsToken claimsToken) => Fetcher.RefreshClaimsToken(claimsToken);
 
-        public IOtpSeed InitializeOnBoardingOtpSeed(IdentityProvider provider, DeviceInfo deviceInfo)
-        {
-            throw new NotImplementedException();
-        }
+        public IOtpSeed InitializeOtpSeed(ClaimsToken claimsToken, Guid providerId, string? password) =>
+            Fetcher.InitializeOtpSeed(claimsToken, providerId, password);
 
-        public AuthenticationData OnBoardWithOtp(IdentityProvider provider, ClaimsToken claimsToken, DeviceInfo deviceInfo, string otp, string? onBoardingRadiusState, int extraTimeout)
-        {
-            throw new NotImplementedException();
-        }
+        public IOtpSeed InitializeOnBoardingOtpSeed(IdentityProvider provider, DeviceInfo deviceInfo) =>
+            Fetcher.InitializeOnBoardingOtpSeed(provider, deviceInfo);
 
-        public ClaimsToken GetOtpAuthenticationClaimsToken(ClaimsToken claimsToken, OtpRequestInformation info)
-        {
-            throw new NotImplementedException();
-        }
+        public AuthenticationData OnBoardWithOtp(IdentityProvider provider, ClaimsToken claimsToken, DeviceInfo deviceInfo, string otp, string? onBoardingRadiusState, int extraTimeout) =>
+            Fetcher.OnBoardWithOtp(provider, claimsToken, deviceInfo, otp, onBoardingRadiusState, extraTimeout);
 
-        public ClaimsToken GetEnterPasswordClaimsToken(ClaimsToken claimsToken, EnterPasswordInfo info)
-        {
-            throw new NotImplementedException();
-        }
+        public ClaimsToken GetOtpAuthenticationClaimsToken(ClaimsToken claimsToken, OtpRequestInformation info) =>
+            Fetcher.GetOtpAuthenticationClaimsToken(claimsToken, info);
 
-        public string SignVpnCertificate(ClaimsToken claimsToken, string publicKey)
-        {
-            throw new NotImplementedException();
-        }
+        public ClaimsToken GetEnterPasswordClaimsToken(ClaimsToken claimsToken, EnterPasswordInfo info) =>
+            Fetcher.GetEnterPasswordClaimsToken(claimsToken, info);
 
+        public string SignVpnCertificate(ClaimsToken claimsToken, string publicKey) =>
+            Fetcher.SignVpnCertificate(claimsToken, publicKey);
+
+        /// <summary>
+        /// The CA is not known yet, so a fetcher of its own, trusting no CA in particular, asks for
+        /// it; the caller pins the answer by its fingerprint. The current fetcher stays.
+        /// </summary>
         public string GetCaCertificate(ControllerUrl controllerUrl)
         {
-            throw new NotImplementedException();
+            using var fetcher = CreateFetcher(controllerUrl, ControllerFetcherFactory.SupportedApi, null);
+            return fetcher.GetCaCertificate();
         }
 
-        public string GetNextCaCertificate(ClaimsToken claimsToken)
-        {
-            throw new NotImplementedException();
-        }
+        public string GetNextCaCertificate(ClaimsToken claimsToken) => Fetcher.GetNextCaCertificate(claimsToken);
 
-        public Task UploadLogsAsync(ClaimsToken claimsToken, string filePath, string id, string hostname)
-        {
-            throw new NotImplementedException();
-        }
+        public Task UploadLogsAsync(ClaimsToken claimsToken, string filePath, string id, string hostname) =>
+            Fetcher.UploadLogsAsync(claimsToken, filePath, id, hostname);
 
-        public void Logout(ClaimsToken claimsToken)
-        {
-            throw new NotImplementedException();
-        }
+        public void Logout(ClaimsToken claimsToken) => Fetcher.Logout(claimsToken);
     }
 }

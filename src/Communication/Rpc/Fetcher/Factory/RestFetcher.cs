@@ -29,11 +29,18 @@ public class RestFetcher : IRestFetcher
     private HttpClient _client;
     private volatile bool _caRejected;
 
-    public RestFetcher(Uri baseUrl, string? overrideSrcIp, string caCertificate, HttpAcceptHeader acceptHeader, int timeoutSeconds)
+    /// <summary>
+    /// With no CA (the fetch of the CA itself, whose answer the caller pins by its fingerprint)
+    /// any server certificate is taken.
+    /// </summary>
+    public RestFetcher(Uri baseUrl, string? overrideSrcIp, string? caCertificate, HttpAcceptHeader acceptHeader, int timeoutSeconds)
     {
         _baseUrl = baseUrl;
         _overrideSrcIp = string.IsNullOrEmpty(overrideSrcIp) ? null : overrideSrcIp;
-        _caCertificates.ImportFromPem(caCertificate);
+        if (!string.IsNullOrEmpty(caCertificate))
+        {
+            _caCertificates.ImportFromPem(caCertificate);
+        }
         _acceptHeader = acceptHeader;
         _timeoutSeconds = timeoutSeconds;
         _client = CreateClient();
@@ -168,6 +175,10 @@ public class RestFetcher : IRestFetcher
 
     private bool ValidateServerCertificate(object sender, X509Certificate? certificate, X509Chain? chain, SslPolicyErrors errors)
     {
+        if (_caCertificates.Count == 0)
+        {
+            return true;
+        }
         using var caChain = new X509Chain();
         caChain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
         caChain.ChainPolicy.CustomTrustStore.AddRange(_caCertificates);
