@@ -1,4 +1,3 @@
-using System.Net.NetworkInformation;
 using Shared.Client.App;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.Controller.Contracts;
@@ -11,10 +10,9 @@ namespace Shared.Client.DeviceClaims;
 
 /// <summary>
 /// Collects this device's claims into the device claims token that goes with the authorization
-/// request and to the gateways. The claims are what the system information provider tells
-/// ("os", "osVersion", "osFamily", "architecture", "machineName", "deviceId", "platform",
-/// "clientType", "macAddresses") and the reasons the user gave, each under "reason." + the
-/// remedy's claim suffix. A collection that changes the claims raises DeviceClaimsUpdated, and,
+/// request and to the gateways. The claims are what the system information provider tells (see
+/// CollectSystemClaims) and the reasons the user gave, each under "reason." + the remedy's claim
+/// suffix. A collection that changes the claims raises DeviceClaimsUpdated, and,
 /// when the claims had been sent before, DeviceClaimsNeedUpdate so that the entitlements follow.
 /// </summary>
 public class DeviceClaimsHandler : IDeviceClaimsHandler, IDeviceClaimsTokenConsumer
@@ -67,27 +65,34 @@ public class DeviceClaimsHandler : IDeviceClaimsHandler, IDeviceClaimsTokenConsu
         _deviceScriptHandler.CleanUp();
     }
 
+    /// <summary>
+    /// The provider's custom claims come on top, under their own names.
+    /// </summary>
     private Dictionary<string, object?> CollectSystemClaims()
     {
-        var os = _systemInformationProvider.OsInformation;
-        var device = _systemInformationProvider.DeviceInfo;
-        return new Dictionary<string, object?>
+        var system = _systemInformationProvider;
+        var claims = new Dictionary<string, object?>
         {
-            ["os"] = os?.Name,
-            ["osVersion"] = os?.Version,
-            ["osFamily"] = os?.Family,
-            ["architecture"] = os?.Architecture,
-            ["machineName"] = device?.MachineName,
-            ["deviceId"] = device?.DeviceId,
-            ["platform"] = device?.Platform,
+            ["os"] = system.OsInformation?.Name,
+            ["osVersion"] = system.OsInformation?.Version,
+            ["osFamily"] = system.OsInformation?.Family,
+            ["architecture"] = system.OsInformation?.Architecture,
+            ["machineName"] = system.DeviceInfo?.MachineName,
+            ["deviceId"] = system.DeviceInfo?.DeviceId,
+            ["platform"] = system.DeviceInfo?.Platform,
             ["clientType"] = _clientType.ToString(),
-            ["macAddresses"] = _systemInformationProvider.GetFilteredNetworkInterfaces()
-                .Select(adapter => adapter.GetPhysicalAddress())
-                .Where(address => !address.Equals(PhysicalAddress.None))
-                .Select(address => string.Join(":", address.GetAddressBytes().Select(b => b.ToString("x2"))))
-                .Distinct()
-                .ToList()
+            ["clientVersion"] = system.GetClientVersion(),
+            ["locale"] = system.GetLocale(),
+            ["isAdmin"] = system.IsAdmin(),
+            ["firewallEnabled"] = system.IsFirewallEnabled(),
+            ["macAddresses"] = system.GetFilteredMacAddresses(),
+            ["dnsSuffixes"] = system.GetDnsSuffixes().ToList()
         };
+        foreach (var (name, value) in system.GetCustomClaims())
+        {
+            claims[name] = value;
+        }
+        return claims;
     }
 
     private void Update(Dictionary<string, object?> claims)

@@ -15,6 +15,7 @@ using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Logic.Exceptions;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.Provider;
+using CertificateProvider = Shared.Client.Logic.Provider.CertificateProvider;
 using Shared.Client.Resources;
 using Shared.Client.Tokens;
 using Shared.Cryptography;
