@@ -1,9 +1,14 @@
 using Shared.Base.Stream.Interfaces;
 using Shared.Client.App.Connection.LiveApps.Empower;
 using Shared.Client.Logic.Factory;
+using Shared.Debug;
 
 namespace Shared.Client.App.Connection;
 
+/// <summary>
+/// Keeps one live app per UI connection, and drops it when its connection closes. With
+/// quitOnConnectionLost a UI going away shuts the client down.
+/// </summary>
 public class LiveAppHandler
 {
     private readonly EmpowerLiveAppFactory _empowerLiveAppFactory;
@@ -21,9 +26,15 @@ public class LiveAppHandler
     public EmpowerLiveApp? CreateLiveApp(ITextMessageCommunication connection)
     {
         var liveApp = _empowerLiveAppFactory.Create(connection);
+        liveApp.OnClosed += HandleLiveAppClosed;
         lock (_liveApps)
         {
             _liveApps.Add(liveApp);
+        }
+        // A connection that closed before the app was listed is dropped now.
+        if (liveApp.Closed)
+        {
+            HandleLiveAppClosed(liveApp);
         }
         return liveApp;
     }
@@ -43,17 +54,37 @@ public class LiveAppHandler
     }
 
     /// <summary>
-    /// Forgets every live app; with killConnections their connections are closed too.
+    /// Forgets every live app; with killConnections their connections are closed too. Apps closed
+    /// this way do not count as a UI going away.
     /// </summary>
     public void Dispose(bool killConnections)
     {
+        EmpowerLiveApp[] liveApps;
         lock (_liveApps)
         {
-            if (killConnections)
-            {
-                _liveApps.ForEach(liveApp => liveApp.Dispose());
-            }
+            liveApps = _liveApps.ToArray();
             _liveApps.Clear();
+        }
+        if (killConnections)
+        {
+            foreach (var liveApp in liveApps)
+            {
+                liveApp.Dispose();
+            }
+        }
+    }
+
+    private void HandleLiveAppClosed(EmpowerLiveApp liveApp)
+    {
+        bool wasListed;
+        lock (_liveApps)
+        {
+            wasListed = _liveApps.Remove(liveApp);
+        }
+        if (wasListed && _quitOnConnectionLost)
+        {
+            Log.Info("The UI has gone; shutting down.");
+            _onShutdown();
         }
     }
 }

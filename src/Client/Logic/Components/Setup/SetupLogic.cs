@@ -3,6 +3,7 @@ using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Controller;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Profiles;
+using Shared.Client.Logic.Components.Ui.Types;
 
 namespace Shared.Client.Logic.Components.Setup;
 
@@ -33,6 +34,22 @@ public class SetupLogic
     }
 
     public Task SetProfileAsync(string profileId)
+    {
+        throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// Adds the profile a profile link describes; null when it was added, otherwise why not.
+    /// </summary>
+    public Task<ErrorMessage?> AddProfileFromUrlAsync(string url)
+    {
+        throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// Checks a profile link, its controller and CA, without adding the profile; null when valid.
+    /// </summary>
+    public Task<ErrorMessage?> ValidateUrlAsync(string url)
     {
         throw new NotImplementedException();
     }

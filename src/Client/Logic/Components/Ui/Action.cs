@@ -33,6 +33,15 @@ namespace Shared.Client.Logic.Components.Ui
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// The user cancels, or goes back from, the action; its owner hears it through
+        /// OnCancelAsync.
+        /// </summary>
+        public async Task CancelAsync()
+        {
+            await OnCancelAsync.InvokeAsync().ConfigureAwait(false);
+        }
+
         public Task FinishAsync()
         {
             ChangeState(ActionState.Done);

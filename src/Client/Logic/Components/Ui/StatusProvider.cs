@@ -99,6 +99,8 @@ namespace Shared.Client.Logic.Components.Ui
         public bool Suspended => CurrentSessionLogic?.IsSuspended ?? false;
 
         public string CurrentCollective => CurrentSessionLogic?.Profile.CaFingerprint;
+        public IEnumerable<Profile> Profiles => _sessionCollection.Profiles;
+        public Profile? SelectedProfile => _sessionCollection.SelectedProfile;
 
         public bool HasPendingVersionUpdate => _versionUpdateLogic.HasPendingVersionUpdate();
 

@@ -903,14 +903,14 @@ namespace Shared.Client.App.Connection.LiveApps.Empower
         {
             // Every desktop-only method calls this before building its contract, so a web caller
             // gets an error and no client state changes. It reads the flag fixed at construction,
-            // not the client type in the app settings. StreamJsonRpc sends a
-            // RemoteInvocationException back to the caller as a JSON-RPC error, so the UI receives
+            // not the client type in the app settings. StreamJsonRpc sends a LocalRpcException
+            // back to the caller as a JSON-RPC error with its own code, so the UI receives
             // code -10 with the message "Not allowed". In the async methods the throw faults the
             // returned task, and the caller sees the same error.
             if (isWebClient)
             {
                 Log.Warn("Web Client attempted an API that is not allowed.");
-                throw new RemoteInvocationException("Not allowed", -10, null);
+                throw new LocalRpcException("Not allowed") { ErrorCode = -10 };
             }
         }
     }

@@ -9,6 +9,7 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
         event Func<Task>? OnUserInputAsync;
         event Func<Task>? OnCancelAsync;
         Task SubmitAsync();
+        Task CancelAsync();
         Task WaitForUserInputAsync();
         Task FinishAsync();
     }

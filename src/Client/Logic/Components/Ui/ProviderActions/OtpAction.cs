@@ -12,6 +12,12 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
 
         public RemedyProperties RemedyProperties { get; }
 
+        /// <summary>
+        /// The code the user typed, or the PIN of the FIDO2 authenticator; null to start a push or
+        /// FIDO2 check.
+        /// </summary>
+        public string? Otp { get; set; }
+
         public Task StopTaskAsync()
         {
             throw new NotImplementedException();

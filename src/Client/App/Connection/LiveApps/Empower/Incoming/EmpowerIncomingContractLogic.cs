@@ -1,30 +1,39 @@
+using Shared.Client.Logic.Components.Ui;
+
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming
 {
-    public class EmpowerIncomingContractLogic
+    /// <summary>
+    /// Runs each UI call's contract logic against the status provider of the live app, and does
+    /// the calls that need no contract.
+    /// </summary>
+    public class EmpowerIncomingContractLogic(StatusProvider statusProvider)
     {
-        public Task<object> ContractResponseAsync<TContract>(IIncomingContractLogic<TContract> contractLogic)
+        public async Task<object> ContractResponseAsync<TContract>(IIncomingContractLogic<TContract> contractLogic)
         {
-            throw new NotImplementedException();
+            return await contractLogic.ResponseAsync(statusProvider).ConfigureAwait(false);
         }
 
+        /// <summary>
+        /// A logout from the UI keeps remembered credentials, so a later start can sign in again.
+        /// </summary>
         public void Logout()
         {
-            throw new NotImplementedException();
+            statusProvider.Logout(false);
         }
 
         public Task SuspendAsync()
         {
-            throw new NotImplementedException();
+            return statusProvider.SuspendAsync();
         }
 
         public void Resume()
         {
-            throw new NotImplementedException();
+            statusProvider.Resume();
         }
 
         public void Shutdown()
         {
-            throw new NotImplementedException();
+            statusProvider.Shutdown();
         }
     }
 }

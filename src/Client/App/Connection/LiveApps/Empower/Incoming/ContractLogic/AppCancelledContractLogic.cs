@@ -1,11 +1,15 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class AppCancelledContractLogic : IIncomingContractLogic<AppCancelledContract>
+    /// <summary>
+    /// Tells the session that the user cancelled the app with the id; its pending action is deactivated.
+    /// </summary>
+    public class AppCancelledContractLogic(AppCancelledContract contract) : IncomingContractLogic<AppCancelledContract>(contract)
     {
-        public AppCancelledContractLogic(AppCancelledContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            WithSessionAsync(statusProvider, session => session.AppCancelledAsync(Contract.Id));
     }
 }

@@ -1,11 +1,19 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class AppTriggeredContractLogic : IIncomingContractLogic<AppTriggeredContract>
+    /// <summary>
+    /// Tells the session that the user started the app with the id.
+    /// </summary>
+    public class AppTriggeredContractLogic(AppTriggeredContract contract) : IncomingContractLogic<AppTriggeredContract>(contract)
     {
-        public AppTriggeredContractLogic(AppTriggeredContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            WithSessionAsync(statusProvider, session =>
+            {
+                session.AppTriggered(Contract.Id);
+                return Task.CompletedTask;
+            });
     }
 }

@@ -1,11 +1,16 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class LoginCertificateRefreshLogic : IIncomingContractLogic<LoginCertificateContract>
+    /// <summary>
+    /// Reads the list of certificates again.
+    /// </summary>
+    public class LoginCertificateRefreshLogic(LoginCertificateContract contract) : IncomingContractLogic<LoginCertificateContract>(contract)
     {
-        public LoginCertificateRefreshLogic(LoginCertificateContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitLoginActionAsync<CertificateLoginAction>(statusProvider, action => action.Refresh = true);
     }
 }

@@ -1,11 +1,16 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class LoginMfaCodeContractLogic : IIncomingContractLogic<LoginMfaCodeContract>
+    /// <summary>
+    /// Gives the on-boarding OTP code.
+    /// </summary>
+    public class LoginMfaCodeContractLogic(LoginMfaCodeContract contract) : IncomingContractLogic<LoginMfaCodeContract>(contract)
     {
-        public LoginMfaCodeContractLogic(LoginMfaCodeContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitLoginActionAsync<OnboardingLoginAction>(statusProvider, action => action.Otp = Contract.Pin);
     }
 }

@@ -1,11 +1,16 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class LoginMfaFido2PinContractLogic : IIncomingContractLogic<LoginMfaCodeContract>
+    /// <summary>
+    /// Gives the PIN of the FIDO2 authenticator during on-boarding.
+    /// </summary>
+    public class LoginMfaFido2PinContractLogic(LoginMfaCodeContract contract) : IncomingContractLogic<LoginMfaCodeContract>(contract)
     {
-        public LoginMfaFido2PinContractLogic(LoginMfaCodeContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitLoginActionAsync<OnboardingLoginAction>(statusProvider, action => action.Otp = Contract.Pin);
     }
 }

@@ -1,11 +1,23 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RemoveProfileContractLogic : IIncomingContractLogic<SetProfileContract>
+    /// <summary>
+    /// Removes the stored profile with the id.
+    /// </summary>
+    public class RemoveProfileContractLogic(SetProfileContract contract) : IncomingContractLogic<SetProfileContract>(contract)
     {
-        public RemoveProfileContractLogic(SetProfileContract contract)
+        public override async Task<ResponseContract> ResponseAsync(StatusProvider statusProvider)
         {
+            var profile = statusProvider.Profiles?.FirstOrDefault(p => p.ExtractedId == Contract.Profile);
+            if (profile == null)
+            {
+                return ResponseContract.Refused($"No profile '{Contract.Profile}'.");
+            }
+            await statusProvider.SetupLogic.RemoveProfileAsync(profile).ConfigureAwait(false);
+            return ResponseContract.Taken();
         }
     }
 }

@@ -1,11 +1,17 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RespondCancelReconnectFallbackProfile : IIncomingContractLogic<RespondGenericContract>
+    /// <summary>
+    /// Answers the prompt of a fallback session with cancel: the session stays on the fallback profile.
+    /// </summary>
+    public class RespondCancelReconnectFallbackProfile(RespondGenericContract contract) : IncomingContractLogic<RespondGenericContract>(contract)
     {
-        public RespondCancelReconnectFallbackProfile(RespondGenericContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            WithUserActionAsync<IUserAction>(statusProvider, Contract.Id,
+                action => statusProvider.ActionCenter.RemoveRequestAsync(action));
     }
 }

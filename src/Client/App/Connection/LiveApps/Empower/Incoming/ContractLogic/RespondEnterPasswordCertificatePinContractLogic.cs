@@ -1,11 +1,17 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RespondEnterPasswordCertificatePinContractLogic : IIncomingContractLogic<RespondCertificatePinContract>
+    /// <summary>
+    /// Answers a password prompt with the card certificate and its PIN.
+    /// </summary>
+    public class RespondEnterPasswordCertificatePinContractLogic(RespondCertificatePinContract contract) : IncomingContractLogic<RespondCertificatePinContract>(contract)
     {
-        public RespondEnterPasswordCertificatePinContractLogic(RespondCertificatePinContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitUserActionAsync<EnterPasswordCertificatePinAction>(statusProvider, Contract.Id,
+                action => action.Pin = Contract.Pin!);
     }
 }

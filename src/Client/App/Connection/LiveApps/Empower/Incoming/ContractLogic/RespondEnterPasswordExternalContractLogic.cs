@@ -1,11 +1,16 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RespondEnterPasswordExternalContractLogic : IIncomingContractLogic<RespondGenericContract>
+    /// <summary>
+    /// Answers a password prompt by signing in at the external identity provider.
+    /// </summary>
+    public class RespondEnterPasswordExternalContractLogic(RespondGenericContract contract) : IncomingContractLogic<RespondGenericContract>(contract)
     {
-        public RespondEnterPasswordExternalContractLogic(RespondGenericContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitUserActionAsync<EnterPasswordExternalAction>(statusProvider, Contract.Id);
     }
 }

@@ -1,11 +1,16 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RespondMfaContractLogic : IIncomingContractLogic<RespondMfaContract>
+    /// <summary>
+    /// Answers an OTP prompt with the code.
+    /// </summary>
+    public class RespondMfaContractLogic(RespondMfaContract contract) : IncomingContractLogic<RespondMfaContract>(contract)
     {
-        public RespondMfaContractLogic(RespondMfaContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitUserActionAsync<OtpAction>(statusProvider, Contract.Id, action => action.Otp = Contract.Pin);
     }
 }

@@ -1,11 +1,16 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RespondMfaFido2PinContractLogic : IIncomingContractLogic<RespondMfaContract>
+    /// <summary>
+    /// Gives the PIN of the FIDO2 authenticator for an OTP prompt.
+    /// </summary>
+    public class RespondMfaFido2PinContractLogic(RespondMfaContract contract) : IncomingContractLogic<RespondMfaContract>(contract)
     {
-        public RespondMfaFido2PinContractLogic(RespondMfaContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitUserActionAsync<OtpAction>(statusProvider, Contract.Id, action => action.Otp = Contract.Pin);
     }
 }

@@ -1,11 +1,16 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RespondMfaPushContractLogic : IIncomingContractLogic<UserActionContract>
+    /// <summary>
+    /// Starts the push check of an OTP prompt.
+    /// </summary>
+    public class RespondMfaPushContractLogic(UserActionContract contract) : IncomingContractLogic<UserActionContract>(contract)
     {
-        public RespondMfaPushContractLogic(UserActionContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitUserActionAsync<OtpAction>(statusProvider, Contract.Id, action => action.Otp = null);
     }
 }

@@ -1,11 +1,16 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RespondProfileConfigurationUpdateContractLogic : IIncomingContractLogic<RespondGenericContract>
+    /// <summary>
+    /// Accepts the administrator's profile configuration.
+    /// </summary>
+    public class RespondProfileConfigurationUpdateContractLogic(RespondGenericContract contract) : IncomingContractLogic<RespondGenericContract>(contract)
     {
-        public RespondProfileConfigurationUpdateContractLogic(RespondGenericContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitUserActionAsync<ProfileConfigurationUpdateAction>(statusProvider, Contract.Id);
     }
 }

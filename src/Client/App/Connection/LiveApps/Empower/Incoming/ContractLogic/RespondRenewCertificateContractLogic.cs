@@ -1,11 +1,16 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RespondRenewCertificateContractLogic : IIncomingContractLogic<RespondGenericContract>
+    /// <summary>
+    /// Renews the sign-in with the card certificate.
+    /// </summary>
+    public class RespondRenewCertificateContractLogic(RespondGenericContract contract) : IncomingContractLogic<RespondGenericContract>(contract)
     {
-        public RespondRenewCertificateContractLogic(RespondGenericContract contract)
-        {
-        }
+        public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
+            SubmitUserActionAsync<RenewCertificateAction>(statusProvider, Contract.Id);
     }
 }

@@ -1,11 +1,26 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
+using Shared.Client.Logic.Components.Ui.Interfaces;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
-    public class RespondUserActionBackLogic : IIncomingContractLogic<RespondGenericContract>
+    /// <summary>
+    /// Goes back from an MFA prompt: the OTP prompt with the id, or else the on-boarding login action.
+    /// </summary>
+    public class RespondUserActionBackLogic(RespondGenericContract contract) : IncomingContractLogic<RespondGenericContract>(contract)
     {
-        public RespondUserActionBackLogic(RespondGenericContract contract)
+        public override async Task<ResponseContract> ResponseAsync(StatusProvider statusProvider)
         {
+            var action = (IAction?)statusProvider.GetUserActionFromId(Contract.Id)
+                         ?? statusProvider.GetPendingConsumerActions().OfType<OnboardingLoginAction>().FirstOrDefault();
+            if (action == null)
+            {
+                return ResponseContract.Refused($"No pending action '{Contract.Id}' to go back from.");
+            }
+            await action.CancelAsync().ConfigureAwait(false);
+            return ResponseContract.Taken();
         }
     }
 }
