@@ -32,8 +32,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming
         }
 
         /// <summary>
-        /// Fills the prompt with this id and submits it; it shows as processing until its handler
-        /// is done.
+        /// Fills the prompt with this id and submits it, which hands it to its handler.
         /// </summary>
         protected static Task<ResponseContract> SubmitUserActionAsync<TAction>(StatusProvider statusProvider,
             string? id, Action<TAction>? fill = null) where TAction : class, IUserAction
@@ -41,7 +40,6 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming
             return WithUserActionAsync<TAction>(statusProvider, id, action =>
             {
                 fill?.Invoke(action);
-                action.Processing = true;
                 return action.SubmitAsync();
             });
         }

@@ -7,7 +7,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
     /// <summary>
     /// Stops the profile selection that is running, if any.
     /// </summary>
-    public class AbortProfileSelectionContractLogic(EmptyContract contract) : IncomingContractLogic<EmptyContract>(contract)
+    public class AbortProfileSelectionContractLogic(EmptyContract contract)
+        : IncomingContractLogic<EmptyContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
             TakenAsync(statusProvider.AbortProfileSelection);

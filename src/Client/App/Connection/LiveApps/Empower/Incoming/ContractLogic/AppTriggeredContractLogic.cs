@@ -7,7 +7,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
     /// <summary>
     /// Tells the session that the user started the app with the id.
     /// </summary>
-    public class AppTriggeredContractLogic(AppTriggeredContract contract) : IncomingContractLogic<AppTriggeredContract>(contract)
+    public class AppTriggeredContractLogic(AppTriggeredContract contract)
+        : IncomingContractLogic<AppTriggeredContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
             WithSessionAsync(statusProvider, session =>

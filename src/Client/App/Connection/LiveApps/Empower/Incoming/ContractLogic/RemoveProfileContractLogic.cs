@@ -7,7 +7,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
     /// <summary>
     /// Removes the stored profile with the id.
     /// </summary>
-    public class RemoveProfileContractLogic(SetProfileContract contract) : IncomingContractLogic<SetProfileContract>(contract)
+    public class RemoveProfileContractLogic(SetProfileContract contract)
+        : IncomingContractLogic<SetProfileContract>(contract)
     {
         public override async Task<ResponseContract> ResponseAsync(StatusProvider statusProvider)
         {

@@ -7,7 +7,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
     /// <summary>
     /// Starts installing the client update.
     /// </summary>
-    public class RespondClientUpdateContractLogic(EmptyContract contract) : IncomingContractLogic<EmptyContract>(contract)
+    public class RespondClientUpdateContractLogic(EmptyContract contract)
+        : IncomingContractLogic<EmptyContract>(contract)
     {
         public override async Task<ResponseContract> ResponseAsync(StatusProvider statusProvider)
         {

@@ -1,14 +1,15 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
-using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
     /// Answers a password prompt with the card certificate and its PIN.
     /// </summary>
-    public class RespondEnterPasswordCertificatePinContractLogic(RespondCertificatePinContract contract) : IncomingContractLogic<RespondCertificatePinContract>(contract)
+    public class RespondEnterPasswordCertificatePinContractLogic(RespondCertificatePinContract contract)
+        : IncomingContractLogic<RespondCertificatePinContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
             SubmitUserActionAsync<EnterPasswordCertificatePinAction>(statusProvider, Contract.Id,

@@ -1,14 +1,15 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
-using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
     /// Answers a password prompt by signing in at the external identity provider.
     /// </summary>
-    public class RespondEnterPasswordExternalContractLogic(RespondGenericContract contract) : IncomingContractLogic<RespondGenericContract>(contract)
+    public class RespondEnterPasswordExternalContractLogic(RespondGenericContract contract)
+        : IncomingContractLogic<RespondGenericContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
             SubmitUserActionAsync<EnterPasswordExternalAction>(statusProvider, Contract.Id);

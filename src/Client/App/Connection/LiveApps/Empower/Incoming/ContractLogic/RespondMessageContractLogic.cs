@@ -1,17 +1,17 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
-using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
     /// Hides the displayed message.
     /// </summary>
-    public class RespondMessageContractLogic(RespondGenericContract contract) : IncomingContractLogic<RespondGenericContract>(contract)
+    public class RespondMessageContractLogic(RespondGenericContract contract)
+        : IncomingContractLogic<RespondGenericContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
-            WithUserActionAsync<DisplayMessageAction>(statusProvider, Contract.Id,
-                action => statusProvider.ActionCenter.RemoveRequestAsync(action));
+            SubmitUserActionAsync<DisplayMessageAction>(statusProvider, Contract.Id);
     }
 }

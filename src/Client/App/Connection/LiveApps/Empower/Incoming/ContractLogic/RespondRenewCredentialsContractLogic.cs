@@ -1,8 +1,8 @@
 using System.Text;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
-using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Cryptography;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
@@ -10,7 +10,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
     /// <summary>
     /// Renews the sign-in with the password.
     /// </summary>
-    public class RespondRenewCredentialsContractLogic(RespondCredentialsContract contract) : IncomingContractLogic<RespondCredentialsContract>(contract)
+    public class RespondRenewCredentialsContractLogic(RespondCredentialsContract contract)
+        : IncomingContractLogic<RespondCredentialsContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
             SubmitUserActionAsync<RenewCredentialsAction>(statusProvider, Contract.Id,

@@ -6,9 +6,11 @@ using Shared.Client.Resources;
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
-    /// Chooses the language of the client's messages from the locale; the answer is the language used, English when there is none for the locale.
+    /// Chooses the language of the client's messages from the locale; the answer is the language
+    /// used, English when there is none for the locale.
     /// </summary>
-    public class SetLocaleContractLogic(SetLocaleContract contract) : IncomingContractLogic<SetLocaleContract>(contract)
+    public class SetLocaleContractLogic(SetLocaleContract contract)
+        : IncomingContractLogic<SetLocaleContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider)
         {

@@ -7,7 +7,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
     /// <summary>
     /// Switches to the stored profile with the id.
     /// </summary>
-    public class SetProfileContractLogic(SetProfileContract contract) : IncomingContractLogic<SetProfileContract>(contract)
+    public class SetProfileContractLogic(SetProfileContract contract)
+        : IncomingContractLogic<SetProfileContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider)
         {

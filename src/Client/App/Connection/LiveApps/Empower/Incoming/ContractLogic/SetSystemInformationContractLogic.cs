@@ -7,7 +7,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
     /// <summary>
     /// Takes the browser's report of the user's system (web client).
     /// </summary>
-    public class SetSystemInformationContractLogic(SetSystemInformationContract contract) : IncomingContractLogic<SetSystemInformationContract>(contract)
+    public class SetSystemInformationContractLogic(SetSystemInformationContract contract)
+        : IncomingContractLogic<SetSystemInformationContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
             TakenAsync(() => statusProvider.SetSystemInformation(Contract.Locale!, Contract.Os!, Contract.Browser?.Version!,

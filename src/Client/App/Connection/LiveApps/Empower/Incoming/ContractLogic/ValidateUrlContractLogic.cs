@@ -5,7 +5,8 @@ using Shared.Client.Logic.Components.Ui;
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
-    /// Checks a profile link without adding its profile; refused with the reason when it is no valid link.
+    /// Checks a profile link without adding its profile; refused with the reason when it is no
+    /// valid link.
     /// </summary>
     public class ValidateUrlContractLogic(UrlContract contract) : IncomingContractLogic<UrlContract>(contract)
     {
