@@ -6,6 +6,7 @@ using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Profiles;
 using Shared.Client.Logic.Components.Session;
+using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.Exceptions;
 using Shared.Client.Logic.Provider.Contracts;
 using Shared.Client.Resources;
@@ -19,8 +20,8 @@ namespace Shared.Client.Logic.Components.Setup;
 /// <summary>
 /// Changes the setup: profiles from profile links, selection and removal, and the choice within a
 /// profile group. A profile link is `scheme://host[:port]/` followed by the base64url of a
-/// UrlConfigContract; the controller is reached over HTTPS at that host and port. Refusals are
-/// ErrorMessageExceptions carrying the text for the user.
+/// UrlConfigContract; the controller is reached over HTTPS at that host and port. A refused link
+/// comes back as the ErrorMessage for the user.
 /// </summary>
 public class SetupLogic
 {
@@ -82,13 +83,8 @@ public class SetupLogic
         _retrieving = true;
         try
         {
-            await AddProfileFromUrlAsync(link).ConfigureAwait(false);
-            OnInitializeSetupResult?.Invoke(null);
-        }
-        catch (ErrorMessageException e)
-        {
-            Log.Warn($"The configured profile link was refused: {e.Message}");
-            OnInitializeSetupResult?.Invoke(e.Message);
+            var errorMessage = await AddProfileFromUrlAsync(link).ConfigureAwait(false);
+            OnInitializeSetupResult?.Invoke(errorMessage?.Message);
         }
         finally
         {
@@ -97,34 +93,55 @@ public class SetupLogic
     }
 
     /// <summary>
-    /// Checks a profile link against its controller without keeping anything.
+    /// Checks a profile link against its controller without keeping anything; null when valid,
+    /// otherwise why not.
     /// </summary>
-    public async Task ValidateUrlAsync(string url)
+    public async Task<ErrorMessage?> ValidateUrlAsync(string url)
     {
-        await InitializeProfileAsync(url).ConfigureAwait(false);
+        try
+        {
+            await InitializeProfileAsync(url).ConfigureAwait(false);
+            return null;
+        }
+        catch (ErrorMessageException e)
+        {
+            Log.Warn($"Profile link refused: {e.Message}");
+            return e.ErrorMessage;
+        }
     }
 
     /// <summary>
-    /// Checks the link, keeps the controller's CA and the profile, and selects it.
+    /// Checks the link, keeps the controller's CA and the profile, and selects it; null when it was
+    /// added, otherwise why not.
     /// </summary>
-    public async Task<Profile> AddProfileFromUrlAsync(string url)
+    public async Task<ErrorMessage?> AddProfileFromUrlAsync(string url)
     {
-        if (_settingsManager.ProfilesControlledByAdminCollectives.Count > 0)
+        Profile profile;
+        try
         {
-            throw new ErrorMessageException(DisplayMessages.ProfilesControlledByAdmin);
+            if (_settingsManager.ProfilesControlledByAdminCollectives.Count > 0)
+            {
+                throw new ErrorMessageException(DisplayMessages.ProfilesControlledByAdmin);
+            }
+
+            (profile, var stored, var newCertificate) = await InitializeProfileAsync(url).ConfigureAwait(false);
+            if (newCertificate != null)
+            {
+                _setup.StoreCaCertificate(profile.ControllerUrl.Url.Host, newCertificate);
+            }
+            _setup.AddProfile(profile, stored);
+        }
+        catch (ErrorMessageException e)
+        {
+            Log.Warn($"Profile link refused: {e.Message}");
+            return e.ErrorMessage;
         }
 
-        var (profile, stored, newCertificate) = await InitializeProfileAsync(url).ConfigureAwait(false);
-        if (newCertificate != null)
-        {
-            _setup.StoreCaCertificate(profile.ControllerUrl.Url.Host, newCertificate);
-        }
-        _setup.AddProfile(profile, stored);
         Sessions.QueueSessionSelection(profile);
         Log.Info($"Added {profile.ToLogString()}.");
         OnSetupWillBeUpdated?.Invoke();
         OnSetupUpdated?.Invoke();
-        return profile;
+        return null;
     }
 
     public Task ReloadProfilesForWebAsync()
