@@ -1,10 +1,13 @@
 using Client.Platform;
+using Shared.Base.Types;
 using Shared.Client.App;
 using Shared.Client.App.Interfaces;
 using Shared.Client.DeviceClaims.Implementations;
 using Shared.Client.Logic;
 using Shared.Client.Logic.Components.AutoUpdate;
 using Shared.Client.Logic.Components.ClientIdle;
+using Shared.Client.Logic.Components.Controller.Contracts;
+using Shared.Client.Logic.Components.Profiles;
 using Shared.Client.Logic.Components.Session;
 using Shared.Client.Logic.Components.Setup;
 using Shared.Client.Logic.Components.Ui;
@@ -18,15 +21,23 @@ namespace Shared.Tests.Logic;
 /// </summary>
 public class BusinessLogicTests
 {
-    private readonly StatusProvider _statusProvider;
-    private readonly SetupLogic _setupLogic;
-    private readonly SessionCollectionLogic _sessionCollectionLogic;
+    private StatusProvider _statusProvider = null!;
+    private SetupLogic _setupLogic = null!;
+    private SessionCollectionLogic _sessionCollectionLogic = null!;
     private int _pushes;
 
     public BusinessLogicTests()
     {
+        Build();
+    }
+
+    /// <summary>
+    /// A new client on a fresh data folder that holds the given stored profiles.
+    /// </summary>
+    private void Build(params StoredProfile[] storedProfiles)
+    {
         var data = Directory.CreateTempSubdirectory().FullName;
-        var settingsManager = new SettingsManager(data, isService: false, isWeb: false);
+        var settingsManager = new SettingsManager(data, isService: false, isWeb: false) { Profiles = storedProfiles };
         var secureStorage = new SecureStorage(data);
         var systemInformation = new NullSystemInformationProvider();
         var sessionCollection = new SessionCollection();
@@ -37,6 +48,7 @@ public class BusinessLogicTests
             sessionCollection);
         _sessionCollectionLogic = new SessionCollectionLogic(null!, sessionCollection, new NullClientIdleLogic());
         _statusProvider.SessionCollectionLogic = _sessionCollectionLogic;
+        _pushes = 0;
         _statusProvider.OnSendCurrentState += () => _pushes++;
     }
 
@@ -71,5 +83,54 @@ public class BusinessLogicTests
 
         // Only Ready's own push: setup was never entered.
         Assert.Equal(1, _pushes);
+    }
+
+    [Fact]
+    public async Task AReadyWhileIdleTakesEffectInTheNextPass()
+    {
+        var logic = Create(waitForReady: true);
+        await logic.WaitForReady();
+
+        _statusProvider.Ready(new ReadyParams());
+        await RunBrieflyAsync(logic);
+
+        // Ready's own push, then entering setup without a setup.
+        Assert.Equal(2, _pushes);
+    }
+
+    /// <summary>
+    /// With a stored profile setup is complete, so setup leads to profile. Once the profile is
+    /// gone the profile state finds no session and queues setup, which the loop then enters.
+    /// </summary>
+    [Fact]
+    public async Task IdleGoesToSetupAndProfileAndBackToSetupWhenNoProfileIsLeft()
+    {
+        Build(new StoredProfile
+        {
+            Id = "p1", Name = "one", ControllerUrl = "https://localhost:1/", CaFingerprint = "00",
+            IdentityProvider = new ProviderNameObject { Name = "local", Type = "Credentials" }
+        });
+        var logic = Create(waitForReady: false);
+
+        await logic.WaitForReady();
+        Assert.Equal(0, _pushes);
+
+        await logic.ProcessSetupAsync(Time.GetTimeInSecondsSinceStart());
+        Assert.Equal(1, _pushes);
+
+        await _setupLogic.RemoveProfileAsync(_statusProvider.Profiles.Single());
+        await logic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
+        Assert.Equal(2, _pushes);
+
+        await RunBrieflyAsync(logic);
+        Assert.Equal(3, _pushes);
+    }
+
+    private async Task RunBrieflyAsync(BusinessLogic logic)
+    {
+        var loop = Task.Run(logic.StartAsync);
+        await Task.Delay(50);
+        _statusProvider.Shutdown();
+        await loop;
     }
 }
