@@ -38,17 +38,10 @@ public class SettingsManager : ISettingsManager
         set => Change(s => s.Profile = value);
     }
 
-    public IReadOnlyList<StoredProfile> Profiles
-    {
-        get => _stored.Profiles;
-        set => Change(s => s.Profiles = value.ToList());
-    }
-
-    public string? ProfileLink
-    {
-        get => _stored.ProfileLink;
-        set => Change(s => s.ProfileLink = value);
-    }
+    /// <summary>
+    /// Set by the configurator manager from the configuration in force; it is not kept here.
+    /// </summary>
+    public string? ProfileLink { get; set; }
 
     public bool HasPendingVersionUpdate
     {
@@ -84,6 +77,12 @@ public class SettingsManager : ISettingsManager
     {
         get => _stored.ProfilesControlledByAdminCollectives;
         set => Change(s => s.ProfilesControlledByAdminCollectives = value.ToList());
+    }
+
+    public IReadOnlyList<StoredProfile> Profiles
+    {
+        get => _stored.Profiles;
+        set => Change(s => s.Profiles = value.ToList());
     }
 
     public UiControllerSettingsContract UiControllerSettings
@@ -136,8 +135,6 @@ public class SettingsManager : ISettingsManager
     private class Stored
     {
         public string Profile = "";
-        public List<StoredProfile> Profiles = new();
-        public string? ProfileLink;
         public bool ProtectionProfileMode;
         public bool UseSafariForAuthentication;
         public bool HasPendingVersionUpdate;
@@ -147,6 +144,7 @@ public class SettingsManager : ISettingsManager
         public bool NoIntroMessage;
         public List<string> ProfilesControlledByAdminCollectives = new();
         public Dictionary<string, string> ConfirmedMessagesOfTheDay = new();
+        public List<StoredProfile> Profiles = new();
         public UiControllerSettingsContract? UiControllerSettings;
         public TimeoutSettings TimeoutSettings = new();
     }

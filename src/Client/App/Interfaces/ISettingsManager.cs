@@ -8,12 +8,10 @@ public interface ISettingsManager
 {
     string ScriptsPath { get; }
     string Profile { get; set; }
-    IReadOnlyList<StoredProfile> Profiles { get; set; }
-
     /// <summary>
-    /// The profile link a configurator gave, which setup turns into a profile on RetrieveSetupAsync.
+    /// The profile link a configurator gave the service (null elsewhere), read by SetupLogic.RetrieveSetupAsync.
     /// </summary>
-    string? ProfileLink { get; set; }
+    string? ProfileLink { get; }
     bool IsService { get; }
     bool IsWeb { get; }
     bool ProtectionProfileMode { get; }
@@ -24,6 +22,7 @@ public interface ISettingsManager
     bool PinCaching { get; set; }
     bool NoIntroMessage { get; set; }
     IReadOnlyList<string> ProfilesControlledByAdminCollectives { get; set; }
+    IReadOnlyList<StoredProfile> Profiles { get; set; }
     TimeoutSettings TimeoutSettings { get; }
     UiControllerSettingsContract UiControllerSettings { set; }
     void AddOrUpdateConfirmedMessageOfTheDay(string collective, string message);
