@@ -34,7 +34,6 @@ public class SetupTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         Assert.True(response.Success, response.Error);
         var profile = Assert.Single(client.StatusProvider.Profiles);
         Assert.Equal("Stand-in local", profile.Name);
-        Assert.Equal(profile, client.StatusProvider.SelectedProfile);
         Assert.True(client.Pushes > 0);
         Assert.Equal(StandIn.Pki.CaFingerprint,
             client.AppConfig.SecureStorage.FetchCaCertificate("localhost", false)!.GetSha256ThumbprintLower());
@@ -78,7 +77,8 @@ public class SetupTests(StandInFixture fixture) : IClassFixture<StandInFixture>
     }
 
     /// <summary>
-    /// The switch itself runs in the session loop; the call queues it and marks it as running.
+    /// Adding a profile selects nothing; the switch itself runs in the session loop, and the call
+    /// queues it and marks it as running.
     /// </summary>
     [Fact]
     public async Task SwitchingSelectsTheProfileAndStartsTheSwitch()
@@ -86,13 +86,13 @@ public class SetupTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         var client = new TestClient(Directory.CreateTempSubdirectory().FullName);
         await client.CallAsync(new SetMimeUrlContractLogic(new UrlContract { Url = StandIn.ProfileLink("local") }));
         await client.CallAsync(new SetMimeUrlContractLogic(new UrlContract { Url = StandIn.ProfileLink("corp-saml") }));
-        var local = client.StatusProvider.Profiles.Single(p => p.Name == "Stand-in local");
-        Assert.NotEqual(local, client.StatusProvider.SelectedProfile);
+        var saml = client.StatusProvider.Profiles.Single(p => p.Name == "Stand-in corp-saml");
+        Assert.Null(client.StatusProvider.SelectedProfile);
 
-        var response = await client.CallAsync(new SetProfileContractLogic(new SetProfileContract { Profile = local.ExtractedId }));
+        var response = await client.CallAsync(new SetProfileContractLogic(new SetProfileContract { Profile = saml.ExtractedId }));
 
         Assert.True(response.Success);
-        Assert.Equal(local, client.StatusProvider.SelectedProfile);
+        Assert.Equal(saml, client.StatusProvider.SelectedProfile);
         Assert.True(client.StatusProvider.ProfileSelectionOngoing);
         Assert.Equal(Shared.Client.App.ProfileSwitching.Switching, client.StatusProvider.AppSettings.LastProfileSwitch.SwitchingStatus);
     }

@@ -17,6 +17,7 @@ namespace Shared.Client.Logic.Components.Session
         private readonly ConcurrentQueue<Profile> _additions = new();
         private readonly ConcurrentQueue<Profile> _selections = new();
         private ISessionLogic _currentSessionLogic;
+        private Profile? _selectedProfile;
 
         public event System.Action<ISessionLogic>? OnSessionChanging;
         public event System.Action? OnStartProfileSwitch;
@@ -55,9 +56,14 @@ namespace Shared.Client.Logic.Components.Session
         }
 
         /// <summary>
-        /// The profile chosen last, by the user or for them; null when it was removed.
+        /// The current session's profile; without one, the profile chosen last, by the user or
+        /// for them, unless it was removed.
         /// </summary>
-        public Profile? SelectedProfile { get; set; }
+        public Profile? SelectedProfile
+        {
+            get => CurrentSessionLogic?.Profile ?? _selectedProfile;
+            set => _selectedProfile = value;
+        }
 
         public void AddProfile(Profile profile)
         {
@@ -73,9 +79,9 @@ namespace Shared.Client.Logic.Components.Session
             lock (_lock)
             {
                 _profiles.Remove(profile);
-                if (SelectedProfile == profile)
+                if (_selectedProfile == profile)
                 {
-                    SelectedProfile = null;
+                    _selectedProfile = null;
                 }
             }
             _removals.Enqueue(profile);
@@ -138,7 +144,7 @@ namespace Shared.Client.Logic.Components.Session
         }
 
         /// <summary>
-        /// The selected profile, else the one of highest weight (a profile without group counts
+        /// The profile chosen last, else the one of highest weight (a profile without group counts
         /// as 0), else the first configured; never the excluded one. Null when none is left.
         /// </summary>
         public Profile? GetFirstPrioritizedProfile(Profile? excludedProfile = null)
@@ -146,9 +152,9 @@ namespace Shared.Client.Logic.Components.Session
             lock (_lock)
             {
                 var candidates = _profiles.Where(p => p != excludedProfile).ToList();
-                if (SelectedProfile != null && candidates.Contains(SelectedProfile))
+                if (_selectedProfile != null && candidates.Contains(_selectedProfile))
                 {
-                    return SelectedProfile;
+                    return _selectedProfile;
                 }
 
                 return candidates.OrderByDescending(p => p.Grouping?.Weight ?? 0).FirstOrDefault();

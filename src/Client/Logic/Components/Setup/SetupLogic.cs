@@ -111,8 +111,9 @@ public class SetupLogic
     }
 
     /// <summary>
-    /// Checks the link, keeps the controller's CA and the profile, and selects it; null when it was
-    /// added, otherwise why not.
+    /// Checks the link and keeps the controller's CA and the profile; null when it was added,
+    /// otherwise why not. It is selected like any other profile: by the user, or when no profile
+    /// runs.
     /// </summary>
     public async Task<ErrorMessage?> AddProfileFromUrlAsync(string url)
     {
@@ -137,7 +138,6 @@ public class SetupLogic
             return e.ErrorMessage;
         }
 
-        Sessions.QueueSessionSelection(profile);
         Log.Info($"Added {profile.ToLogString()}.");
         OnSetupWillBeUpdated?.Invoke();
         OnSetupUpdated?.Invoke();
@@ -268,7 +268,7 @@ public class SetupLogic
     /// </summary>
     public void RefreshSelectedProfile()
     {
-        var profile = Sessions.SelectedProfile ?? Sessions.CurrentSessionLogic?.Profile;
+        var profile = Sessions.SelectedProfile;
         if (profile?.Grouping != null)
         {
             Sessions.QueueSessionSelection(profile);
