@@ -39,19 +39,22 @@ public static class SslWrapper
 		_logCallback($"Log callback set at {level}.");
 	}
 
+	/// <summary>
+	/// No multi-user filter is installed on this machine.
+	/// </summary>
 	public static ShimMumResult shim_mum_enable()
 	{
-		throw new NotImplementedException();
+		return ShimMumResult.NO_DLL;
 	}
 
 	public static void shim_mum_remove_mapping()
 	{
-		throw new NotImplementedException();
+		// No-op: without a multi-user filter (shim_mum_enable answers NO_DLL) there is no mapping.
 	}
 
 	public static void shim_mum_add_mapping(string ip)
 	{
-		throw new NotImplementedException();
+		// No-op: without a multi-user filter (shim_mum_enable answers NO_DLL) there is no mapping.
 	}
 
 	/// <summary>

@@ -12,5 +12,6 @@ namespace Shared.Client.Logic.Provider.Interfaces
         bool ArePrerequisitesFulfilled();
         List<DisconnectedGateway> PopDisconnectedSites();
         void SetAllSitesDisconnected();
+        bool IsLoggedInToGateway(string gatewayName);
     }
 }

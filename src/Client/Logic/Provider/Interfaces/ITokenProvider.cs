@@ -15,6 +15,7 @@ namespace Shared.Client.Logic.Provider.Interfaces
         bool RefreshClaimsToken(string tokenId);
         bool UpdateTokenId(string tokenId, int timeLeft = -1);
         EntitlementToken GetEntitlementToken(string site);
+        void GatewaysUpdated();
         void CleanUp();
     }
 }

@@ -1,3 +1,5 @@
+using Shared.Client.Logic.Components.ControlChannel.Contracts;
+
 namespace Shared.Client.Logic.Components.ClientApps.Interfaces;
 
 /// <summary>
@@ -6,4 +8,5 @@ namespace Shared.Client.Logic.Components.ClientApps.Interfaces;
 public interface IClientAppSourceProvider
 {
     event Action<string>? OnSourceChanged;
+    IReadOnlyDictionary<string, AppContract> Apps { get; }
 }
