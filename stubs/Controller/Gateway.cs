@@ -46,6 +46,7 @@ public class Gateway
 	}
 
 	public string Name { get; }
+	public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
 	/// <summary>
 	/// Sends the request to every client logged in here (as the user, when one is named); each

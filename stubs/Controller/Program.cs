@@ -2,8 +2,9 @@
 // product, which can't be had here. It serves the controller's REST API (client API version 4)
 // over HTTPS on loopback, with a CA of its own made at first start in its data folder, knows the
 // users in users.json beside it, issues RS256 claims and entitlement tokens with its own key and
-// signs the client's VPN certificates with its CA. The sign-in pages and the gateway listener are
-// not served yet; the sites' gateways point at the reserved gateway port.
+// signs the client's VPN certificates with its CA. Each site's gateway listens on a port of its own
+// (Gateway.cs); POST /admin/push has the gateways push a request to their clients. The sign-in
+// pages are not served yet.
 //
 //   controller --data DIR --port N [--gateway-port N] [--api-version N] [--next-ca]
 using System.Buffers.Text;
@@ -36,7 +37,8 @@ public static class Program
         }
 
         Console.WriteLine($"Controller stand-in on https://localhost:{standIn.Port}/ (API v{standIn.ApiVersion}), " +
-                          $"gateways on port {standIn.GatewayPort}, data in {standIn.DataDirectory}");
+                          $"gateways {string.Join(", ", standIn.Gateways.Select(gateway => $"{gateway.Name} on port {gateway.Port}"))}, " +
+                          $"data in {standIn.DataDirectory}");
         Console.WriteLine($"CA fingerprint: {standIn.Pki.CaFingerprint}");
         foreach (var provider in standIn.Users.Providers.Keys)
         {
@@ -53,6 +55,7 @@ public record OtpInitializeRequest(string? UserPassword, string? ProviderId);
 public record OtpRequest(string? ClaimSuffix, string? Otp, string? State);
 public record EnterPasswordRequest(string? ClaimSuffix, string? Password);
 public record PublicKeyRequest(string? PublicKey);
+public record PushRequest(string? Method, JsonObject? Params, string? Username);
 
 /// <summary>
 /// A request's verified claims token and its user.
@@ -89,11 +92,20 @@ public class StandIn
     public UserDirectory Users { get; }
     public string DataDirectory { get; }
     public int Port { get; private set; }
-    public int GatewayPort { get; private set; }
+    public int GatewayPort { get; }
     public int ApiVersion { get; }
+    public List<Gateway> Gateways { get; private set; } = [];
 
     /// <summary>
-    /// Port 0 takes a free port; the gateway port defaults to the one after it.
+    /// The sites, each with one gateway.
+    /// </summary>
+    public static readonly string[] SiteNames = ["Headquarters", "Branch"];
+
+    public static string GatewayName(string site) => site.ToLowerInvariant() + "-gateway";
+
+    /// <summary>
+    /// Port 0 takes a free port. The sites' gateways listen on the gateway port and those after
+    /// it, or on free ports when none is given.
     /// </summary>
     public static async Task<StandIn> StartAsync(string[] args)
     {
@@ -108,7 +120,8 @@ public class StandIn
         await standIn.App.StartAsync();
         var address = standIn.App.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
         standIn.Port = new Uri(address).Port;
-        standIn.GatewayPort = standIn.GatewayPort == 0 ? standIn.Port + 1 : standIn.GatewayPort;
+        standIn.Gateways = SiteNames.Select((site, index) => new Gateway(GatewayName(site),
+            standIn.GatewayPort == 0 ? 0 : standIn.GatewayPort + index, standIn.Pki, standIn.Users)).ToList();
         return standIn;
     }
 
@@ -190,6 +203,10 @@ public class StandIn
                 : Results.Json(new { certificate = Pki.SignClientCertificate(body.PublicKey, (string)session.Claims["distinguishedName"]!) })));
         api.MapGet("/device-scripts/download", (HttpRequest request) => WithSession(request, _ => DownloadScripts(request.Query["name"])));
         api.MapPost("/logs/{id}", (string id, HttpRequest request) => WithSession(request, _ => StoreLogs(id, request)));
+
+        App.MapPost("/admin/push", (PushRequest push) => string.IsNullOrEmpty(push.Method)
+            ? Error(400, "A method is needed.")
+            : Results.Json(new { pushed = Gateways.Sum(gateway => gateway.Push(push.Method, push.Params ?? [], push.Username)) }));
     }
 
     private IResult DescribeProvider(string? name, HttpRequest request)
@@ -343,16 +360,16 @@ public class StandIn
 
     /// <summary>
     /// Two sites, each with an entitlement token for this claims token and the user's address
-    /// there, and a gateway on the stand-in's gateway port.
+    /// there, an app shortcut, and its gateway.
     /// </summary>
     private IResult Authorize(Session session)
     {
         var now = DateTimeOffset.UtcNow;
         var hostPart = UserDirectory.ProviderId(session.User.Provider + "/" + session.User.Username).ToByteArray();
-        var sites = new[] { "Headquarters", "Branch" }.Select((name, index) =>
+        var sites = SiteNames.Select((name, index) =>
         {
             var subnet = $"10.{10 + index}";
-            var gatewayName = name.ToLowerInvariant() + "-gateway";
+            var gatewayName = GatewayName(name);
             var entitlementToken = _jwt.Sign(new JsonObject
             {
                 ["tokenId"] = Guid.NewGuid().ToString(),
@@ -370,7 +387,10 @@ public class StandIn
                         ["type"] = "IpAccess", ["action"] = "ALLOW", ["subtype"] = "tcp_up",
                         ["hosts"] = new JsonArray($"{subnet}.0.0/16"), ["ports"] = new JsonArray("443"), ["types"] = new JsonArray()
                     }),
-                    ["appShortcuts"] = new JsonArray(),
+                    ["appShortcuts"] = new JsonArray(new JsonObject
+                    {
+                        ["name"] = $"{name} intranet", ["url"] = $"https://{subnet}.0.10/", ["groupName"] = name
+                    }),
                     ["policyNames"] = new JsonArray($"{session.User.Provider} users"),
                     ["primarySite"] = name
                 })
@@ -383,7 +403,7 @@ public class StandIn
                 name,
                 description = $"{name} site of the stand-in",
                 vpnProtocol = "tls",
-                gateways = new[] { new { name = gatewayName, host = $"localhost:{GatewayPort}", weight = 100 } },
+                gateways = new[] { new { name = gatewayName, host = $"localhost:{Gateways[index].Port}", weight = 100 } },
                 routing = new { routes = new[] { $"{subnet}.0.0/16" }, entitlementBasedRouting = false, excludedRoutes = Array.Empty<string>() },
                 entitlementToken
             };

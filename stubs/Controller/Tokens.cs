@@ -97,7 +97,10 @@ public static class Totp
     }
 }
 
-public record User(string Username, string Password, string Provider, string? OtpSecret);
+/// <summary>
+/// RefuseEntitlement: the gateways refuse the user's entitlement tokens as revoked.
+/// </summary>
+public record User(string Username, string Password, string Provider, string? OtpSecret, bool RefuseEntitlement = false);
 
 /// <summary>
 /// users.json: "providers" maps each identity provider's name to its kind (Credentials, Saml,

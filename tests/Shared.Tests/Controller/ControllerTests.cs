@@ -5,6 +5,7 @@ using ControllerStandIn;
 using Shared.Base.Types;
 using Shared.Client.App;
 using Shared.Client.App.Configuration;
+using Shared.Client.DeviceClaims;
 using Shared.Client.Logic.Components.Controller;
 using Shared.Client.Logic.Components.Controller.Exceptions;
 using Shared.Client.Logic.Components.Controller.Types;
@@ -47,8 +48,9 @@ internal sealed class ControllerClient
         AppConfig = ClientStart.CreateAppConfiguration(options);
         var setup = new Setup(AppConfig.SettingsManager, AppConfig.SecureStorage, new SessionCollection());
         Certificates = new CertificateProvider(AppConfig.SecureStorage, Tokens);
+        DeviceClaims = AppConfig.CreateDeviceClaimsHandler(setup, AppConfig, ClientType.Full);
         Api = new ControllerApi(AppConfig.SecureStorage, AppConfig.SystemInformationProvider, Certificates, Tokens, setup,
-            AppConfig.CreateDeviceClaimsHandler(setup, AppConfig, ClientType.Full), new OverrideSrcIpProvider(),
+            DeviceClaims, new OverrideSrcIpProvider(),
             AppConfig.SettingsManager.TimeoutSettings.ConnectionTimeout);
         LoginApi = new ControllerLoginApi(Api, Certificates, AppConfig.SecureStorage, Tokens, AppConfig.SettingsManager.ProtectionProfileMode);
     }
@@ -57,6 +59,7 @@ internal sealed class ControllerClient
     public AppConfiguration AppConfig { get; }
     public TokenProvider Tokens { get; } = new();
     public CertificateProvider Certificates { get; }
+    public DeviceClaimsHandler DeviceClaims { get; }
     public ControllerApi Api { get; }
     public ControllerLoginApi LoginApi { get; }
 
