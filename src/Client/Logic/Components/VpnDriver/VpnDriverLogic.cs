@@ -81,13 +81,13 @@ namespace Shared.Client.Logic.Components.VpnDriver
 
             try
             {
-                // Restarted with Normal before the attempt, so an exception leaves a retry
-                // pending. Only a successful pass switches the timer back to Inactive.
-                _vpnDriverReconnectRetryTimer.RestartTimer(currentTime, RetryTimer.Behavior.Normal);
+                // Restarted before the attempt, so an exception leaves a retry pending. Only a
+                // successful pass resets the timer, so that the next pass runs at once.
+                _vpnDriverReconnectRetryTimer.RestartTimer(currentTime);
 
                 if (ProcessInternal())
                 {
-                    _vpnDriverReconnectRetryTimer.TimeoutBehavior = RetryTimer.Behavior.Inactive;
+                    _vpnDriverReconnectRetryTimer.Reset();
                     if (!_vpnDriver.OutOfSync)
                     {
                         Status = LogicStatus.Idle;
