@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using Shared.Client.Logic.Components.ControlChannel.Contracts;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Profiles;
 using Shared.Client.Logic.Components.Ui;
@@ -47,6 +48,12 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts
         [JsonPropertyName("appShortcuts")]
         public List<AppShortcutContract> AppShortcuts { get; init; } = new();
 
+        /// <summary>
+        /// The apps the gateways announced ("app-update"), by name.
+        /// </summary>
+        [JsonPropertyName("apps")]
+        public Dictionary<string, AppContract> Apps { get; init; } = new();
+
         [JsonPropertyName("settings")]
         public SettingsContract Settings { get; init; } = new();
 
@@ -78,6 +85,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts
                 Sites = sessionDetails.Sites.Select(SiteContract.FromSite).ToList(),
                 EntitlementsCount = sessionDetails.SiteEntitlements.Sum(site => site.Entitlements.Count),
                 AppShortcuts = statusProvider.AppShortcutStore.Shortcuts,
+                Apps = statusProvider.AppShortcutStore.Apps,
                 Settings = new SettingsContract
                 {
                     AutoStart = appSettings.AutoStart,
