@@ -1,7 +1,6 @@
 using Client.Platform;
 using Shared.Base.Types;
 using Shared.Client.App;
-using Shared.Client.App.Interfaces;
 using Shared.Client.DeviceClaims.Implementations;
 using Shared.Client.Logic;
 using Shared.Client.Logic.Components.AutoUpdate;
