@@ -2,12 +2,19 @@ namespace Client;
 
 /// <summary>
 /// The command line: client --port N [--token T] [--variant full|lite|web|mobile] [--driver SOCKET]
-/// [--data DIR].
+/// [--data DIR], or for the headless service client --headless --socket PATH [--driver SOCKET] [--data DIR].
 /// </summary>
-public record ClientOptions(int Port, string? Token, string Variant, string DriverSocket, string DataDirectory)
+public record ClientOptions(int Port, string? Token, string Variant, string DriverSocket, string DataDirectory,
+    string? Socket = null)
 {
     public const string Usage =
-        "client --port N [--token T] [--variant full|lite|web|mobile] [--driver SOCKET] [--data DIR]";
+        "client --port N [--token T] [--variant full|lite|web|mobile] [--driver SOCKET] [--data DIR]\n" +
+        "       client --headless --socket PATH [--driver SOCKET] [--data DIR]";
+
+    /// <summary>
+    /// The headless service listens on Socket instead of a UI port.
+    /// </summary>
+    public bool Headless => Socket != null;
 
     private static readonly string[] Variants = ["full", "lite", "web", "mobile"];
 
@@ -17,6 +24,8 @@ public record ClientOptions(int Port, string? Token, string Variant, string Driv
     /// </summary>
     public static ClientOptions Parse(string[] args)
     {
+        var headless = args.Contains("--headless");
+        args = args.Where(arg => arg != "--headless").ToArray();
         var values = new Dictionary<string, string>();
         for (var i = 0; i < args.Length; i += 2)
         {
@@ -27,12 +36,16 @@ public record ClientOptions(int Port, string? Token, string Variant, string Driv
             values[args[i][2..]] = args[i + 1];
         }
 
-        var unknown = values.Keys.Except(["port", "token", "variant", "driver", "data"]).FirstOrDefault();
+        var unknown = values.Keys.Except(headless ? ["socket", "driver", "data"] : ["port", "token", "variant", "driver", "data"]).FirstOrDefault();
         if (unknown != null)
         {
             throw new ArgumentException($"Unknown option '--{unknown}'.");
         }
-        if (!int.TryParse(values.GetValueOrDefault("port"), out var port))
+        if (headless != values.ContainsKey("socket"))
+        {
+            throw new ArgumentException("--socket goes with --headless.");
+        }
+        if (!int.TryParse(values.GetValueOrDefault("port"), out var port) && !headless)
         {
             throw new ArgumentException("--port needs a port number.");
         }
@@ -45,6 +58,7 @@ public record ClientOptions(int Port, string? Token, string Variant, string Driv
         var data = Path.GetFullPath(values.GetValueOrDefault("data") ?? Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "client"));
         return new ClientOptions(port, values.GetValueOrDefault("token"), variant,
-            values.GetValueOrDefault("driver") ?? Path.Combine(data, "driver.sock"), data);
+            values.GetValueOrDefault("driver") ?? Path.Combine(data, "driver.sock"), data,
+            values.TryGetValue("socket", out var socket) ? Path.GetFullPath(socket) : null);
     }
 }

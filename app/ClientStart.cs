@@ -10,6 +10,9 @@ using Shared.Client.Logic.IdentityProviders.Handler;
 using Shared.Debug;
 using Shared.FIDO2;
 using Shared.Proxy;
+using Shared.Service;
+using Shared.Service.Configurator;
+using Shared.Service.Headless;
 
 namespace Client;
 
@@ -38,7 +41,7 @@ public static class ClientStart
             ? new WebSystemInformationProvider(Log.Directory)
             : new SystemInformationProvider(options.DataDirectory);
         return new AppConfiguration(
-            new SettingsManager(options.DataDirectory, isService: false, isWeb),
+            new SettingsManager(options.DataDirectory, isService: options.Headless, isWeb),
             new SecureStorage(options.DataDirectory),
             new PlatformTools(),
             systemInformationProvider,
@@ -56,7 +59,8 @@ public static class ClientStart
                 new NullVersionUpdateLogic()),
             "web" => LogicFactory.Web(appConfig, driver),
             "mobile" => LogicFactory.Mobile(appConfig, () => new VpnDriver(driver, appConfig.PlatformTools)),
-            _ => new LogicFactory(appConfig, driver, new NullVersionUpdateLogic(), ClientType.Full)
+            _ => new LogicFactory(appConfig, driver, new NullVersionUpdateLogic(),
+                options.Headless ? ClientType.Headless : ClientType.Full)
         };
     }
 
@@ -64,6 +68,37 @@ public static class ClientStart
     {
         return new App(logicFactory,
             new TcpServiceListenerFactory(logicFactory.EmpowerLiveAppFactory, options.Port, options.Token));
+    }
+
+    /// <summary>
+    /// The headless service: the configurator's socket, served by the ConfigureParser and the
+    /// service UI handler on the stored configuration.
+    /// </summary>
+    public static HeadlessApp CreateHeadlessApp(ClientOptions options, AppConfiguration appConfig, LogicFactory logicFactory)
+    {
+        var configuratorManager = new ConfiguratorManager(options.DataDirectory,
+            (SettingsManager)appConfig.SettingsManager, appConfig.SecureStorage);
+        var serviceUiHandler = new ServiceUiHandler(logicFactory.StatusProvider, configuratorManager, appConfig.PlatformTools);
+        var serviceListener = new ServiceListener(new UnixSocketServerFactory(Path.GetFileName(options.Socket!)),
+            new HeadlessConnectionFactory(new ConfigureParser(configuratorManager), serviceUiHandler),
+            Path.GetDirectoryName(options.Socket));
+        return new HeadlessApp(logicFactory, serviceListener, serviceUiHandler);
+    }
+
+    /// <summary>
+    /// Runs until the business logic ends or <paramref name="stop"/> ends it, and disposes the app.
+    /// </summary>
+    public static async Task RunHeadlessAsync(HeadlessApp app, LogicFactory logicFactory, CancellationToken stop)
+    {
+        await using var registration = stop.Register(logicFactory.StatusProvider.Shutdown);
+        try
+        {
+            await app.RunUntilExit();
+        }
+        finally
+        {
+            await app.DisposeAsync();
+        }
     }
 
     /// <summary>

@@ -17,13 +17,17 @@ catch (ArgumentException e)
 
 var appConfig = ClientStart.CreateAppConfiguration(options);
 var logicFactory = ClientStart.CreateLogicFactory(options, appConfig);
-var app = ClientStart.CreateApp(options, logicFactory);
 
 // Ctrl-C and SIGTERM end the business logic, so the client stops the way a UI's quit stops it.
 using var stop = new CancellationTokenSource();
 using var onInterrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop);
 using var onTerminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop);
-await ClientStart.RunAsync(app, logicFactory, stop.Token);
+if (options.Headless)
+{
+    await ClientStart.RunHeadlessAsync(ClientStart.CreateHeadlessApp(options, appConfig, logicFactory), logicFactory, stop.Token);
+    return 0;
+}
+await ClientStart.RunAsync(ClientStart.CreateApp(options, logicFactory), logicFactory, stop.Token);
 return 0;
 
 void Stop(PosixSignalContext context)

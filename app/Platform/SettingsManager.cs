@@ -37,6 +37,11 @@ public class SettingsManager : ISettingsManager
         set => Change(s => s.Profile = value);
     }
 
+    /// <summary>
+    /// Set by the configurator manager from the configuration in force; it is not kept here.
+    /// </summary>
+    public string? ProfileLink { get; set; }
+
     public bool HasPendingVersionUpdate
     {
         get => _stored.HasPendingVersionUpdate;

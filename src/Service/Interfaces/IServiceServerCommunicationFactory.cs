@@ -4,5 +4,9 @@ namespace Shared.Service.Interfaces;
 
 public interface IServiceServerCommunicationFactory
 {
-	ICommunicationServer Create(string? workingDirectory, bool flag);
+    /// <summary>
+    /// A started server in the working directory (the current one when null). With
+    /// replaceExisting, a socket file left by an earlier run is removed first.
+    /// </summary>
+    ICommunicationServer Create(string? workingDirectory, bool replaceExisting);
 }

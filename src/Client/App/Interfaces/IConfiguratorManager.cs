@@ -1,9 +1,28 @@
 using Shared.Client.Tokens;
+using Shared.Service.Configurator;
+using Shared.Service.Configurator.Contracts;
 
 namespace Shared.Client.App.Interfaces;
 
+/// <summary>
+/// The configuration a configurator gave the service. It is stored at once, and it is in force
+/// from the next ReloadConfiguration on. Passwords are kept in secure storage and never read back
+/// through Configuration.
+/// </summary>
 public interface IConfiguratorManager
 {
+    /// <summary>
+    /// The username in force with its stored password; null while either is missing.
+    /// </summary>
     Credentials? GetCredentials();
     void ReloadConfiguration();
+    StoredConfigurationContract Configuration { get; }
+    /// <summary>
+    /// Stores the parameters that are not null; the others keep their stored values.
+    /// </summary>
+    void StoreConfiguration(ConfiguratorParams parameters);
+    /// <summary>
+    /// False when nothing was stored.
+    /// </summary>
+    bool RemoveConfiguration();
 }

@@ -7,6 +7,10 @@ public interface ISettingsManager
 {
     string ScriptsPath { get; }
     string Profile { get; set; }
+    /// <summary>
+    /// The profile link a configurator gave the service (null elsewhere), read by SetupLogic.RetrieveSetupAsync.
+    /// </summary>
+    string? ProfileLink { get; }
     bool IsService { get; }
     bool IsWeb { get; }
     bool ProtectionProfileMode { get; }
