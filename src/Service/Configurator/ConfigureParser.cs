@@ -89,7 +89,7 @@ public class ConfigureParser
 		results.Add(new ParseResultContract
 		{
 			Success = refusal == null,
-			Response = refusal == null ? $"'{name}' is set." : $"'{name}' {refusal}."
+			Response = refusal == null ? $"{name} is set." : $"{name} {refusal}."
 		});
 		return refusal == null ? value : null;
 	}

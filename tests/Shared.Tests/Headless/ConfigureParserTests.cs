@@ -30,8 +30,8 @@ public class ConfigureParserTests
         });
 
         Assert.Equal([
-            "'profileLink' is not a profile link.", "'username' is empty.", "'password' is set.",
-            "'authenticationCertificatePath' names no file."
+            "profileLink is not a profile link.", "username is empty.", "password is set.",
+            "authenticationCertificatePath names no file."
         ], results.Select(result => result.Response));
         Assert.Equal([false, false, true, false], results.Select(result => result.Success));
         var stored = parser.GetConfig(false);
