@@ -1,0 +1,168 @@
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Client;
+using Shared.Tests.Controller;
+using Xunit;
+
+namespace Shared.Tests.Headless;
+
+/// <summary>
+/// The headless service as `client --headless` starts it, called by a configurator over its Unix
+/// socket, one JSON-RPC request per line and connection.
+/// </summary>
+internal sealed class HeadlessService : IAsyncDisposable
+{
+    private readonly CancellationTokenSource _stop = new();
+    private readonly Task _run;
+    private readonly string _socket;
+
+    public HeadlessService()
+    {
+        var data = Directory.CreateTempSubdirectory().FullName;
+        _socket = Path.Combine(data, "service.sock");
+        var options = ClientOptions.Parse(["--headless", "--socket", _socket, "--data", data]);
+        var appConfig = ClientStart.CreateAppConfiguration(options);
+        var logicFactory = ClientStart.CreateLogicFactory(options, appConfig);
+        _run = ClientStart.RunHeadlessAsync(ClientStart.CreateHeadlessApp(options, appConfig, logicFactory), logicFactory, _stop.Token);
+    }
+
+    public async Task<JsonNode?> CallAsync(string method, object? parameters = null)
+    {
+        using var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
+        for (var attempt = 0; !socket.Connected; attempt++)
+        {
+            try
+            {
+                await socket.ConnectAsync(new UnixDomainSocketEndPoint(_socket));
+            }
+            catch (SocketException) when (attempt < 50)
+            {
+                await Task.Delay(100);
+            }
+        }
+        await using var stream = new NetworkStream(socket);
+        var request = new JsonObject { ["jsonrpc"] = "2.0", ["id"] = 1, ["method"] = method };
+        if (parameters != null)
+        {
+            request["params"] = JsonSerializer.SerializeToNode(parameters);
+        }
+        await stream.WriteAsync(Encoding.UTF8.GetBytes(request.ToJsonString() + "\n"));
+        var line = await new StreamReader(stream).ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        var response = JsonNode.Parse(line!)!;
+        Assert.Null(response["error"]);
+        return response["result"];
+    }
+
+    public async Task<JsonNode> StatusUntilAsync(Func<JsonNode, bool> condition)
+    {
+        for (var attempt = 0; ; attempt++)
+        {
+            var status = (await CallAsync("get-status"))!;
+            if (condition(status) || attempt == 100)
+            {
+                return status;
+            }
+            await Task.Delay(200);
+        }
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        _stop.Cancel();
+        await _run.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+}
+
+public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<StandInFixture>
+{
+    // To be removed as the setup (issue 9) and then the login (issue 10) reach main.
+    private const string NeedsSetup = "The service's business logic needs SetupLogic (issue 9).";
+    private const string NeedsLogin = "Logging in needs LoginLogic (issue 10).";
+
+    private object AliceConfig => new
+    {
+        profileLink = controller.StandIn.ProfileLink("local"), username = "alice", password = "alice-password"
+    };
+
+    [Fact(Skip = NeedsSetup)]
+    public async Task GetStatusBeforeAnyConfigurationWaitsForIt()
+    {
+        await using var service = new HeadlessService();
+
+        var status = (await service.CallAsync("get-status"))!;
+
+        Assert.Equal("Waiting for configuration", (string?)status["status"]);
+        Assert.Null(status["errors"]);
+    }
+
+    [Fact(Skip = NeedsLogin)]
+    public async Task SendConfigStoresItAndLogsInByItself()
+    {
+        await using var service = new HeadlessService();
+
+        var response = (await service.CallAsync("send-config", AliceConfig))!;
+
+        Assert.True((bool)response["success"]!);
+        Assert.Equal("The client is going to apply the new configuration. Check client status to see the result.",
+            (string?)response["results"]![3]!["response"]);
+        var status = await service.StatusUntilAsync(s => (string?)s["status"] == "Connected");
+        Assert.Equal("Connected", (string?)status["status"]);
+    }
+
+    [Fact(Skip = NeedsSetup)]
+    public async Task GetConfigGivesTheStoredConfigurationWithoutThePassword()
+    {
+        await using var service = new HeadlessService();
+        await service.CallAsync("send-config", AliceConfig);
+
+        var config = (await service.CallAsync("get-config"))!.AsObject();
+
+        Assert.Equal("alice", (string?)config["username"]);
+        Assert.Equal(controller.StandIn.ProfileLink("local"), (string?)config["profileLink"]);
+        Assert.DoesNotContain("alice-password", config.ToJsonString());
+    }
+
+    [Fact(Skip = NeedsSetup)]
+    public async Task RemoveConfigForgetsTheConfigurationAndWaitsForANewOne()
+    {
+        await using var service = new HeadlessService();
+        await service.CallAsync("send-config", AliceConfig);
+
+        var response = (await service.CallAsync("remove-config"))!;
+
+        Assert.True((bool)response["success"]!);
+        Assert.Null((await service.CallAsync("get-config"))!["profileLink"]);
+        var status = await service.StatusUntilAsync(s => (string?)s["status"] == "Waiting for configuration");
+        Assert.Equal("Waiting for configuration", (string?)status["status"]);
+    }
+
+    [Fact(Skip = NeedsLogin)]
+    public async Task RequestReloadAppliesTheStoredConfigurationAgain()
+    {
+        await using var service = new HeadlessService();
+        await service.CallAsync("send-config", AliceConfig);
+        await service.StatusUntilAsync(s => (string?)s["status"] == "Connected");
+
+        var response = (await service.CallAsync("request-reload"))!;
+
+        Assert.True((bool)response["success"]!);
+        var status = await service.StatusUntilAsync(s => (string?)s["status"] == "Connected");
+        Assert.Equal("Connected", (string?)status["status"]);
+    }
+
+    [Fact(Skip = NeedsLogin)]
+    public async Task LogoutEndsTheSessionAndTheServiceLogsInAgain()
+    {
+        await using var service = new HeadlessService();
+        await service.CallAsync("send-config", AliceConfig);
+        await service.StatusUntilAsync(s => (string?)s["status"] == "Connected");
+
+        await service.CallAsync("logout");
+
+        Assert.NotEqual("Connected", (string?)(await service.StatusUntilAsync(s => (string?)s["status"] != "Connected"))["status"]);
+        var status = await service.StatusUntilAsync(s => (string?)s["status"] == "Connected");
+        Assert.Equal("Connected", (string?)status["status"]);
+    }
+}
