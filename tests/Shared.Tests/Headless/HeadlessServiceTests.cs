@@ -77,8 +77,7 @@ internal sealed class HeadlessService : IAsyncDisposable
 
 public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<StandInFixture>
 {
-    // To be removed as the setup (issue 9) and then the login (issue 10) reach main.
-    private const string NeedsSetup = "The service's business logic needs SetupLogic (issue 9).";
+    // To be removed as the login (issue 10) reaches main.
     private const string NeedsLogin = "Logging in needs LoginLogic (issue 10).";
 
     private object AliceConfig => new
@@ -86,7 +85,7 @@ public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<Sta
         profileLink = controller.StandIn.ProfileLink("local"), username = "alice", password = "alice-password"
     };
 
-    [Fact(Skip = NeedsSetup)]
+    [Fact]
     public async Task GetStatusBeforeAnyConfigurationWaitsForIt()
     {
         await using var service = new HeadlessService();
@@ -111,7 +110,7 @@ public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<Sta
         Assert.Equal("Connected", (string?)status["status"]);
     }
 
-    [Fact(Skip = NeedsSetup)]
+    [Fact]
     public async Task GetConfigGivesTheStoredConfigurationWithoutThePassword()
     {
         await using var service = new HeadlessService();
@@ -124,7 +123,7 @@ public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<Sta
         Assert.DoesNotContain("alice-password", config.ToJsonString());
     }
 
-    [Fact(Skip = NeedsSetup)]
+    [Fact]
     public async Task RemoveConfigForgetsTheConfigurationAndWaitsForANewOne()
     {
         await using var service = new HeadlessService();
