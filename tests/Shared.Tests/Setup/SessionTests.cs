@@ -1,4 +1,5 @@
 using Client.Platform;
+using Shared.Base.Types;
 using Shared.Client.App;
 using Shared.Client.Logic;
 using Shared.Client.Logic.Components.AutoUpdate;
@@ -8,6 +9,7 @@ using Shared.Client.Logic.Components.Session;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.VpnDriver;
 using Shared.Client.Logic.Factory;
+using Shared.Debug;
 using Shared.Tests.Controller;
 using Xunit;
 
@@ -63,9 +65,31 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
     }
 
     /// <summary>
-    /// One group "g" at the stand-in, whose CA is stored as adding a profile stores it.
+    /// Removing the current profile queues the next one, and the same pass selects it: removals
+    /// come before selections, so nothing stays queued.
     /// </summary>
-    private async Task<List<ISessionLogic>> CreateSessionsAsync(params (string Id, int Weight)[] profiles)
+    [Fact(Skip = "Processing a session needs LoginLogic (issue 10).")]
+    public async Task RemovingTheCurrentProfileSelectsTheNextInTheSamePass()
+    {
+        var client = CreateClient(null, ("p1", 0), ("p2", 0));
+        var businessLogic = client.Factory.CreateBusinessLogic(waitForReady: false);
+        await businessLogic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
+        var first = client.StatusProvider.SelectedProfile!;
+        Assert.Equal("p1", first.ExtractedId);
+
+        await client.StatusProvider.SetupLogic.RemoveProfileAsync(first);
+        await businessLogic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
+
+        Assert.Equal("p2", client.StatusProvider.SelectedProfile?.ExtractedId);
+        Assert.False(client.StatusProvider.ProfileSelectionOngoing);
+        Assert.Single(client.StatusProvider.GetPendingConsumerActions());
+    }
+
+    /// <summary>
+    /// Stored profiles at the stand-in, in one group unless it is null, whose CA is stored as
+    /// adding a profile stores it.
+    /// </summary>
+    private SetupTests.TestClient CreateClient(string? group, params (string Id, int Weight)[] profiles)
     {
         var data = Directory.CreateTempSubdirectory().FullName;
         new SecureStorage(data).StoreCaCertificate("localhost", fixture.StandIn.Pki.Ca.ExportCertificatePem());
@@ -74,15 +98,20 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
             Profiles = profiles.Select(p => new StoredProfile
             {
                 Id = p.Id, Name = p.Id, ControllerUrl = $"https://localhost:{fixture.StandIn.Port}/",
-                CaFingerprint = fixture.StandIn.Pki.CaFingerprint, Group = "g", Weight = p.Weight,
+                CaFingerprint = fixture.StandIn.Pki.CaFingerprint, Group = group, Weight = p.Weight,
                 IdentityProvider = new ProviderNameObject { Name = "local", Type = "Credentials" }
             }).ToList()
         };
-        var client = new SetupTests.TestClient(data);
+        return new SetupTests.TestClient(data);
+    }
+
+    private async Task<List<ISessionLogic>> CreateSessionsAsync(params (string Id, int Weight)[] profiles)
+    {
+        var client = CreateClient("g", profiles);
         var appConfig = client.AppConfig;
         var setup = client.StatusProvider.AppSettings.Setup;
         var factory = new SessionLogicFactory(appConfig, client.StatusProvider, setup,
-            () => new VpnDriver(new DriverCommunicationFactory(Path.Combine(data, "driver.sock")), appConfig.PlatformTools),
+            () => new VpnDriver(new DriverCommunicationFactory(Path.Combine(Log.Directory!, "driver.sock")), appConfig.PlatformTools),
             appConfig.ExternalAuthenticationHandler, new NullVersionUpdateLogic(),
             () => appConfig.CreateDeviceClaimsHandler(setup, appConfig, ClientType.Full), ClientType.Full,
             new LogPackageHandler(appConfig.SettingsManager, appConfig.SystemInformationProvider),
