@@ -91,7 +91,7 @@ public class BusinessLogicTests
         await logic.WaitForReady();
 
         _statusProvider.Ready(new ReadyParams());
-        await RunBrieflyAsync(logic);
+        await RunUntilPushesAsync(logic, 2);
 
         // Ready's own push, then entering setup without a setup.
         Assert.Equal(2, _pushes);
@@ -121,13 +121,20 @@ public class BusinessLogicTests
         await logic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
         Assert.Equal(2, _pushes);
 
-        await RunBrieflyAsync(logic);
+        await RunUntilPushesAsync(logic, 3);
         Assert.Equal(3, _pushes);
     }
 
-    private async Task RunBrieflyAsync(BusinessLogic logic)
+    /// <summary>
+    /// Runs the loop until the pushes reach the count (at most 5 s) and a few passes more.
+    /// </summary>
+    private async Task RunUntilPushesAsync(BusinessLogic logic, int pushes)
     {
         var loop = Task.Run(logic.StartAsync);
+        for (var waited = 0; _pushes < pushes && waited < 5000; waited += 10)
+        {
+            await Task.Delay(10);
+        }
         await Task.Delay(50);
         _statusProvider.Shutdown();
         await loop;
