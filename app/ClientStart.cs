@@ -37,14 +37,15 @@ public static class ClientStart
         ISystemInformationProvider systemInformationProvider = isWeb
             ? new WebSystemInformationProvider(Log.Directory)
             : new SystemInformationProvider(options.DataDirectory);
+        var shortcutHandler = new ShortcutHandler(openLinksInUi: isWeb);
         return new AppConfiguration(
             new SettingsManager(options.DataDirectory, isService: false, isWeb),
             new SecureStorage(options.DataDirectory),
             new PlatformTools(),
             systemInformationProvider,
-            new ShortcutHandler(openLinksInUi: isWeb),
+            shortcutHandler,
             new Fido2Handler(),
-            new ExternalAuthenticationHandler());
+            new ExternalAuthenticationHandler(shortcutHandler));
     }
 
     public static LogicFactory CreateLogicFactory(ClientOptions options, AppConfiguration appConfig)

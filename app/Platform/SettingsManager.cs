@@ -6,25 +6,28 @@ namespace Client.Platform;
 
 /// <summary>
 /// The settings, kept in settings.json under the data folder. Every change is written at once.
-/// ProtectionProfileMode, UseSafariForAuthentication and the timeouts are set by an administrator
-/// in that file; the client only reads them.
+/// ProtectionProfileMode, UseSafariForAuthentication, CertificatesPath (default DIR/certificates)
+/// and the timeouts are set by an administrator in that file; the client only reads them.
 /// </summary>
 public class SettingsManager : ISettingsManager
 {
     private readonly string _path;
     private readonly object _lock = new();
+    private readonly string _defaultCertificatesPath;
     private Stored _stored;
 
     public SettingsManager(string dataDirectory, bool isService, bool isWeb)
     {
         _path = Path.Combine(dataDirectory, "settings.json");
         ScriptsPath = Path.Combine(dataDirectory, "scripts");
+        _defaultCertificatesPath = Path.Combine(dataDirectory, "certificates");
         IsService = isService;
         IsWeb = isWeb;
         _stored = JsonFile.Read<Stored>(_path);
     }
 
     public string ScriptsPath { get; }
+    public string CertificatesPath => _stored.CertificatesPath ?? _defaultCertificatesPath;
     public bool IsService { get; }
     public bool IsWeb { get; }
     public bool ProtectionProfileMode => _stored.ProtectionProfileMode;
@@ -105,6 +108,7 @@ public class SettingsManager : ISettingsManager
             {
                 ProtectionProfileMode = _stored.ProtectionProfileMode,
                 UseSafariForAuthentication = _stored.UseSafariForAuthentication,
+                CertificatesPath = _stored.CertificatesPath,
                 TimeoutSettings = _stored.TimeoutSettings
             };
             JsonFile.Write(_path, _stored);
@@ -125,6 +129,7 @@ public class SettingsManager : ISettingsManager
         public string Profile = "";
         public bool ProtectionProfileMode;
         public bool UseSafariForAuthentication;
+        public string? CertificatesPath;
         public bool HasPendingVersionUpdate;
         public bool AutoStart;
         public bool AutoSaml;

@@ -6,6 +6,11 @@ namespace Shared.Client.App.Interfaces;
 public interface ISettingsManager
 {
     string ScriptsPath { get; }
+
+    /// <summary>
+    /// The user certificates to sign in with: a PKCS#12 file or a folder of them.
+    /// </summary>
+    string CertificatesPath { get; }
     string Profile { get; set; }
     bool IsService { get; }
     bool IsWeb { get; }

@@ -1,5 +1,7 @@
+using Shared.Client.App;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.Controller.Contracts;
+using Shared.Client.Logic.IdentityProviders.Handler;
 using Shared.Client.Logic.IdentityProviders.Interfaces;
 using Shared.Client.Tokens;
 
@@ -21,5 +23,10 @@ public class CredentialProvider : IdentityProvider, IRememberMe
         contract.Username = Credentials?.Username;
         contract.Password = Credentials?.Password;
         return contract;
+    }
+
+    public override ProviderHandler CreateHandler(ProviderHandlerFactory factory, AppSettings appSettings, bool isRemedy)
+    {
+        return new CredentialHandler(this);
     }
 }

@@ -27,8 +27,8 @@ public abstract class IdentityProvider
     protected virtual string? UserName => null;
 
     /// <summary>
-    /// The kind comes from the controller's "type": "Credentials", "Saml" or "Oidc". Any other
-    /// kind is not one this client can sign in with.
+    /// The kind comes from the controller's "type": "Credentials", "Saml", "Oidc" or
+    /// "Certificate". Any other kind is not one this client can sign in with.
     /// </summary>
     public static IdentityProvider CreateDefaultProviderFromContract(ProviderNameObject providerDetails)
     {
@@ -42,6 +42,8 @@ public abstract class IdentityProvider
                 var oidcProvider = new OidcProvider { Name = providerDetails.Name! };
                 oidcProvider.UpdateDetails(providerDetails);
                 return oidcProvider;
+            case "Certificate":
+                return new CertificateProvider { Name = providerDetails.Name! };
             default:
                 throw new ErrorMessageException(DisplayMessages.InvalidIdentityProvider);
         }
@@ -65,8 +67,8 @@ public abstract class IdentityProvider
     {
     }
 
-    public ProviderHandler CreateHandler(ProviderHandlerFactory factory, AppSettings appSettings, bool isRemedy)
-    {
-        throw new NotImplementedException();
-    }
+    /// <summary>
+    /// The handler that renews this provider's sign-in and asks for it again in a remedy.
+    /// </summary>
+    public abstract ProviderHandler CreateHandler(ProviderHandlerFactory factory, AppSettings appSettings, bool isRemedy);
 }

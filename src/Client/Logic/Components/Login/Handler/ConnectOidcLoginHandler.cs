@@ -52,7 +52,7 @@ public class ConnectOidcLoginHandler : ConnectLoginHandler<ExternalLoginAction>
         LoginData loginData,
         ProviderHandlerFactory providerHandlerFactory,
         OidcProvider provider)
-        : base(actionCenter, appSettings, controllerLoginApi, loginData)
+        : base(actionCenter, appSettings, controllerLoginApi, loginData, new OidcAuthenticationDisplayMessages())
     {
         _secureStorage = secureStorage;
         _providerHandlerFactory = providerHandlerFactory;

@@ -36,7 +36,7 @@ public class ConnectSamlLoginHandler : ConnectLoginHandler<ExternalLoginAction>
         LoginData loginData,
         ProviderHandlerFactory providerHandlerFactory,
         SamlProvider provider)
-        : base(actionCenter, appSettings, controllerLoginApi, loginData)
+        : base(actionCenter, appSettings, controllerLoginApi, loginData, new SamlAuthenticationDisplayMessages())
     {
         _providerHandlerFactory = providerHandlerFactory;
         _samlProvider = provider;

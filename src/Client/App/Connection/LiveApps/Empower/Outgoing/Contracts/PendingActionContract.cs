@@ -91,17 +91,27 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts
         [JsonPropertyName("showPinUi")]
         public bool? ShowPinUi { get; init; }
 
+        /// <summary>
+        /// On-boarding: Secret (enrol otpAuthUrl's secret, then a code), Code, Push or Fido2.
+        /// </summary>
+        [JsonPropertyName("otpType")]
+        public string? OtpType { get; init; }
+
+        [JsonPropertyName("otpAuthUrl")]
+        public string? OtpAuthUrl { get; init; }
+
         public static PendingActionContract FromAction(IAction action)
         {
             var userAction = action as UserAction;
             var authentication = action as AuthenticationLoginAction;
             var certificate = action as CertificateLoginAction;
             var external = action as ExternalLoginAction;
+            var onboarding = action as OnboardingOtpLoginAction;
             return new PendingActionContract
             {
                 Id = userAction?.Id,
                 Type = userAction?.Type ?? LowerCamel(action.GetType().Name.Replace("Action", "")),
-                Message = userAction?.Message,
+                Message = userAction?.Message ?? onboarding?.Message,
                 ErrorMessage = action.ErrorMessage?.Message,
                 ErrorCode = action.ErrorMessage?.Code,
                 LogoutErrorMessage = (action as ILoginAction)?.LogoutErrorMessage?.Message,
@@ -129,7 +139,9 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts
                 LoginInProgress = external?.LoginInProgress,
                 Certificates = certificate?.Certificates?.Select(c => c.Id).ToList(),
                 SelectedCertificate = certificate?.SelectedCertificate?.Id,
-                ShowPinUi = certificate?.ShowPinUi
+                ShowPinUi = certificate?.ShowPinUi,
+                OtpType = onboarding?.OtpType,
+                OtpAuthUrl = onboarding?.OtpAuthUrl
             };
         }
 
