@@ -2,10 +2,11 @@
 // product, which can't be had here. It serves the controller's REST API (client API version 4)
 // over HTTPS on loopback, with a CA of its own made at first start in its data folder, knows the
 // users in users.json beside it, issues RS256 claims and entitlement tokens with its own key and
-// signs the client's VPN certificates with its CA. The sign-in pages and the gateway listener are
-// not served yet; the sites' gateways point at the reserved gateway port.
+// signs the client's VPN certificates with its CA. Its sign-in pages (SAML, OIDC) and user
+// certificates are in SignIns.cs. The gateway listener is not served yet; the sites' gateways point
+// at the reserved gateway port.
 //
-//   controller --data DIR --port N [--gateway-port N] [--api-version N] [--next-ca]
+//   controller --data DIR --port N [--gateway-port N] [--api-version N] [--next-ca] [--licenses N]
 using System.Buffers.Text;
 using System.Collections.Concurrent;
 using System.Net;
@@ -19,7 +20,7 @@ namespace ControllerStandIn;
 
 public static class Program
 {
-    public const string Usage = "controller --data DIR --port N [--gateway-port N] [--api-version N] [--next-ca]";
+    public const string Usage = "controller --data DIR --port N [--gateway-port N] [--api-version N] [--next-ca] [--licenses N]";
 
     public static async Task<int> Main(string[] args)
     {
@@ -47,7 +48,8 @@ public static class Program
     }
 }
 
-public record LoginRequest(string? ProviderName, string? DeviceId, string? Username, string? Password, string? OnBoardingCookie, OtpValue? Otp);
+public record LoginRequest(string? ProviderName, string? DeviceId, string? Username, string? Password, string? OnBoardingCookie, OtpValue? Otp,
+    string? SamlResponse = null, string? IdToken = null, SignedDataValue? SignedData = null);
 public record OtpValue(string? Otp, string? State);
 public record OtpInitializeRequest(string? UserPassword, string? ProviderId);
 public record OtpRequest(string? ClaimSuffix, string? Otp, string? State);
@@ -59,7 +61,7 @@ public record PublicKeyRequest(string? PublicKey);
 /// </summary>
 public record Session(JsonObject Claims, User User);
 
-public class StandIn
+public partial class StandIn
 {
     private const string AcceptPattern = @"application/vnd\.torlavio\.client-v(\d+)\+json";
     private const int GatewayApiVersion = 1;
@@ -71,6 +73,7 @@ public class StandIn
         DataDirectory = Path.GetFullPath(options.GetValueOrDefault("data") ?? throw new ArgumentException("--data is needed."));
         Port = int.TryParse(options.GetValueOrDefault("port"), out var port) ? port : throw new ArgumentException("--port needs a port number.");
         ApiVersion = int.Parse(options.GetValueOrDefault("api-version") ?? "4");
+        Licenses = int.TryParse(options.GetValueOrDefault("licenses"), out var licenses) ? licenses : null;
         Directory.CreateDirectory(DataDirectory);
         Pki = new Pki(DataDirectory, options.ContainsKey("next-ca"));
         _jwt = new Jwt(Pki.TokenKey);
@@ -78,7 +81,10 @@ public class StandIn
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
         builder.Logging.ClearProviders();
         builder.WebHost.ConfigureKestrel(kestrel =>
-            kestrel.Listen(IPAddress.Loopback, Port, listen => listen.UseHttps(Pki.ServerCertificate)));
+        {
+            kestrel.Listen(IPAddress.Loopback, Port, listen => listen.UseHttps(Pki.ServerCertificate));
+            kestrel.Listen(IPAddress.Loopback, 0);
+        });
         App = builder.Build();
         GatewayPort = int.Parse(options.GetValueOrDefault("gateway-port") ?? "0");
         MapEndpoints();
@@ -183,13 +189,14 @@ public class StandIn
             return Results.Json(new { });
         }));
 
-        api.MapGet("/authorization/", (HttpRequest request) => WithSession(request, Authorize));
+        api.MapGet("/authorization/", (HttpRequest request) => WithSession(request, session => Unlicensed(session) ?? Authorize(session)));
         api.MapPost("/certificate-authority/csr/client/", (PublicKeyRequest body, HttpRequest request) => WithSession(request, session =>
             string.IsNullOrEmpty(body.PublicKey)
                 ? Error(400, "A public key is needed.")
                 : Results.Json(new { certificate = Pki.SignClientCertificate(body.PublicKey, (string)session.Claims["distinguishedName"]!) })));
         api.MapGet("/device-scripts/download", (HttpRequest request) => WithSession(request, _ => DownloadScripts(request.Query["name"])));
         api.MapPost("/logs/{id}", (string id, HttpRequest request) => WithSession(request, _ => StoreLogs(id, request)));
+        MapSignIns();
     }
 
     private IResult DescribeProvider(string? name, HttpRequest request)
@@ -199,7 +206,7 @@ public class StandIn
             return Error(404, "No such identity provider.");
         }
         var description = new JsonObject { ["id"] = UserDirectory.ProviderId(name), ["name"] = name, ["type"] = type };
-        var signIn = $"https://{request.Host}/{type.ToLowerInvariant()}";
+        var signIn = $"{IdentityProviderUrl}{type.ToLowerInvariant()}";
         if (type == "Saml")
         {
             description["redirectUrl"] = $"{signIn}/sign-in?provider={Uri.EscapeDataString(name)}";
@@ -215,7 +222,7 @@ public class StandIn
     }
 
     /// <summary>
-    /// Only credentials sign in here; other kinds are sent to their sign-in page (303). A user who
+    /// Credentials sign in here; other kinds with what their sign-in gave (SignIns.cs). A user who
     /// must enrol an authenticator gets 412 until the device carries an on-boarding cookie.
     /// </summary>
     private IResult Authenticate(LoginRequest login, HttpContext context)
@@ -226,8 +233,7 @@ public class StandIn
         }
         if (type != "Credentials")
         {
-            context.Response.Headers.Location = $"https://{context.Request.Host}/{type.ToLowerInvariant()}/sign-in";
-            return Results.StatusCode(303);
+            return AuthenticateExternally(login, type, context);
         }
 
         var user = Users.Find(login.ProviderName, login.Username);
