@@ -43,6 +43,7 @@ public static class Program
         {
             Console.WriteLine($"Profile link ({provider}): {standIn.ProfileLink(provider)}");
         }
+        Console.WriteLine($"Sign-in services on {standIn.IdentityProviderUrl}");
         await standIn.App.WaitForShutdownAsync();
         return 0;
     }
