@@ -95,7 +95,7 @@ internal sealed class LoginClient
         var action = Action<T>();
         fill(action);
         await action.SubmitWithLinksAsync();
-        return await RunAsync(() => !action.Processing);
+        return await RunAsync(() => !action.Processing || !ActionCenter.GetPendingConsumerActions().Contains(action));
     }
 }
 

@@ -124,6 +124,7 @@ public class LoginLogic : IAsyncDisposable
             {
                 Log.Info($"Automatic sign-in could not reach the controller, trying again: {e.Message}");
                 _autoLoginUnreachable = true;
+                _errorMessage = e.ErrorMessage;
                 _autoLoginRetry.RestartTimer(currentTime);
                 return false;
             }
