@@ -36,8 +36,8 @@ public class LoginLogic : IAsyncDisposable
     private bool _autoLoginUnreachable;
 
     /// <summary>
-    /// keepActionData keeps what earlier sign-ins left in LoginData (messages and prompts to show
-    /// once signed in, the on-boarding seed); otherwise a new sign-in starts without it.
+    /// keepActionData keeps the on-boarding message and seed an earlier sign-in left in LoginData;
+    /// otherwise a new sign-in starts without them.
     /// </summary>
     public LoginLogic(LoginHandlerFactory loginHandlerFactory, ControllerLoginApi controllerLoginApi, LoginData loginData, IActionCenter actionCenter, Func<bool> autoLoginEnabledProvider, bool keepActionData)
     {
@@ -63,7 +63,6 @@ public class LoginLogic : IAsyncDisposable
             _loginData.UseStoredCredentials = !removeCredentials;
             if (!_keepActionData)
             {
-                _loginData.Consumables.Clear();
                 _loginData.OnBoardingOtpMessage = null;
                 _loginData.OnBoardingOtpSeed = null;
             }
