@@ -27,7 +27,8 @@ namespace Shared.Tests.Login;
 /// </summary>
 internal sealed class LoginClient
 {
-    private readonly LoginLogic _logic;
+    private readonly LoginLogicFactory _factory;
+    private LoginLogic _logic;
 
     public LoginClient(StandIn standIn, string provider, bool storeCa = false)
     {
@@ -54,10 +55,18 @@ internal sealed class LoginClient
             new SessionCollection()));
         var providerHandlerFactory = new ProviderHandlerFactory(appConfig.SecureStorage, new ExternalAuthenticationHandler(shortcuts),
             AppSettings, appConfig.SettingsManager);
-        var factory = new LoginLogicFactory(new LoginHandlerFactory(providerHandlerFactory, ActionCenter, AppSettings,
+        _factory = new LoginLogicFactory(new LoginHandlerFactory(providerHandlerFactory, ActionCenter, AppSettings,
             appConfig.SettingsManager, appConfig.SecureStorage, Controller.LoginApi, appConfig.Fido2Handler), Controller.LoginApi, ActionCenter);
         LoginData = new LoginData { ControllerUrl = Controller.Url, IdentityProvider = identityProvider };
-        _logic = factory.Create(LoginData, () => false);
+        _logic = _factory.Create(LoginData, () => false);
+    }
+
+    /// <summary>
+    /// A new sign-in of the session, as after a restart; the UI allows automatic sign-in.
+    /// </summary>
+    public void SignInAgain()
+    {
+        _logic = _factory.Create(LoginData, () => true);
     }
 
     public ControllerClient Controller { get; }
@@ -246,6 +255,12 @@ public class LoginTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         Assert.True(await client.RunAsync());
         Assert.Equal("dave", client.Controller.Tokens.ClaimsToken.Info.Username);
         Assert.Contains("\"dave\"", client.Controller.AppConfig.SecureStorage.FetchOidcRefreshToken("corp-oidc"));
+
+        // Signing in again with automatic sign-in on uses the refresh token, without the browser.
+        client.AppSettings.AutoSaml = true;
+        client.SignInAgain();
+        Assert.True(await client.RunAsync());
+        Assert.Single(client.Links);
     }
 
     [Fact]
