@@ -40,7 +40,9 @@ internal sealed class LoginClient
             // A session of a stored profile: the CA is kept, the controller not yet asked.
             var profileCreation = new ControllerClient(standIn);
             profileCreation.Initialize(standIn.Pki.CaFingerprint);
-            //TEMP appConfig.SecureStorage.StoreCaCertificate("localhost", profileCreation.Certificates.CaCertificate);
+            // Kept the way a CA rollover leaves it: the next CA migrated to be the host's CA.
+            appConfig.SecureStorage.StoreNextCaCertificate("localhost", profileCreation.Certificates.CaCertificate);
+            appConfig.SecureStorage.MigrateNextCaCertificate("localhost", "-", "-");
             identityProvider = new CredentialProvider { Name = provider };
         }
         else
