@@ -56,6 +56,7 @@ public record OtpRequest(string? ClaimSuffix, string? Otp, string? State);
 public record EnterPasswordRequest(string? ClaimSuffix, string? Password);
 public record PublicKeyRequest(string? PublicKey);
 public record PushRequest(string? Method, JsonObject? Params, string? Username);
+public record PasswordChange(string? Username, string? Password);
 
 /// <summary>
 /// A request's verified claims token and its user.
@@ -207,6 +208,17 @@ public class StandIn
         App.MapPost("/admin/push", (PushRequest push) => string.IsNullOrEmpty(push.Method)
             ? Error(400, "A method is needed.")
             : Results.Json(new { pushed = Gateways.Sum(gateway => gateway.Push(push.Method, push.Params ?? [], push.Username)) }));
+        // A password changed elsewhere: the client's stored one is refused from now on.
+        App.MapPost("/admin/password", (PasswordChange change) =>
+        {
+            var index = Users.Users.FindIndex(user => user.Username == change.Username);
+            if (index < 0 || string.IsNullOrEmpty(change.Password))
+            {
+                return Error(400, "A known username and a new password are needed.");
+            }
+            Users.Users[index] = Users.Users[index] with { Password = change.Password };
+            return Results.Json(new { });
+        });
     }
 
     private IResult DescribeProvider(string? name, HttpRequest request)
@@ -408,7 +420,7 @@ public class StandIn
                 entitlementToken
             };
         }).ToList();
-        return Results.Json(new { sites });
+        return Results.Json(new { sites, messageOfTheDay = session.User.MessageOfTheDay });
     }
 
     private IResult DownloadScripts(IEnumerable<string?> names)

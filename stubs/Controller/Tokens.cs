@@ -99,8 +99,10 @@ public static class Totp
 
 /// <summary>
 /// RefuseEntitlement: the gateways refuse the user's entitlement tokens as revoked.
+/// MessageOfTheDay: goes with the user's authorization.
 /// </summary>
-public record User(string Username, string Password, string Provider, string? OtpSecret, bool RefuseEntitlement = false);
+public record User(string Username, string Password, string Provider, string? OtpSecret, bool RefuseEntitlement = false,
+    string? MessageOfTheDay = null);
 
 /// <summary>
 /// users.json: "providers" maps each identity provider's name to its kind (Credentials, Saml,

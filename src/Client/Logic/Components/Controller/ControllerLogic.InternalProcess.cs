@@ -161,7 +161,7 @@ namespace Shared.Client.Logic.Components.Controller
 
         /// <summary>
         /// Refused credentials or a sign-in that needs the browser go to a renewal prompt; an OTP
-        /// demand opens the MFA renewal.
+        /// demand opens the MFA renewal. A renewal prompt hears how its answer did.
         /// </summary>
         private async Task UpdateClaimsTokenAsync()
         {
@@ -189,6 +189,11 @@ namespace Shared.Client.Logic.Components.Controller
                 Log.Info($"Controller '{_controllerUrl}' asks to sign in again. Reason: {exception.Message}");
                 _identityProvider.DiscardToken(exception is HttpUnauthorizedException);
                 _tokenUpdateStatus = TokenUpdateStatus.StartTokenRenewal;
+                if (exception is HttpUnauthorizedException)
+                {
+                    // A renewal prompt the user answered asks again.
+                    await _userActionLifeCycleLogic.TokenRenewalResultAsync(new ErrorMessage(DisplayMessages.CredentialsFailed)).ConfigureAwait(false);
+                }
                 return;
             }
             catch (InvalidClaimsTokenException exception)
@@ -198,6 +203,7 @@ namespace Shared.Client.Logic.Components.Controller
             }
 
             _tokenProvider.ClaimsTokenValidity = TokenValidity.Valid;
+            await _userActionLifeCycleLogic.TokenRenewalResultAsync(null).ConfigureAwait(false);
             await HandleNewClaimsTokenAsync(response).ConfigureAwait(false);
         }
 
