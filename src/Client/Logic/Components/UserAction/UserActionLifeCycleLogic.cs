@@ -75,7 +75,8 @@ public class UserActionLifeCycleLogic : IRemedyConsumer, IUserActionInteractionP
 
     /// <summary>
     /// Hands the answers queued before this pass to the handlers. An answer to a prompt that is no
-    /// longer up is dropped; a handler's ErrorMessageException goes on the prompt.
+    /// longer up is dropped. A new answer clears the error the last one left; a handler's
+    /// ErrorMessageException goes on the prompt.
     /// </summary>
     public async Task ProcessAsync()
     {
@@ -88,6 +89,7 @@ public class UserActionLifeCycleLogic : IRemedyConsumer, IUserActionInteractionP
 
         foreach (var action in answered.Where(IsShown))
         {
+            action.ErrorMessage = null;
             foreach (var handler in _handlers)
             {
                 try
