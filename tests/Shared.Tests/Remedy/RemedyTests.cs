@@ -192,6 +192,7 @@ public class RemedyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
 
         await session.AnswerAsync<EnterPasswordCredentialsAction>("password-1", action => action.Password = "alice-password");
         Assert.True(prompt.ShowSuccessfulCheck);
+        Assert.Null(prompt.ErrorMessage);
         Assert.Contains("step-up", session.Claims());
     }
 
