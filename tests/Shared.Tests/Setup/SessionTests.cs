@@ -68,7 +68,7 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
     /// Removing the current profile queues the next one, and the same pass selects it: removals
     /// come before selections, so nothing stays queued.
     /// </summary>
-    [Fact(Skip = "Processing a session needs LoginLogic (issue 10).")]
+    [Fact]
     public async Task RemovingTheCurrentProfileSelectsTheNextInTheSamePass()
     {
         var client = CreateClient(null, ("p1", 0), ("p2", 0));

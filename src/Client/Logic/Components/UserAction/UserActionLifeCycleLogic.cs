@@ -322,8 +322,7 @@ public class UserActionLifeCycleLogic : IRemedyConsumer, IUserActionInteractionP
     /// </summary>
     public Task<string> AuthenticateFido2Async(FIDO2Otp seed, string? pin)
     {
-        // FIDO2-AFTER-LOGIN-MERGE: _fido2Handler.AuthenticateAsync(seed, pin)
-        throw new ErrorMessageException(Shared.Client.Resources.DisplayMessages.FIDO2UnsupportedPlatform);
+        return _fido2Handler.AuthenticateAsync(seed, pin);
     }
 
     public bool InitializeOnBoardingOtpSeed(out IOtpSeed otpSeed)
