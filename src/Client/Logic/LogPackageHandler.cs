@@ -32,7 +32,9 @@ public class LogPackageHandler
     {
         return Task.Run(() =>
         {
-            var folder = Directory.CreateTempSubdirectory("client-logs-").FullName;
+            // The zip is named after its folder, so that packages made at the same time (two
+            // gateways asking at once) do not meet.
+            var folder = Directory.CreateTempSubdirectory($"client-logs-{DateTime.Now:yyyyMMdd-HHmmss}-").FullName;
             try
             {
                 foreach (var (path, prefix) in _systemInformationProvider.GetLogPaths().Where(p => Directory.Exists(p.path)))
@@ -57,8 +59,7 @@ public class LogPackageHandler
                     _settingsManager.TimeoutSettings
                 }, Serializer.IndentedJson));
 
-                var zipPath = Path.Combine(Path.GetTempPath(), $"client-logs-{DateTime.Now:yyyyMMdd-HHmmss}.zip");
-                File.Delete(zipPath);
+                var zipPath = folder + ".zip";
                 ZipFile.CreateFromDirectory(folder, zipPath);
                 Log.Info($"Logs saved to '{zipPath}'.");
                 return zipPath;

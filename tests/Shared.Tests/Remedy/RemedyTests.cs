@@ -50,7 +50,7 @@ internal sealed class PromptSession
             providers, new SessionDetailsHandler(), null!, new OverrideSrcIpProvider());
         Logic = Factory.CreateUserActionLifeCycleLogic(loginData);
         Gateway = new ControlChannelClientRpcService(new ControlChannelFactory(1, "Headquarters", "headquarters-gateway", "test", null!, Logic,
-            null!, client.Tokens, null!, null!));
+            null!, client.Tokens, null!, new LogPackageHandler(appConfig.SettingsManager, appConfig.SystemInformationProvider), client.Api));
     }
 
     public ControllerClient Client { get; }

@@ -18,7 +18,7 @@ public class SitesLogicTests
     public async Task SitesAreAddedAndRemovedOnlyWhenTheDriverStatusesChanged()
     {
         // No authorization data: a site that comes up has no gateway to log in to.
-        var sitesLogic = new SitesLogic(new GatewayLogicFactory(null!, new TokenProvider(), null!, null!, null!, null!));
+        var sitesLogic = new SitesLogic(new GatewayLogicFactory(null!, new TokenProvider(), null!, null!, null!, null!, null!));
         var time = Time.GetTimeInSecondsSinceStart();
 
         await sitesLogic.SynchronizeSitesAsync(Statuses(("office", "disconnected"), ("lab", "up")), true, time);

@@ -130,7 +130,7 @@ namespace Shared.Client.Logic.Factory
             // Every call builds a new gateway factory that talks to the VPN driver through text
             // commands.
             var gatewayLogicFactory = new GatewayLogicFactory(new VpnDriverTextCommunicationFactory(_vpnDriver), tokenProvider,
-                _deviceClaimsHandler, siteStatusProvider, remedyConsumer, _logPackageHandler);
+                _deviceClaimsHandler, siteStatusProvider, remedyConsumer, _logPackageHandler, _controllerApi);
             return new SitesLogic(gatewayLogicFactory);
         }
 

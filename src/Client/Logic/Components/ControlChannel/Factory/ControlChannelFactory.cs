@@ -4,6 +4,7 @@ using Shared.Client.Logic.Components.ControlChannel.Contracts;
 using Shared.Client.Logic.Components.ControlChannel.Factory.Interfaces;
 using Shared.Client.Logic.Components.ControlChannel.Interfaces;
 using Shared.Client.Logic.Components.ControlChannel.Types;
+using Shared.Client.Logic.Components.Controller.Interface;
 using Shared.Client.Logic.Components.Gateway.Interfaces;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
 using Shared.Client.Logic.Provider.Interfaces;
@@ -31,9 +32,10 @@ public class ControlChannelFactory : IControlChannelFactory, IControlChannelReme
     private readonly ITokenProvider _tokenProvider;
     private readonly ClientAppSource _clientAppSource;
     private readonly LogPackageHandler _logPackageHandler;
+    private readonly IRemedyActionHandler _remedyActionHandler;
     private IGatewayLogic? _gatewayLogic;
 
-    public ControlChannelFactory(int apiVersion, string siteId, string gatewayName, string debugName, ITextMessageCommunicationFactory communicationFactory, IRemedyConsumer remedyConsumer, ISiteStatusProvider siteStatusProvider, ITokenProvider tokenProvider, ClientAppSource clientAppSource, LogPackageHandler logPackageHandler)
+    public ControlChannelFactory(int apiVersion, string siteId, string gatewayName, string debugName, ITextMessageCommunicationFactory communicationFactory, IRemedyConsumer remedyConsumer, ISiteStatusProvider siteStatusProvider, ITokenProvider tokenProvider, ClientAppSource clientAppSource, LogPackageHandler logPackageHandler, IRemedyActionHandler remedyActionHandler)
     {
         _apiVersion = apiVersion;
         _siteId = siteId;
@@ -45,6 +47,7 @@ public class ControlChannelFactory : IControlChannelFactory, IControlChannelReme
         _tokenProvider = tokenProvider;
         _clientAppSource = clientAppSource;
         _logPackageHandler = logPackageHandler;
+        _remedyActionHandler = remedyActionHandler;
     }
 
     /// <summary>
@@ -129,11 +132,14 @@ public class ControlChannelFactory : IControlChannelFactory, IControlChannelReme
         _clientAppSource.Update(apps.Apps);
     }
 
+    /// <summary>
+    /// The log package goes to this session's controller under the gateway's id, and the upload
+    /// deletes it. The gateway's request waits for it, so that a failure is its answer.
+    /// </summary>
     public void HandleSendLogs(string id, string hostname)
     {
-        // B7 send-logs (LogPackageHandler zips, the controller receives the upload) is filled by
-        // the logs issue; until then ControlChannelClientRpcService tells the gateway that log
-        // collection is not supported (-33000).
-        throw new NotImplementedException();
+        Log.Info(_debugName.CreateCallerLog($"The gateway asks for the logs as '{id}'."));
+        var zipPath = _logPackageHandler.SaveLogsAsync().GetAwaiter().GetResult();
+        _remedyActionHandler.UploadLogsAsync(id, hostname, zipPath).GetAwaiter().GetResult();
     }
 }

@@ -2,6 +2,7 @@ using Shared.Base.Stream.Interfaces;
 using Shared.Base.Types;
 using Shared.Client.Logic.Components.ClientApps;
 using Shared.Client.Logic.Components.ControlChannel.Factory;
+using Shared.Client.Logic.Components.Controller.Interface;
 using Shared.Client.Logic.Components.Gateway.Interfaces;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
 using Shared.Client.Logic.Provider.Interfaces;
@@ -16,7 +17,8 @@ public class GatewayLogicFactory(
     IDeviceClaimsTokenConsumer deviceTokenConsumer,
     ISiteStatusProvider siteStatusProvider,
     IRemedyConsumer remedyConsumer,
-    LogPackageHandler logPackageHandler)
+    LogPackageHandler logPackageHandler,
+    IRemedyActionHandler remedyActionHandler)
     : IGatewayLogicFactory
 {
     /// <summary>
@@ -34,7 +36,7 @@ public class GatewayLogicFactory(
         }
 
         // The null-forgiving operator holds because a gateway can only be found through a site.
-        var controlChannelFactory = new ControlChannelFactory(site!.SiteInfo.ApiVersion, siteId, gatewayName, debugName, vpnCommunicationFactory, remedyConsumer, siteStatusProvider, tokenProvider, clientAppSource, logPackageHandler);
+        var controlChannelFactory = new ControlChannelFactory(site!.SiteInfo.ApiVersion, siteId, gatewayName, debugName, vpnCommunicationFactory, remedyConsumer, siteStatusProvider, tokenProvider, clientAppSource, logPackageHandler, remedyActionHandler);
         // Reconnect retries and keepalives each get their own increasing timer, bounded at 1–30
         // and 3–10 seconds.
         var reconnectTimer = new RetryTimerIncreasing(minSeconds: 1, maxSeconds: 30);
