@@ -3,7 +3,6 @@ using Shared.Client.App;
 using Shared.Client.App.Configuration;
 using Shared.Client.DeviceClaims.Implementations;
 using Shared.Client.DeviceClaims.Interfaces;
-using Shared.Client.Logic.Components.AutoUpdate;
 using Shared.Client.Logic.Components.VpnDriver;
 using Shared.Client.Logic.Factory;
 using Shared.Client.Logic.IdentityProviders.Handler;
@@ -54,13 +53,13 @@ public static class ClientStart
     public static LogicFactory CreateLogicFactory(ClientOptions options, AppConfiguration appConfig)
     {
         var driver = new DriverCommunicationFactory(options.DriverSocket);
+        var updateLogic = new InstallerUpdateLogic(appConfig.SettingsManager, Path.Combine(options.DataDirectory, "update"));
         return options.Variant switch
         {
-            "lite" => LogicFactory.Proxy(appConfig, () => new ProxyVpnDriver(new NullProxyAutoConfig()),
-                new NullVersionUpdateLogic()),
+            "lite" => LogicFactory.Proxy(appConfig, () => new ProxyVpnDriver(new NullProxyAutoConfig()), updateLogic),
             "web" => LogicFactory.Web(appConfig, driver),
             "mobile" => LogicFactory.Mobile(appConfig, () => new VpnDriver(driver, appConfig.PlatformTools)),
-            _ => new LogicFactory(appConfig, driver, new NullVersionUpdateLogic(),
+            _ => new LogicFactory(appConfig, driver, updateLogic,
                 options.Headless ? ClientType.Headless : ClientType.Full)
         };
     }

@@ -211,6 +211,7 @@ public partial class StandIn
         api.MapGet("/device-scripts/download", (HttpRequest request) => WithSession(request, _ => DownloadScripts(request.Query["name"])));
         api.MapPost("/logs/{id}", (string id, HttpRequest request) => WithSession(request, _ => StoreLogs(id, request)));
         MapSignIns();
+        App.MapMethods("/client-update/{name}", ["GET", "HEAD"], ServeClientUpdate);
 
         App.MapPost("/admin/push", (PushRequest push) => string.IsNullOrEmpty(push.Method)
             ? Error(400, "A method is needed.")
@@ -426,7 +427,28 @@ public partial class StandIn
                 entitlementToken
             };
         }).ToList();
-        return Results.Json(new { sites, messageOfTheDay = session.User.MessageOfTheDay });
+        return Results.Json(new { sites, messageOfTheDay = session.User.MessageOfTheDay, clientUpdateUrl = ClientUpdateUrl() });
+    }
+
+    /// <summary>
+    /// The newest file in DIR/client-update/ is the client update, served on the plain-HTTP port.
+    /// </summary>
+    private string? ClientUpdateUrl()
+    {
+        var directory = new DirectoryInfo(Path.Combine(DataDirectory, "client-update"));
+        var update = directory.Exists ? directory.GetFiles().MaxBy(file => file.LastWriteTimeUtc) : null;
+        return update == null ? null : $"{IdentityProviderUrl}client-update/{Uri.EscapeDataString(update.Name)}";
+    }
+
+    private IResult ServeClientUpdate(string name)
+    {
+        var path = Path.Combine(DataDirectory, "client-update", name);
+        if (Path.GetFileName(name) != name || !File.Exists(path))
+        {
+            return Error(404, $"No client update '{name}'.");
+        }
+        var etag = new Microsoft.Net.Http.Headers.EntityTagHeaderValue($"\"{Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(path)))}\"");
+        return Results.File(path, "application/octet-stream", entityTag: etag);
     }
 
     private IResult DownloadScripts(IEnumerable<string?> names)

@@ -84,6 +84,36 @@ public class UiBridgeTests
         Assert.True(!File.Exists(path) || !JsonDocument.Parse(File.ReadAllText(path)).RootElement.GetProperty("AutoStart").GetBoolean());
     }
 
+    [Fact]
+    public async Task SaveLogsAnswersTheZipOfTheLog()
+    {
+        var (_, listener, port) = StartListener("full");
+        using var _ = listener;
+        using var ui = await UiClient.ConnectAsync(port);
+
+        var path = (await ui.CallAsync("saveLogs")).GetProperty("result").GetString()!;
+
+        using var zip = System.IO.Compression.ZipFile.OpenRead(path);
+        Assert.Contains(zip.Entries, entry => entry.Name == "application.log");
+        Assert.Contains(zip.Entries, entry => entry.Name == "settings.json");
+    }
+
+    /// <summary>
+    /// A variant that installs no updates refuses the UI's go-ahead with the reason.
+    /// </summary>
+    [Fact]
+    public async Task ClientUpdateIsRefusedWhereNoneCanBeInstalled()
+    {
+        var (_, listener, port) = StartListener("mobile");
+        using var _ = listener;
+        using var ui = await UiClient.ConnectAsync(port);
+
+        var response = (await ui.CallAsync("respondClientUpdate")).GetProperty("result");
+
+        Assert.False(response.GetProperty("success").GetBoolean());
+        Assert.Equal(Shared.Client.Resources.DisplayMessages.ClientUpdateStartError, response.GetProperty("error").GetString());
+    }
+
     /// <summary>
     /// The client runs until the UI quits, or, since it quits when its UI is lost, until the UI
     /// goes away.

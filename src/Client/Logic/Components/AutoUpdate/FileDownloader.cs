@@ -29,6 +29,12 @@ namespace Shared.Client.Logic.Components.AutoUpdate
         {
             _downloadDestinationPath = downloadDestinationPath;
 
+            // The client is shared by every downloader, and its settings can change only before
+            // its first request, so the first downloader sets them.
+            if (Client.Timeout == _timeout)
+            {
+                return;
+            }
             Client.MaxResponseContentBufferSize = 450e6.ToIntegralType<int, double>();
             Client.Timeout = _timeout;
 

@@ -16,6 +16,7 @@ using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.IdentityProviders;
+using Shared.Client.Resources;
 using Shared.Client.Tokens;
 using Shared.Debug;
 using Shared.Utility.Json;
@@ -424,7 +425,8 @@ namespace Shared.Client.Logic.Components.Ui
             SendCurrentState();
             var (success, errorMessage) = await _versionUpdateLogic.StartUpdatingAsync();
             // On success IsClientUpdating stays true. Only a failure clears it, together with
-            // storing the error text. A failure therefore needs a non-null ErrorMessage.
+            // storing the error text; a variant that installs no updates gives none.
+            errorMessage ??= success ? null : new ErrorMessage(DisplayMessages.ClientUpdateStartError);
             if (success)
             {
                 AppSettings.UpdateClientData.HasError = false;
