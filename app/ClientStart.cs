@@ -47,7 +47,10 @@ public static class ClientStart
             systemInformationProvider,
             shortcutHandler,
             new Fido2Handler(),
-            new ExternalAuthenticationHandler(shortcutHandler));
+            new ExternalAuthenticationHandler(shortcutHandler))
+        {
+            ScriptExtensionHandlers = [new ShellScriptExtensionHandler()]
+        };
     }
 
     public static LogicFactory CreateLogicFactory(ClientOptions options, AppConfiguration appConfig)

@@ -191,11 +191,11 @@ public partial class StandIn
         api.MapGet("/authentication/otp/initialize/", (HttpRequest request) => WithSession(request, session => InitializeOtp(session, null)));
         api.MapPost("/authentication/otp/", (OtpRequest body, HttpRequest request) => WithSession(request, session =>
             Totp.Check(session.User.OtpSecret, body.Otp)
-                ? Results.Json(new { claimsToken = ClaimsToken(session.User, session.Claims, body.ClaimSuffix) })
+                ? Authenticated(ClaimsToken(session.User, session.Claims, body.ClaimSuffix))
                 : Error(401, "The one-time password is not valid.")));
         api.MapPost("/authentication/enter-password", (EnterPasswordRequest body, HttpRequest request) => WithSession(request, session =>
             body.Password == session.User.Password
-                ? Results.Json(new { claimsToken = ClaimsToken(session.User, session.Claims, body.ClaimSuffix) })
+                ? Authenticated(ClaimsToken(session.User, session.Claims, body.ClaimSuffix))
                 : Error(401, "The password is not valid.")));
         api.MapPost("/authentication/logout/", (HttpRequest request) => WithSession(request, session =>
         {
@@ -203,7 +203,7 @@ public partial class StandIn
             return Results.Json(new { });
         }));
 
-        api.MapGet("/authorization/", (HttpRequest request) => WithSession(request, session => Unlicensed(session) ?? Authorize(session)));
+        api.MapGet("/authorization/", (HttpRequest request) => WithSession(request, session => Unlicensed(session) ?? Authorize(session, request)));
         api.MapPost("/certificate-authority/csr/client/", (PublicKeyRequest body, HttpRequest request) => WithSession(request, session =>
             string.IsNullOrEmpty(body.PublicKey)
                 ? Error(400, "A public key is needed.")
@@ -281,7 +281,7 @@ public partial class StandIn
                 message = "One-time password on-boarding is required."
             }, statusCode: 412);
         }
-        return Results.Json(new { claimsToken = ClaimsToken(user, null, deviceId: login.DeviceId) });
+        return Authenticated(ClaimsToken(user, null, deviceId: login.DeviceId));
     }
 
     private IResult InitializeOnBoardingOtp(LoginRequest login)
@@ -318,14 +318,39 @@ public partial class StandIn
         {
             return Results.Json(new { failureType = "Otp", message = "The one-time password is not valid." }, statusCode: 401);
         }
-        return Results.Json(new
+        return Authenticated(ClaimsToken(user, null, deviceId: login.DeviceId), _jwt.Sign(new JsonObject
         {
-            claimsToken = ClaimsToken(user, null, deviceId: login.DeviceId),
-            onBoardingCookie = _jwt.Sign(new JsonObject
+            ["onBoarding"] = user.Username, ["provider"] = user.Provider, ["deviceId"] = login.DeviceId,
+            ["expires"] = DateTimeOffset.UtcNow.AddDays(90).ToString("O")
+        }));
+    }
+
+    /// <summary>
+    /// A sign-in's answer: the claims token with the device checks, that is the on-demand claims
+    /// in DIR/on-demand-claims.json, the checksums of the scripts in DIR/device-scripts/ and a
+    /// verified-DNS-names JWT for localhost. That JWT is signed with this stand-in's key, not the
+    /// product's, so the client does not trust it and runs no scripts.
+    /// </summary>
+    private IResult Authenticated(string claimsToken, string? onBoardingCookie = null)
+    {
+        var claimsFile = Path.Combine(DataDirectory, "on-demand-claims.json");
+        var scripts = Path.Combine(DataDirectory, "device-scripts");
+        var expiration = DateTime.UtcNow.AddDays(1);
+        return Results.Json(new JsonObject
+        {
+            ["claimsToken"] = claimsToken,
+            ["onBoardingCookie"] = onBoardingCookie,
+            ["onDemandClaims"] = File.Exists(claimsFile) ? JsonNode.Parse(File.ReadAllText(claimsFile)) : new JsonArray(),
+            ["customScriptChecksums"] = new JsonArray((Directory.Exists(scripts) ? Directory.GetFiles(scripts) : []).Select(path => (JsonNode)new JsonObject
             {
-                ["onBoarding"] = user.Username, ["provider"] = user.Provider, ["deviceId"] = login.DeviceId,
-                ["expires"] = DateTimeOffset.UtcNow.AddDays(90).ToString("O")
-            })
+                ["name"] = Path.GetFileName(path), ["filename"] = Path.GetFileName(path),
+                ["checksumSha256"] = Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(path)))
+            }).ToArray()),
+            ["verifiedDnsNamesJwts"] = new JsonArray(_jwt.Sign(new JsonObject
+            {
+                ["expiration"] = expiration.ToString("O"), ["expires"] = expiration.ToString("O"),
+                ["names"] = new JsonArray("localhost"), ["hashes"] = new JsonArray()
+            }))
         });
     }
 
@@ -381,8 +406,9 @@ public partial class StandIn
     /// Two sites, each with an entitlement token for this claims token and the user's address
     /// there, an app shortcut, and its gateway.
     /// </summary>
-    private IResult Authorize(Session session)
+    private IResult Authorize(Session session, HttpRequest request)
     {
+        Console.WriteLine($"device claims of {session.User.Username}: {DeviceClaims(request)}");
         var now = DateTimeOffset.UtcNow;
         var hostPart = UserDirectory.ProviderId(session.User.Provider + "/" + session.User.Username).ToByteArray();
         var sites = SiteNames.Select((name, index) =>
@@ -449,6 +475,16 @@ public partial class StandIn
         }
         var etag = new Microsoft.Net.Http.Headers.EntityTagHeaderValue($"\"{Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(path)))}\"");
         return Results.File(path, "application/octet-stream", entityTag: etag);
+    }
+
+    /// <summary>
+    /// The payload of the unsigned device claims token the client sent along, or "none".
+    /// </summary>
+    private static string DeviceClaims(HttpRequest request)
+    {
+        var bearer = JsonNode.Parse(Convert.FromBase64String(request.Headers.Authorization.ToString()[7..]));
+        var token = (string?)bearer?["untrustedClaimsToken"];
+        return token == null ? "none" : Encoding.UTF8.GetString(Base64Url.DecodeFromChars(token.Split('.')[1]));
     }
 
     private IResult DownloadScripts(IEnumerable<string?> names)

@@ -1,4 +1,5 @@
 using Shared.Client.App;
+using Shared.Client.DeviceClaims.Implementations;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Setup;
@@ -12,8 +13,9 @@ namespace Shared.Client.DeviceClaims;
 /// Collects this device's claims into the device claims token that goes with the authorization
 /// request and to the gateways. The claims are what the system information provider tells (see
 /// CollectSystemClaims) and the reasons the user gave, each under "reason." + the remedy's claim
-/// suffix. A collection that changes the claims raises DeviceClaimsUpdated, and,
-/// when the claims had been sent before, DeviceClaimsNeedUpdate so that the entitlements follow.
+/// suffix, and the on-demand claims the controller asks for. A collection that changes the claims
+/// raises DeviceClaimsUpdated, and, when the claims had been sent before, DeviceClaimsNeedUpdate so
+/// that the entitlements follow.
 /// </summary>
 public class DeviceClaimsHandler : IDeviceClaimsHandler, IDeviceClaimsTokenConsumer
 {
@@ -24,6 +26,7 @@ public class DeviceClaimsHandler : IDeviceClaimsHandler, IDeviceClaimsTokenConsu
     private readonly ClientType _clientType;
     private readonly Dictionary<string, string> _reasons = new();
     private readonly object _lock = new();
+    private const int ScriptTimeoutMilliseconds = 30000;
 
     public DeviceClaimsHandler(Setup setup, ISystemInformationProvider systemInformationProvider,
         IOnDemandClaimProvider onDemandClaimProvider, IDeviceScriptHandler deviceScriptHandler, ClientType clientType)
@@ -39,11 +42,114 @@ public class DeviceClaimsHandler : IDeviceClaimsHandler, IDeviceClaimsTokenConsu
     public event Action<DeviceClaimsToken?>? DeviceClaimsUpdated;
     public DeviceClaimsToken? DeviceClaimsToken { get; private set; }
 
-    public Task StartDeviceClaimsUpdateAsync(List<OnDemandClaimContract> onDemandClaims, List<DeviceScriptChecksumContract> deviceScriptChecksums, Func<IEnumerable<string>, List<DeviceScriptFileContract>> downloadFunction)
+    /// <summary>
+    /// The on-demand claims come on top of the system claims, each under its name; a probe that
+    /// fails or a script that can't run claims null.
+    /// </summary>
+    public async Task StartDeviceClaimsUpdateAsync(List<OnDemandClaimContract> onDemandClaims, List<DeviceScriptChecksumContract> deviceScriptChecksums, Func<IEnumerable<string>, List<DeviceScriptFileContract>> downloadFunction)
     {
         Log.Debug("Collecting device claims.");
-        Update(CollectSystemClaims());
-        return Task.CompletedTask;
+        var claims = CollectSystemClaims();
+        var scripts = PrepareScripts(deviceScriptChecksums ?? [], downloadFunction);
+        foreach (var claim in onDemandClaims ?? [])
+        {
+            claims[claim.Name] = await CollectOnDemandClaimAsync(claim, scripts).ConfigureAwait(false);
+        }
+        Update(claims);
+    }
+
+    /// <summary>
+    /// Script name to its path: the scripts on the machine that match their checksums at once,
+    /// the others once downloaded, saved and checked again. A download that fails or does not
+    /// match its checksum gives no path, so that script is not run.
+    /// </summary>
+    private Dictionary<string, Task<string?>> PrepareScripts(List<DeviceScriptChecksumContract> checksums,
+        Func<IEnumerable<string>, List<DeviceScriptFileContract>> downloadFunction)
+    {
+        var toDownload = _deviceScriptHandler.CheckScripts(checksums, out var present);
+        var scripts = present.ToDictionary(script => script.Key, script => Task.FromResult<string?>(script.Value));
+        if (toDownload.Count == 0)
+        {
+            return scripts;
+        }
+
+        var verified = VerifyDownloadAsync(checksums.Where(checksum => toDownload.ContainsKey(checksum.Name)).ToList(),
+            Task.Run(() => (List<DeviceScriptFileContract>?)downloadFunction(toDownload.Keys)));
+        foreach (var name in toDownload.Keys)
+        {
+            scripts[name] = PathOfAsync(verified, name);
+        }
+        return scripts;
+    }
+
+    private async Task<Dictionary<string, string>> VerifyDownloadAsync(List<DeviceScriptChecksumContract> checksums, Task<List<DeviceScriptFileContract>?> download)
+    {
+        await _deviceScriptHandler.SaveScriptsAsync(download).ConfigureAwait(false);
+        var mismatched = _deviceScriptHandler.CheckScripts(checksums, out var verified);
+        foreach (var name in mismatched.Keys)
+        {
+            Log.Warn($"Device script '{name}' does not match its checksum after the download. It is not run.");
+        }
+        return verified;
+    }
+
+    private static async Task<string?> PathOfAsync(Task<Dictionary<string, string>> verified, string name)
+    {
+        return (await verified.ConfigureAwait(false)).GetValueOrDefault(name);
+    }
+
+    private async Task<object?> CollectOnDemandClaimAsync(OnDemandClaimContract claim, Dictionary<string, Task<string?>> scripts)
+    {
+        var provider = _onDemandClaimProvider;
+        var args = claim.Args ?? "";
+        try
+        {
+            return claim.Command switch
+            {
+                "fileSize" => provider.FileSize(args),
+                "fileExists" => provider.FileExists(args),
+                "fileCreated" => provider.FileCreated(args),
+                "fileUpdated" => provider.FileUpdated(args),
+                "fileVersion" => provider.FileVersion(args),
+                "fileSha512" => provider.FileSHA512(args),
+                "processRunning" => provider.ProcessRunning(args),
+                "processList" => provider.ProcessList(),
+                "serviceRunning" => provider.ServiceRunning(args),
+                "serviceList" => provider.ServiceList(),
+                "regExists" => provider.RegExists(args),
+                "regQuery" => provider.RegQuery(args),
+                "runScript" => await RunScriptAsync(claim, scripts).ConfigureAwait(false),
+                _ => throw new ArgumentException($"Unknown command '{claim.Command}'.")
+            };
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException or ArgumentException)
+        {
+            Log.Warn($"On-demand claim '{claim.Name}' could not be collected. {e.Message}");
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Only a script the controller listed runs. A run that timed out while the machine slept is
+    /// run once more, since the timeout then says nothing about the script.
+    /// </summary>
+    private async Task<string?> RunScriptAsync(OnDemandClaimContract claim, Dictionary<string, Task<string?>> scripts)
+    {
+        if (claim.Script == null || !scripts.TryGetValue(claim.Script, out var script))
+        {
+            Log.Warn($"On-demand claim '{claim.Name}' runs script '{claim.Script}', which the controller did not list. It is not run.");
+            return null;
+        }
+
+        using var monitor = new TimingMonitor();
+        monitor.Start();
+        var output = await _deviceScriptHandler.RunDeviceScriptAsync(script, claim.Args ?? "", ScriptTimeoutMilliseconds, CancellationToken.None).ConfigureAwait(false);
+        if (output == null && monitor.SleepDetected())
+        {
+            Log.Info($"The machine slept while device script '{claim.Script}' ran. Running it again.");
+            output = await _deviceScriptHandler.RunDeviceScriptAsync(script, claim.Args ?? "", ScriptTimeoutMilliseconds, CancellationToken.None).ConfigureAwait(false);
+        }
+        return output;
     }
 
     public void AddReasonClaim(string claimSuffix, string reason)

@@ -38,6 +38,11 @@ public class AppConfiguration
     public ExternalAuthenticationHandler ExternalAuthenticationHandler { get; }
 
     /// <summary>
+    /// How this platform starts device scripts, by file extension.
+    /// </summary>
+    public List<ScriptExtensionHandler> ScriptExtensionHandlers { get; init; } = [];
+
+    /// <summary>
     /// Called once for the profile-creation controller API and once per session. The web client
     /// runs no device scripts, since the machine it runs on is not the user's device.
     /// </summary>
@@ -45,7 +50,7 @@ public class AppConfiguration
     {
         IDeviceScriptHandler deviceScriptHandler = clientType == ClientType.Web
             ? new NullDeviceScriptHandler()
-            : new DeviceScriptHandler(appConfig.SettingsManager);
+            : new DeviceScriptHandler(appConfig.SettingsManager, appConfig.ScriptExtensionHandlers);
         return new DeviceClaimsHandler(setup, appConfig.SystemInformationProvider,
             new DefaultOnDemandClaimProvider(), deviceScriptHandler, clientType);
     }
