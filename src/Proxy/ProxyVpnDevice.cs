@@ -778,7 +778,7 @@ namespace Shared.Proxy
 			{
 				//Don't retry on bad certificate
 				var ret = site.Connect(_p12, _ca); //blocking
-				if (ret == VpnErrorCode.None)
+				if (ret == VpnErrorCode.None && site.Tunnel != 0)
 				{
 					Log.Info("Site '" + site.Name + "' connected. Registering in SdpProxy");
 					// These handles become the param of the native control and close callbacks.

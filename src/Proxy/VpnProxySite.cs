@@ -623,7 +623,7 @@ namespace Shared.Proxy
                         // big-endian count of bytes still to come after this fragment. Only one
                         // reassembly is tracked at a time, and any malformed or mismatched
                         // fragment discards it completely.
-                        if (datalen <= (CTRL_MSG_HDR_SIZE + CTRL_FRAGMENT_HDR_SIZE + 1))
+                        if (datalen <= CTRL_FRAGMENT_HDR_SIZE)
                         {
                             Log.Debug(LogExtensions.CreateCallerLog(_debugName, "Too short fragment"));
                             fragmentPacketPos = 0;
@@ -632,7 +632,7 @@ namespace Shared.Proxy
                         }
 
                         var fragmentLength = GetUInt32(packet, CTRL_MSG_HDR_SIZE + 2);
-                        var curPartLen = (uint)(datalen - CTRL_MSG_HDR_SIZE - CTRL_FRAGMENT_HDR_SIZE);
+                        var curPartLen = (uint)(datalen - CTRL_FRAGMENT_HDR_SIZE);
                         if (fragmentPacketPos == 0)
                         {
                             // The first fragment fixes the expected total as remaining plus this

@@ -1,8 +1,8 @@
 // Part of the controller stand-in (see Program.cs): the sites' gateways. Each listens with TLS on
 // a port of its own, takes only clients whose certificate the stand-in's CA signed, and speaks
-// the control-frame protocol (READY, PING/PONG, JSON-RPC frames; ../Driver/ControlFrames.cs). It
-// checks the tokens of "login" and "update-tokens" and answers the gateway error codes, and it
-// pushes requests to its connected clients on the admin call.
+// the control-frame protocol (READY, PING/PONG, JSON-RPC frames, ROUTES after a login;
+// ../Driver/ControlFrames.cs). It checks the tokens of "login" and "update-tokens" and answers the
+// gateway error codes, and it pushes requests to its connected clients on the admin call.
 using System.Buffers.Text;
 using System.Collections.Concurrent;
 using System.Net;
@@ -174,6 +174,7 @@ public class Gateway
     private class Connection(Gateway gateway)
     {
         private int _nextId;
+        private byte[] _routes = [];
 
         public ControlFrameStream Frames { get; set; } = null!;
         public string? Username { get; set; }
@@ -214,6 +215,31 @@ public class Gateway
                 response[code == null ? "result" : "error"] = code == null ? true : new JsonObject { ["code"] = code, ["message"] = error };
                 await Frames.WriteJsonAsync(response.ToJsonString());
             }
+            if (method == "login" && code == null)
+            {
+                await Frames.WriteAsync(ControlFrameStream.Routes, _routes);
+            }
+        }
+
+        /// <summary>
+        /// The ROUTES payload for the hosts the entitlement token's actions allow: uncompressed,
+        /// then per route the address family (4 or 6), the prefix length and the address.
+        /// </summary>
+        private static byte[] RoutesFrame(JsonObject entitlement)
+        {
+            var routes = new List<byte> { 0 };
+            foreach (var host in entitlement["entitlements"]?.AsArray().SelectMany(e => e!["actions"]!.AsArray())
+                         .SelectMany(action => action!["hosts"]?.AsArray() ?? []) ?? [])
+            {
+                if (IPNetwork.TryParse((string?)host, out var network))
+                {
+                    var address = network.BaseAddress.GetAddressBytes();
+                    routes.Add((byte)(address.Length == 4 ? 4 : 6));
+                    routes.Add((byte)network.PrefixLength);
+                    routes.AddRange(address);
+                }
+            }
+            return routes.ToArray();
         }
 
         /// <summary>
@@ -226,6 +252,7 @@ public class Gateway
             var deviceClaimsToken = (string?)parameters["untrustedClaimsToken"];
             var user = User;
             string? claimsTokenId = ClaimsTokenId;
+            JsonObject? entitlement = null;
 
             if (claimsToken != null || login)
             {
@@ -243,7 +270,7 @@ public class Gateway
 
             if (entitlementToken != null || login)
             {
-                if (gateway.Check(entitlementToken, EntitlementTokenInvalid, EntitlementTokenExpired, out var entitlement) is { } code)
+                if (gateway.Check(entitlementToken, EntitlementTokenInvalid, EntitlementTokenExpired, out entitlement) is { } code)
                 {
                     return (code, "The entitlement token is not valid.");
                 }
@@ -263,6 +290,10 @@ public class Gateway
                 return (UntrustedClaimsTokenInvalid, "The device claims token is not valid.");
             }
 
+            if (login)
+            {
+                _routes = RoutesFrame(entitlement!);
+            }
             User = user;
             Username = user!.Username;
             ClaimsTokenId = claimsTokenId;

@@ -378,7 +378,8 @@ public partial class StandIn
 
     /// <summary>
     /// Two sites, each with an entitlement token for this claims token and the user's address
-    /// there, an app shortcut, and its gateway.
+    /// there, an app shortcut, and its gateway. Headquarters names its route; Branch routes by
+    /// entitlement, its gateway sends the route after the login.
     /// </summary>
     private IResult Authorize(Session session)
     {
@@ -422,7 +423,9 @@ public partial class StandIn
                 description = $"{name} site of the stand-in",
                 vpnProtocol = "tls",
                 gateways = new[] { new { name = gatewayName, host = $"localhost:{Gateways[index].Port}", weight = 100 } },
-                routing = new { routes = new[] { $"{subnet}.0.0/16" }, entitlementBasedRouting = false, excludedRoutes = Array.Empty<string>() },
+                routing = index == 0
+                    ? new { routes = new[] { $"{subnet}.0.0/16" }, entitlementBasedRouting = false, excludedRoutes = Array.Empty<string>() }
+                    : new { routes = Array.Empty<string>(), entitlementBasedRouting = true, excludedRoutes = Array.Empty<string>() },
                 entitlementToken
             };
         }).ToList();

@@ -23,6 +23,7 @@ public sealed class ControlFrameStream(Stream stream)
     public const byte Ping = 2;
     public const byte Pong = 3;
     public const byte Rules = 4;
+    public const byte Routes = 5;
     public const byte JsonRpc = 7;
     public const byte Fragment = 8;
     private const byte Uncompressed = 0;

@@ -1,7 +1,11 @@
 // Stand-in for the native TLS shim library, which can't be had here. It is managed code with the
 // members the project calls, built on .NET's own TLS, RSA, X.509 and zlib classes.
+using System.Collections.Concurrent;
 using System.IO.Compression;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Shared.Vpn;
@@ -79,29 +83,163 @@ public static class SslWrapper
 
 	public static void shim_log_device(string message)
 	{
-		throw new NotImplementedException();
+		_logCallback?.Invoke(message);
 	}
 
+	/// <summary>
+	/// One TLS connection to a gateway. The stand-in speaks TLS only, so DTLS and QUIC gateways
+	/// are reached over TLS too, and it sends no SPA knock, so a tunnel has no NAT mode.
+	/// </summary>
+	private sealed class Tunnel(TcpClient tcp, SslStream tls)
+	{
+		public readonly TcpClient Tcp = tcp;
+		public readonly SslStream Tls = tls;
+		public readonly object WriteLock = new();
+		public string? NatMode;
+	}
+
+	private static readonly ConcurrentDictionary<uint, Tunnel> Tunnels = new();
+	private static int _lastTunnel;
+
+	/// <summary>
+	/// A TLS connection to ip (or host when ip is empty) with the client PKCS#12 (base64, as
+	/// shim_pkcs12_create gives it); the gateway's certificate must chain to the CA PEM and, when
+	/// a host is given, be issued for it. Returns the tunnel handle, or 0 with the error code of
+	/// a certificate fault (None when the gateway can't be reached).
+	/// </summary>
 	public static uint shim_connect(string name, string host, string ip, int port, int timeoutSeconds, bool flag, bool useDtls, bool useQuic,
 		string p12, string ca, string? spaMode, string? spaName, string? spaKey, string? reserved, string clientVersion, string? connectionBrokers,
 		out VpnDriverError error)
 	{
-		throw new NotImplementedException();
+		error = new VpnDriverError { VpnErrorCode = VpnErrorCode.BadClientCertificate };
+		var tcp = new TcpClient();
+		try
+		{
+			var certificate = X509CertificateLoader.LoadPkcs12(Convert.FromBase64String(p12), null);
+			error.VpnErrorCode = VpnErrorCode.BadCACertificate;
+			var authorities = new X509Certificate2Collection();
+			authorities.ImportFromPem(ca);
+			if (authorities.Count == 0)
+			{
+				throw new CryptographicException("The CA PEM holds no certificate.");
+			}
+			error.VpnErrorCode = VpnErrorCode.None;
+
+			using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(timeoutSeconds));
+			tcp.ConnectAsync(string.IsNullOrEmpty(ip) ? host : ip, port, timeout.Token).AsTask().GetAwaiter().GetResult();
+			var tls = new SslStream(tcp.GetStream(), false);
+			var failure = VpnErrorCode.None;
+			tls.AuthenticateAsClientAsync(new SslClientAuthenticationOptions
+			{
+				TargetHost = string.IsNullOrEmpty(host) ? ip : host,
+				LocalCertificateSelectionCallback = (_, _, _, _, _) => certificate,
+				RemoteCertificateValidationCallback = (_, serverCertificate, _, errors) =>
+				{
+					failure = CheckServer(serverCertificate, !string.IsNullOrEmpty(host) && errors.HasFlag(SslPolicyErrors.RemoteCertificateNameMismatch), authorities);
+					return failure == VpnErrorCode.None;
+				}
+			}, timeout.Token).GetAwaiter().GetResult();
+
+			var tunnel = (uint)Interlocked.Increment(ref _lastTunnel);
+			Tunnels[tunnel] = new Tunnel(tcp, tls);
+			shim_log_device($"{name}: tunnel {tunnel} to {host} ({ip}):{port} open, {tls.SslProtocol}");
+			return tunnel;
+		}
+		catch (Exception e) when (e is IOException or SocketException or AuthenticationException or CryptographicException or FormatException or OperationCanceledException)
+		{
+			if (e is AuthenticationException && error.VpnErrorCode == VpnErrorCode.None)
+			{
+				error.VpnErrorCode = VpnErrorCode.BadServerCertificate;
+			}
+			shim_log_device($"{name}: connecting to {host} ({ip}):{port} failed: {e.Message}");
+			tcp.Dispose();
+			return 0;
+		}
+	}
+
+	private static VpnErrorCode CheckServer(X509Certificate? serverCertificate, bool nameMismatch, X509Certificate2Collection authorities)
+	{
+		if (serverCertificate == null)
+		{
+			return VpnErrorCode.BadServerCertificate;
+		}
+		if (nameMismatch)
+		{
+			return VpnErrorCode.ServerNameError;
+		}
+		using var chain = new X509Chain();
+		chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+		chain.ChainPolicy.CustomTrustStore.AddRange(authorities);
+		chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+		return chain.Build(X509CertificateLoader.LoadCertificate(serverCertificate.GetRawCertData())) ? VpnErrorCode.None : VpnErrorCode.BadServerCertificate;
 	}
 
 	public static void shim_disconnect(uint tunnel)
 	{
-		throw new NotImplementedException();
+		if (Tunnels.TryRemove(tunnel, out var closed))
+		{
+			closed.Tls.Dispose();
+			closed.Tcp.Dispose();
+			shim_log_device($"tunnel {tunnel} closed");
+		}
 	}
 
 	public static string? shim_get_nat_mode(uint tunnel)
 	{
-		throw new NotImplementedException();
+		return Tunnels.TryGetValue(tunnel, out var open) ? open.NatMode : null;
 	}
 
+	/// <summary>
+	/// The count of bytes written, -1 when the tunnel is closed or the write fails.
+	/// </summary>
 	public static int shim_write(uint tunnel, byte[] data, int length)
 	{
-		throw new NotImplementedException();
+		if (!Tunnels.TryGetValue(tunnel, out var open))
+		{
+			return -1;
+		}
+		try
+		{
+			lock (open.WriteLock)
+			{
+				open.Tls.Write(data, 0, length);
+				open.Tls.Flush();
+			}
+			return length;
+		}
+		catch (Exception e) when (e is IOException or ObjectDisposedException)
+		{
+			shim_log_device($"tunnel {tunnel}: write failed: {e.Message}");
+			return -1;
+		}
+	}
+
+	/// <summary>
+	/// For the proxy stand-in (SdpProxyWrapper): the tunnel's next frame, its 4-byte header
+	/// [type, subtype, length high, length low] with the payload; null at the end of the tunnel.
+	/// </summary>
+	internal static byte[]? ReadFrame(uint tunnel)
+	{
+		if (!Tunnels.TryGetValue(tunnel, out var open))
+		{
+			return null;
+		}
+		try
+		{
+			var header = new byte[4];
+			if (open.Tls.ReadAtLeast(header, 4, throwOnEndOfStream: false) < 4)
+			{
+				return null;
+			}
+			var frame = new byte[4 + (header[2] << 8 | header[3])];
+			header.CopyTo(frame, 0);
+			open.Tls.ReadExactly(frame, 4, frame.Length - 4);
+			return frame;
+		}
+		catch (Exception e) when (e is IOException or ObjectDisposedException)
+		{
+			return null;
+		}
 	}
 
 	private const byte Uncompressed = 0;
