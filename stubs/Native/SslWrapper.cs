@@ -88,14 +88,13 @@ public static class SslWrapper
 
 	/// <summary>
 	/// One TLS connection to a gateway. The stand-in speaks TLS only, so DTLS and QUIC gateways
-	/// are reached over TLS too, and it sends no SPA knock, so a tunnel has no NAT mode.
+	/// are reached over TLS too.
 	/// </summary>
 	private sealed class Tunnel(TcpClient tcp, SslStream tls)
 	{
 		public readonly TcpClient Tcp = tcp;
 		public readonly SslStream Tls = tls;
 		public readonly object WriteLock = new();
-		public string? NatMode;
 	}
 
 	private static readonly ConcurrentDictionary<uint, Tunnel> Tunnels = new();
@@ -184,9 +183,13 @@ public static class SslWrapper
 		}
 	}
 
+	/// <summary>
+	/// The NAT mode comes from the SPA knock's answer; the stand-in knocks on no gateway (it has
+	/// no SPA), so no tunnel has one.
+	/// </summary>
 	public static string? shim_get_nat_mode(uint tunnel)
 	{
-		return Tunnels.TryGetValue(tunnel, out var open) ? open.NatMode : null;
+		return null;
 	}
 
 	/// <summary>
