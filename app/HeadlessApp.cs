@@ -14,6 +14,9 @@ public class HeadlessApp(LogicFactory logicFactory, ServiceListener serviceListe
     public async Task RunUntilExit()
     {
         serviceListener.Start();
+        // The service UI handler waits on the logic loop before answering a failed sign-in again;
+        // a stop disposes it, which ends that wait, so that the loop can end.
+        logicFactory.StatusProvider.OnShutdown += serviceUiHandler.Dispose;
         logicFactory.StatusProvider.Ready(new ReadyParams { AutoLogin = true });
         await StartBusinessLogic().ConfigureAwait(false);
         await WaitForBusinessLogicThreadAsync().ConfigureAwait(false);
@@ -21,8 +24,8 @@ public class HeadlessApp(LogicFactory logicFactory, ServiceListener serviceListe
 
     public override async ValueTask DisposeAsync()
     {
+        logicFactory.StatusProvider.OnShutdown -= serviceUiHandler.Dispose;
         serviceListener.Dispose();
-        serviceUiHandler.Dispose();
         await base.DisposeAsync().ConfigureAwait(false);
     }
 }

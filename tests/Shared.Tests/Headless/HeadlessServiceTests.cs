@@ -4,6 +4,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Client;
 using Shared.Tests.Controller;
+using Shared.Tests.Sites;
 using Xunit;
 
 namespace Shared.Tests.Headless;
@@ -17,11 +18,13 @@ internal sealed class HeadlessService : IAsyncDisposable
     private readonly CancellationTokenSource _stop = new();
     private readonly Task _run;
     private readonly string _socket;
+    private readonly ConnectSitesTests.DriverStandInRun _driver;
 
     public HeadlessService()
     {
         var data = Directory.CreateTempSubdirectory().FullName;
         _socket = Path.Combine(data, "service.sock");
+        _driver = new ConnectSitesTests.DriverStandInRun(Path.Combine(data, "driver.sock"));
         var options = ClientOptions.Parse(["--headless", "--socket", _socket, "--data", data]);
         var appConfig = ClientStart.CreateAppConfiguration(options);
         var logicFactory = ClientStart.CreateLogicFactory(options, appConfig);
@@ -72,14 +75,12 @@ internal sealed class HeadlessService : IAsyncDisposable
     {
         _stop.Cancel();
         await _run.WaitAsync(TimeSpan.FromSeconds(10));
+        await _driver.DisposeAsync();
     }
 }
 
 public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<StandInFixture>
 {
-    // To be removed as the login (issue 10) reaches main.
-    private const string NeedsLogin = "Logging in needs LoginLogic (issue 10).";
-
     private object AliceConfig => new
     {
         profileLink = controller.StandIn.ProfileLink("local"), username = "alice", password = "alice-password"
@@ -96,7 +97,7 @@ public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<Sta
         Assert.Null(status["errors"]);
     }
 
-    [Fact(Skip = NeedsLogin)]
+    [Fact]
     public async Task SendConfigStoresItAndLogsInByItself()
     {
         await using var service = new HeadlessService();
@@ -137,7 +138,7 @@ public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<Sta
         Assert.Equal("Waiting for configuration", (string?)status["status"]);
     }
 
-    [Fact(Skip = NeedsLogin)]
+    [Fact]
     public async Task RequestReloadAppliesTheStoredConfigurationAgain()
     {
         await using var service = new HeadlessService();
@@ -151,7 +152,7 @@ public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<Sta
         Assert.Equal("Connected", (string?)status["status"]);
     }
 
-    [Fact(Skip = NeedsLogin)]
+    [Fact]
     public async Task LogoutEndsTheSessionAndTheServiceLogsInAgain()
     {
         await using var service = new HeadlessService();

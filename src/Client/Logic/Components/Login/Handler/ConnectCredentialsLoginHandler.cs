@@ -87,7 +87,9 @@ public class ConnectCredentialsLoginHandler : ConnectLoginHandler<CredentialsLog
         if (string.IsNullOrEmpty(username) || !action.UseStoredCredentials && password.Length == 0)
         {
             Log.Debug("No credentials provided.");
-            action.ErrorMessage = new ErrorMessage(new AuthenticationDisplayMessages().AuthenticationFailed, 0);
+            // An automatic sign-in without credentials (the service's, whose come from its
+            // configuration) tried nothing, so the prompt that follows carries no error.
+            action.ErrorMessage = AutoLoginOngoing ? null : new ErrorMessage(new AuthenticationDisplayMessages().AuthenticationFailed, 0);
             await RequestNewInputAsync(action, false).ConfigureAwait(false);
             return;
         }
