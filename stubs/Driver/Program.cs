@@ -74,6 +74,7 @@ public class DriverLink
 {
     private readonly Dictionary<string, SiteTunnel> _tunnels = new();
     private JsonRpc _rpc = null!;
+    private Task _statusSent = Task.CompletedTask;
 
     public static async Task RunAsync(Stream stream, CancellationToken stop)
     {
@@ -191,9 +192,16 @@ public class DriverLink
                 ip4 ??= tunnel.Ip4;
                 ip6 ??= tunnel.Ip6;
             }
+            // Sent in the order taken, so that an older state never arrives last.
+            Console.WriteLine($"status: {sites.ToJsonString()}");
+            _statusSent = NotifyStatusAfterAsync(_statusSent, sites, ip4, ip6);
         }
-        Console.WriteLine($"status: {sites.ToJsonString()}");
-        _ = _rpc.NotifyAsync("status", "staticid", sites, ip4, ip6);
+    }
+
+    private async Task NotifyStatusAfterAsync(Task previous, JsonObject sites, string? ip4, string? ip6)
+    {
+        await Task.WhenAny(previous);
+        await _rpc.NotifyAsync("status", "staticid", sites, ip4, ip6);
     }
 
     public Task RelayAsync(string siteId, string json) =>
