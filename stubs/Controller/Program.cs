@@ -71,6 +71,7 @@ public partial class StandIn
     private const int GatewayApiVersion = 1;
     private readonly Jwt _jwt;
     private readonly ConcurrentDictionary<string, bool> _revokedTokenIds = new();
+    private readonly JsonObject _policy = [];
 
     private StandIn(Dictionary<string, string?> options)
     {
@@ -215,6 +216,19 @@ public partial class StandIn
         App.MapPost("/admin/push", (PushRequest push) => string.IsNullOrEmpty(push.Method)
             ? Error(400, "A method is needed.")
             : Results.Json(new { pushed = Gateways.Sum(gateway => gateway.Push(push.Method, push.Params ?? [], push.Username)) }));
+        // The policy the sign-ins and authorizations carry from now on (README), replaced whole.
+        App.MapPost("/admin/policy", (JsonObject policy) =>
+        {
+            lock (_policy)
+            {
+                _policy.Clear();
+                foreach (var (name, value) in policy)
+                {
+                    _policy[name] = value?.DeepClone();
+                }
+            }
+            return Results.Json(new { });
+        });
         // A password changed elsewhere: the client's stored one is refused from now on.
         App.MapPost("/admin/password", (PasswordChange change) =>
         {
@@ -280,7 +294,7 @@ public partial class StandIn
                 message = "One-time password on-boarding is required."
             }, statusCode: 412);
         }
-        return Results.Json(new { claimsToken = ClaimsToken(user, null, deviceId: login.DeviceId) });
+        return SignedIn(ClaimsToken(user, null, deviceId: login.DeviceId));
     }
 
     private IResult InitializeOnBoardingOtp(LoginRequest login)
@@ -317,15 +331,11 @@ public partial class StandIn
         {
             return Results.Json(new { failureType = "Otp", message = "The one-time password is not valid." }, statusCode: 401);
         }
-        return Results.Json(new
+        return SignedIn(ClaimsToken(user, null, deviceId: login.DeviceId), _jwt.Sign(new JsonObject
         {
-            claimsToken = ClaimsToken(user, null, deviceId: login.DeviceId),
-            onBoardingCookie = _jwt.Sign(new JsonObject
-            {
-                ["onBoarding"] = user.Username, ["provider"] = user.Provider, ["deviceId"] = login.DeviceId,
-                ["expires"] = DateTimeOffset.UtcNow.AddDays(90).ToString("O")
-            })
-        });
+            ["onBoarding"] = user.Username, ["provider"] = user.Provider, ["deviceId"] = login.DeviceId,
+            ["expires"] = DateTimeOffset.UtcNow.AddDays(90).ToString("O")
+        }));
     }
 
     private bool IsOnBoarded(string? cookie, User user, string? deviceId)
@@ -426,7 +436,33 @@ public partial class StandIn
                 entitlementToken
             };
         }).ToList();
-        return Results.Json(new { sites, messageOfTheDay = session.User.MessageOfTheDay });
+        var authorization = new JsonObject
+        {
+            ["sites"] = System.Text.Json.JsonSerializer.SerializeToNode(sites), ["messageOfTheDay"] = session.User.MessageOfTheDay
+        };
+        return Results.Json(WithPolicy(authorization, "trustedNetworkCheck", "profileSettings"));
+    }
+
+    /// <summary>
+    /// A sign-in's answer: the claims token, with the inactivity policy of POST /admin/policy.
+    /// </summary>
+    private IResult SignedIn(string claimsToken, string? onBoardingCookie = null) => Results.Json(WithPolicy(
+        new JsonObject { ["claimsToken"] = claimsToken, ["onBoardingCookie"] = onBoardingCookie },
+        "inactivityTimeoutMinutes", "networkInactivityTimeoutEnabled"));
+
+    /// <summary>
+    /// Adds the named parts of the policy the administrator set last.
+    /// </summary>
+    private JsonObject WithPolicy(JsonObject answer, params string[] names)
+    {
+        lock (_policy)
+        {
+            foreach (var name in names.Where(_policy.ContainsKey))
+            {
+                answer[name] = _policy[name]?.DeepClone();
+            }
+        }
+        return answer;
     }
 
     private IResult DownloadScripts(IEnumerable<string?> names)

@@ -237,7 +237,7 @@ public partial class StandIn
         {
             return Error(401, "The sign-in could not be verified.");
         }
-        return Results.Json(new { claimsToken = ClaimsToken(user, null, deviceId: login.DeviceId) });
+        return SignedIn(ClaimsToken(user, null, deviceId: login.DeviceId));
     }
 
     private User? SamlUser(string samlResponse)

@@ -85,6 +85,29 @@ public class UiBridgeTests
     }
 
     /// <summary>
+    /// The web client's system is the one the browser reports; the host is where OIDC returns.
+    /// </summary>
+    [Fact]
+    public async Task AWebClientTakesTheUsersSystemFromTheUi()
+    {
+        var options = Options("web");
+        var appConfig = ClientStart.CreateAppConfiguration(options);
+        var logicFactory = ClientStart.CreateLogicFactory(options, appConfig);
+        using var listener = new TcpServiceListener(logicFactory.EmpowerLiveAppFactory, options.Port, false);
+        listener.Start();
+        using var ui = await UiClient.ConnectAsync(options.Port);
+
+        var answer = await ui.CallAsync("systemInformation", "en-US", "Ubuntu 22.04", "device-7",
+            new { name = "Firefox", version = "128.0", deviceType = "desktop" }, "portal.example");
+
+        Assert.True(answer.GetProperty("result").GetProperty("success").GetBoolean());
+        var system = appConfig.SystemInformationProvider;
+        Assert.Equal(("en-us", "linux", "desktop", "device-7"),
+            (system.GetLocale(), system.OsInformation.Family, system.OsInformation.Type, system.DeviceInfo.DeviceId));
+        Assert.Equal("portal.example", logicFactory.StatusProvider.AppSettings.BrowserHost);
+    }
+
+    /// <summary>
     /// The client runs until the UI quits, or, since it quits when its UI is lost, until the UI
     /// goes away.
     /// </summary>
