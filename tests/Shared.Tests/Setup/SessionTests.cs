@@ -91,18 +91,23 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
     /// </summary>
     private SetupTests.TestClient CreateClient(string? group, params (string Id, int Weight)[] profiles)
     {
+        return new SetupTests.TestClient(CreateData(fixture.StandIn, group, profiles));
+    }
+
+    internal static string CreateData(ControllerStandIn.StandIn standIn, string? group, params (string Id, int Weight)[] profiles)
+    {
         var data = Directory.CreateTempSubdirectory().FullName;
-        new SecureStorage(data).StoreCaCertificate("localhost", fixture.StandIn.Pki.Ca.ExportCertificatePem());
+        new SecureStorage(data).StoreCaCertificate("localhost", standIn.Pki.Ca.ExportCertificatePem());
         _ = new SettingsManager(data, isService: false, isWeb: false)
         {
             Profiles = profiles.Select(p => new StoredProfile
             {
-                Id = p.Id, Name = p.Id, ControllerUrl = $"https://localhost:{fixture.StandIn.Port}/",
-                CaFingerprint = fixture.StandIn.Pki.CaFingerprint, Group = group, Weight = p.Weight,
+                Id = p.Id, Name = p.Id, ControllerUrl = $"https://localhost:{standIn.Port}/",
+                CaFingerprint = standIn.Pki.CaFingerprint, Group = group, Weight = p.Weight,
                 IdentityProvider = new ProviderNameObject { Name = "local", Type = "Credentials" }
             }).ToList()
         };
-        return new SetupTests.TestClient(data);
+        return data;
     }
 
     private async Task<List<ISessionLogic>> CreateSessionsAsync(params (string Id, int Weight)[] profiles)

@@ -1,0 +1,118 @@
+using System.Net.Http.Json;
+using Client;
+using Client.Platform;
+using Shared.Base.Types;
+using Shared.Client.App.Configuration;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.DeviceClaims.Interfaces;
+using Shared.Client.Logic;
+using Shared.Client.Logic.Components.Session;
+using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Factory;
+using Shared.Client.Resources;
+using Shared.Tests.Controller;
+using Xunit;
+
+namespace Shared.Tests.ProfileSetup;
+
+/// <summary>
+/// The administrator's policy (POST /admin/policy on the stand-in) working on a signed-in client
+/// built as the start builds it, whose network and idle time the test sets.
+/// </summary>
+public class PolicyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
+{
+    private sealed class TestSystem(string data) : SystemInformationProvider(data), ISystemInformationProvider
+    {
+        public string[] DnsSuffixes { get; set; } = [];
+        public int SecondsIdle { get; set; }
+        IEnumerable<string> ISystemInformationProvider.GetFilteredDnsSuffixes() => DnsSuffixes;
+        int ISystemInformationProvider.GetUserSecondsIdle() => SecondsIdle;
+    }
+
+    private sealed class SignedInClient(LogicFactory factory, TestSystem system)
+    {
+        private readonly BusinessLogic _logic = factory.CreateBusinessLogic(waitForReady: false);
+        private double _clock;
+        public LogicFactory Factory { get; } = factory;
+        public TestSystem System { get; } = system;
+
+        /// <summary>
+        /// Profile passes of the loop, each a second later on the logic's clock.
+        /// </summary>
+        public async Task RunUntilAsync(Func<bool> condition, int passes = 200)
+        {
+            for (var pass = 0; !condition(); pass++)
+            {
+                Assert.True(pass < passes, "The client did not get there in time.");
+                await _logic.ProcessProfileAsync(new Time(_clock++));
+                await Task.Delay(50);
+            }
+        }
+    }
+
+    private async Task<SignedInClient> SignInAsync(object policy)
+    {
+        using (var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true }))
+        {
+            (await http.PostAsJsonAsync($"https://localhost:{fixture.StandIn.Port}/admin/policy", policy)).EnsureSuccessStatusCode();
+        }
+        var data = SessionTests.CreateData(fixture.StandIn, null, ("p1", 0));
+        var options = ClientOptions.Parse(["--port", "0", "--data", data]);
+        var start = ClientStart.CreateAppConfiguration(options);
+        var system = new TestSystem(data);
+        var appConfig = new AppConfiguration(start.SettingsManager, start.SecureStorage, start.PlatformTools, system,
+            start.ShortcutHandler, start.Fido2Handler, start.ExternalAuthenticationHandler);
+        var client = new SignedInClient(ClientStart.CreateLogicFactory(options, appConfig), system);
+        var status = client.Factory.StatusProvider;
+        await client.RunUntilAsync(() => status.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any());
+        await new LoginCredentialsContractLogic(new LoginCredentialsContract { Username = "alice", Password = "alice-password" },
+            status.AppSettings.CryptoKey).ResponseAsync(status);
+        await client.RunUntilAsync(() => status.SessionDetailsHandler.SessionDetails.Username == "alice");
+        return client;
+    }
+
+    /// <summary>
+    /// The policy's suffix matches an adapter's whatever its case and trailing dot; the session
+    /// suspends by policy and resumes when the network is no longer the trusted one.
+    /// </summary>
+    [Fact]
+    public async Task ATrustedNetworkSuspendsTheSessionByPolicyUntilTheNetworkChanges()
+    {
+        var client = await SignInAsync(new { trustedNetworkCheck = new { dnsSuffix = "Corp.Example" } });
+        var status = client.Factory.StatusProvider;
+        client.System.DnsSuffixes = ["lab.example", "corp.example."];
+        await client.RunUntilAsync(() => status.SessionDetailsHandler.SessionDetails.SuspendedByPolicy, passes: 40);
+        Assert.True(client.Factory.StatusProvider.Suspended);
+
+        client.System.DnsSuffixes = ["lab.example"];
+        await client.RunUntilAsync(() => !status.SessionDetailsHandler.SessionDetails.Suspended, passes: 40);
+        Assert.Equal(ConnectionStatus.Connecting, client.Factory.StatusProvider.ConnectionStatus);
+    }
+
+    /// <summary>
+    /// A timeout of 15 minutes keeps a user idle for 900 s and signs out one idle for 901 s.
+    /// </summary>
+    [Fact]
+    public async Task AUserIdleLongerThanTheInactivityTimeoutIsSignedOut()
+    {
+        var client = await SignInAsync(new { inactivityTimeoutMinutes = 15 });
+        var status = client.Factory.StatusProvider;
+        client.System.SecondsIdle = 900;
+        var passes = 0;
+        await client.RunUntilAsync(() => ++passes > 3);
+        Assert.NotEqual(ConnectionStatus.Disconnected, status.ConnectionStatus);
+
+        // The login prompt carries the reason in the push that brings it back to the UI.
+        var reasons = new List<string?>();
+        status.OnPendingConsumerActionsUpdatedAsync += () =>
+        {
+            reasons.AddRange(status.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Select(a => a.LogoutErrorMessage?.Message));
+            return Task.CompletedTask;
+        };
+        client.System.SecondsIdle = 901;
+        await client.RunUntilAsync(() => reasons.Contains(I18NHelper.Localize("Warning.SignOutAfterIdle")), passes: 20);
+        Assert.Equal(ConnectionStatus.Disconnected, status.ConnectionStatus);
+    }
+}
