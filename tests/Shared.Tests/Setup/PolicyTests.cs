@@ -3,6 +3,8 @@ using Client;
 using Client.Platform;
 using Shared.Base.Types;
 using Shared.Client.App.Configuration;
+using Shared.Client.App.Interfaces;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.DeviceClaims.Interfaces;
@@ -10,6 +12,7 @@ using Shared.Client.Logic;
 using Shared.Client.Logic.Components.Session;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Exceptions;
 using Shared.Client.Logic.Factory;
 using Shared.Client.Resources;
 using Shared.Tests.Controller;
@@ -31,12 +34,13 @@ public class PolicyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         int ISystemInformationProvider.GetUserSecondsIdle() => SecondsIdle;
     }
 
-    private sealed class SignedInClient(LogicFactory factory, TestSystem system)
+    private sealed class SignedInClient(LogicFactory factory, TestSystem system, ISettingsManager settingsManager)
     {
         private readonly BusinessLogic _logic = factory.CreateBusinessLogic(waitForReady: false);
         private double _clock;
         public LogicFactory Factory { get; } = factory;
         public TestSystem System { get; } = system;
+        public ISettingsManager SettingsManager { get; } = settingsManager;
 
         /// <summary>
         /// Profile passes of the loop, each a second later on the logic's clock.
@@ -64,7 +68,7 @@ public class PolicyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         var system = new TestSystem(data);
         var appConfig = new AppConfiguration(start.SettingsManager, start.SecureStorage, start.PlatformTools, system,
             start.ShortcutHandler, start.Fido2Handler, start.ExternalAuthenticationHandler);
-        var client = new SignedInClient(ClientStart.CreateLogicFactory(options, appConfig), system);
+        var client = new SignedInClient(ClientStart.CreateLogicFactory(options, appConfig), system, start.SettingsManager);
         var status = client.Factory.StatusProvider;
         await client.RunUntilAsync(() => status.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any());
         await new LoginCredentialsContractLogic(new LoginCredentialsContract { Username = "alice", Password = "alice-password" },
@@ -114,5 +118,42 @@ public class PolicyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         client.System.SecondsIdle = 901;
         await client.RunUntilAsync(() => reasons.Contains(I18NHelper.Localize("Warning.SignOutAfterIdle")), passes: 20);
         Assert.Equal(ConnectionStatus.Disconnected, status.ConnectionStatus);
+    }
+
+    /// <summary>
+    /// The user's suspend (as the UI's suspend and resume reach it) is not one by policy.
+    /// </summary>
+    [Fact]
+    public async Task TheUsersSuspendDropsTheConnectionUntilResumed()
+    {
+        var client = await SignInAsync(new { });
+        var status = client.Factory.StatusProvider;
+        var ui = new EmpowerIncomingContractLogic(status);
+
+        await ui.SuspendAsync();
+        Assert.Equal((true, false), (status.Suspended, status.SessionDetailsHandler.SessionDetails.SuspendedByPolicy));
+        ui.Resume();
+        Assert.False(status.Suspended);
+        Assert.Equal(ConnectionStatus.Connecting, status.ConnectionStatus);
+    }
+
+    /// <summary>
+    /// Profiles the administrator controls once the user agrees can no longer be removed.
+    /// </summary>
+    [Fact]
+    public async Task AnAgreedProfileConfigurationMakesTheProfilesTheAdministrators()
+    {
+        var client = await SignInAsync(new { profileSettings = new { controlledByAdmin = true, force = false } });
+        var status = client.Factory.StatusProvider;
+        var profile = status.SelectedProfile!;
+        await client.RunUntilAsync(() => status.GetPendingConsumerActions().OfType<ProfileConfigurationUpdateAction>().Any());
+        Assert.Empty(client.SettingsManager.ProfilesControlledByAdminCollectives);
+
+        var answer = await new RespondProfileConfigurationUpdateContractLogic(new RespondGenericContract { Id = "profile-configuration-update" })
+            .ResponseAsync(status);
+        Assert.True(answer.Success);
+        await client.RunUntilAsync(() => !status.GetPendingConsumerActions().OfType<ProfileConfigurationUpdateAction>().Any());
+        Assert.Equal([fixture.StandIn.Pki.CaFingerprint], client.SettingsManager.ProfilesControlledByAdminCollectives);
+        await Assert.ThrowsAsync<ErrorMessageException>(() => status.SetupLogic.RemoveProfileAsync(profile));
     }
 }
