@@ -71,6 +71,7 @@ public partial class StandIn
     private const int GatewayApiVersion = 1;
     private readonly Jwt _jwt;
     private readonly ConcurrentDictionary<string, bool> _revokedTokenIds = new();
+    private readonly JsonObject _policy = [];
 
     private StandIn(Dictionary<string, string?> options)
     {
@@ -216,6 +217,19 @@ public partial class StandIn
         App.MapPost("/admin/push", (PushRequest push) => string.IsNullOrEmpty(push.Method)
             ? Error(400, "A method is needed.")
             : Results.Json(new { pushed = Gateways.Sum(gateway => gateway.Push(push.Method, push.Params ?? [], push.Username)) }));
+        // The policy the sign-ins and authorizations carry from now on (README), replaced whole.
+        App.MapPost("/admin/policy", (JsonObject policy) =>
+        {
+            lock (_policy)
+            {
+                _policy.Clear();
+                foreach (var (name, value) in policy)
+                {
+                    _policy[name] = value?.DeepClone();
+                }
+            }
+            return Results.Json(new { });
+        });
         // A password changed elsewhere: the client's stored one is refused from now on.
         App.MapPost("/admin/password", (PasswordChange change) =>
         {
@@ -336,7 +350,7 @@ public partial class StandIn
         var claimsFile = Path.Combine(DataDirectory, "on-demand-claims.json");
         var scripts = Path.Combine(DataDirectory, "device-scripts");
         var expiration = DateTime.UtcNow.AddDays(1);
-        return Results.Json(new JsonObject
+        return Results.Json(WithPolicy(new JsonObject
         {
             ["claimsToken"] = claimsToken,
             ["onBoardingCookie"] = onBoardingCookie,
@@ -351,7 +365,7 @@ public partial class StandIn
                 ["expiration"] = expiration.ToString("O"), ["expires"] = expiration.ToString("O"),
                 ["names"] = new JsonArray("localhost"), ["hashes"] = new JsonArray()
             }))
-        });
+        }, "inactivityTimeoutMinutes", "networkInactivityTimeoutEnabled"));
     }
 
     private bool IsOnBoarded(string? cookie, User user, string? deviceId)
@@ -456,7 +470,12 @@ public partial class StandIn
                 entitlementToken
             };
         }).ToList();
-        return Results.Json(new { sites, messageOfTheDay = session.User.MessageOfTheDay, clientUpdateUrl = ClientUpdateUrl() });
+        var authorization = new JsonObject
+        {
+            ["sites"] = System.Text.Json.JsonSerializer.SerializeToNode(sites), ["messageOfTheDay"] = session.User.MessageOfTheDay,
+            ["clientUpdateUrl"] = ClientUpdateUrl()
+        };
+        return Results.Json(WithPolicy(authorization, "trustedNetworkCheck", "profileSettings"));
     }
 
     /// <summary>
@@ -488,6 +507,21 @@ public partial class StandIn
         var bearer = JsonNode.Parse(Convert.FromBase64String(request.Headers.Authorization.ToString()[7..]));
         var token = (string?)bearer?["untrustedClaimsToken"];
         return token == null ? "none" : Encoding.UTF8.GetString(Base64Url.DecodeFromChars(token.Split('.')[1]));
+    }
+
+    /// <summary>
+    /// Adds the named parts of the policy the administrator set last.
+    /// </summary>
+    private JsonObject WithPolicy(JsonObject answer, params string[] names)
+    {
+        lock (_policy)
+        {
+            foreach (var name in names.Where(_policy.ContainsKey))
+            {
+                answer[name] = _policy[name]?.DeepClone();
+            }
+        }
+        return answer;
     }
 
     private IResult DownloadScripts(IEnumerable<string?> names)

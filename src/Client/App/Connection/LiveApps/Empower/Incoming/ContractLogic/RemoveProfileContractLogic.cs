@@ -1,6 +1,7 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Exceptions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
@@ -17,7 +18,15 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
             {
                 return ResponseContract.Refused($"No profile '{Contract.Profile}'.");
             }
-            await statusProvider.SetupLogic.RemoveProfileAsync(profile).ConfigureAwait(false);
+            try
+            {
+                await statusProvider.SetupLogic.RemoveProfileAsync(profile).ConfigureAwait(false);
+            }
+            catch (ErrorMessageException e)
+            {
+                // The profile's collective controls the profiles.
+                return ResponseContract.Refused(e.Message);
+            }
             return ResponseContract.Taken();
         }
     }
