@@ -1,4 +1,4 @@
-using Shared.Client.Logic.Components.ClientApps.Interfaces;
+using Client.Platform;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Xunit;
@@ -7,7 +7,7 @@ namespace Shared.Tests.Logic;
 
 public class ActionCenterTests
 {
-    private readonly ActionCenter _center = new(Unused.Of<IShortcutHandler>());
+    private readonly ActionCenter _center = new(new ShortcutHandler(false));
     private int _updates;
 
     public ActionCenterTests()
