@@ -16,6 +16,7 @@ namespace Client.Platform;
 public class SystemInformationProvider : ISystemInformationProvider
 {
     private const string OsReleasePath = "/etc/os-release";
+    private IntPtr _display;
 
     public SystemInformationProvider(string dataDirectory)
     {
@@ -92,6 +93,49 @@ public class SystemInformationProvider : ISystemInformationProvider
         const string tables = "/proc/net/ip_tables_names";
         return File.Exists(tables) && File.ReadAllText(tables).Trim().Length > 0;
     }
+
+    /// <summary>
+    /// The idle time of the user's X display, as its screen saver counts it. Without a display, or
+    /// without libX11 and libXss, the client cannot tell and reports 0.
+    /// </summary>
+    public int GetUserSecondsIdle()
+    {
+        try
+        {
+            if (_display == IntPtr.Zero && Environment.GetEnvironmentVariable("DISPLAY") is { Length: > 0 } name)
+            {
+                _display = XOpenDisplay(name);
+            }
+            var info = new XScreenSaverInfo();
+            return _display != IntPtr.Zero && XScreenSaverQueryInfo(_display, XDefaultRootWindow(_display), ref info) != 0
+                ? (int)(info.Idle / 1000)
+                : 0;
+        }
+        catch (DllNotFoundException)
+        {
+            return 0;
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct XScreenSaverInfo
+    {
+        public nuint Window;
+        public int State;
+        public int Kind;
+        public nuint TilOrSince;
+        public nuint Idle;
+        public nuint EventMask;
+    }
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XOpenDisplay(string name);
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XDefaultRootWindow(IntPtr display);
+
+    [DllImport("libXss.so.1")]
+    private static extern int XScreenSaverQueryInfo(IntPtr display, IntPtr drawable, ref XScreenSaverInfo info);
 
     private static IEnumerable<string> DnsSuffixes(IEnumerable<NetworkInterface> adapters)
     {
