@@ -40,9 +40,10 @@ public static class ClientStart
             ? new WebSystemInformationProvider(Log.Directory)
             : new SystemInformationProvider(options.DataDirectory);
         var shortcutHandler = new ShortcutHandler(openLinksInUi: isWeb);
+        var settingsManager = new SettingsManager(options.DataDirectory, isService: options.Headless, isWeb);
         return new AppConfiguration(
-            new SettingsManager(options.DataDirectory, isService: options.Headless, isWeb),
-            new SecureStorage(options.DataDirectory),
+            settingsManager,
+            new SecureStorage(options.DataDirectory, isWeb ? settingsManager : null),
             new PlatformTools(),
             systemInformationProvider,
             shortcutHandler,

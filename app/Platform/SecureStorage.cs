@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.Json;
 using Shared.Client.App.Interfaces;
 using Shared.Client.Tokens;
 using Shared.Cryptography;
@@ -8,25 +9,36 @@ namespace Client.Platform;
 
 /// <summary>
 /// Certificates, credentials, refresh tokens and on-boarding cookies, kept in secure-storage.json
-/// under the data folder, which only its owner can read. The blob the web UI keeps is the text of
-/// that file.
+/// under the data folder, which only its owner can read. The blob the web UI keeps holds that
+/// file's content and a web client's settings.
 /// </summary>
 public class SecureStorage : ISecureStorage
 {
     private readonly string _path;
     private readonly object _lock = new();
+    private readonly SettingsManager? _webSettings;
     private Stored _stored;
 
-    public SecureStorage(string dataDirectory)
+    /// <summary>
+    /// With the settings of a web client, each change of either is handed on as the blob.
+    /// </summary>
+    public SecureStorage(string dataDirectory, SettingsManager? webSettings = null)
     {
         _path = Path.Combine(dataDirectory, "secure-storage.json");
         _stored = JsonFile.Read<Stored>(_path);
+        _webSettings = webSettings;
+        if (_webSettings != null)
+        {
+            _webSettings.OnChanged += SendBlob;
+        }
     }
 
     /// <summary>
     /// Raised after the whole content was replaced from a blob.
     /// </summary>
     public event Action? OnReload;
+
+    public event Action<string>? OnBlobChanged;
 
     public string? FetchOnBoardingCookie(string key) => Fetch(s => s.OnBoardingCookies, key);
 
@@ -144,12 +156,13 @@ public class SecureStorage : ISecureStorage
     /// </summary>
     public void SaveFromBlob(string blob)
     {
-        var stored = Serializer.ToObject<Stored>(blob) ?? new Stored();
+        var fromBlob = Serializer.ToObject<Blob>(blob) ?? new Blob();
         lock (_lock)
         {
-            _stored = stored;
+            _stored = fromBlob.SecureStorage;
             JsonFile.Write(_path, _stored);
         }
+        _webSettings?.SaveFromBlob(fromBlob.Settings);
         OnReload?.Invoke();
     }
 
@@ -164,6 +177,7 @@ public class SecureStorage : ISecureStorage
             _stored = new Stored { CaCertificates = _stored.CaCertificates };
             JsonFile.Write(_path, _stored);
         }
+        SendBlob();
     }
 
     private string? Fetch(Func<Stored, Dictionary<string, string>> entries, string key)
@@ -181,6 +195,30 @@ public class SecureStorage : ISecureStorage
             change(_stored);
             JsonFile.Write(_path, _stored);
         }
+        SendBlob();
+    }
+
+    private void SendBlob()
+    {
+        if (_webSettings == null)
+        {
+            return;
+        }
+
+        var blob = new Blob { Settings = _webSettings.ToBlob() };
+        string json;
+        lock (_lock)
+        {
+            blob.SecureStorage = _stored;
+            json = Serializer.ToJson(blob);
+        }
+        OnBlobChanged?.Invoke(json);
+    }
+
+    private class Blob
+    {
+        public Stored SecureStorage = new();
+        public JsonElement? Settings;
     }
 
     private class StoredCredentials

@@ -1,14 +1,17 @@
+using System.Text.Json;
 using Shared.Client.App.Configuration;
 using Shared.Client.App.Connection.LiveApps.Empower.Outgoing.Contracts;
 using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Profiles;
+using Shared.Utility.Json;
 
 namespace Client.Platform;
 
 /// <summary>
 /// The settings, kept in settings.json under the data folder. Every change is written at once.
-/// ProtectionProfileMode, UseSafariForAuthentication, CertificatesPath (default DIR/certificates)
-/// and the timeouts are set by an administrator in that file; the client only reads them.
+/// ProtectionProfileMode, UserApprovalMode, UseSafariForAuthentication, CertificatesPath (default
+/// DIR/certificates) and the timeouts are set by an administrator in that file; the client only
+/// reads them.
 /// </summary>
 public class SettingsManager : ISettingsManager
 {
@@ -32,6 +35,7 @@ public class SettingsManager : ISettingsManager
     public bool IsService { get; }
     public bool IsWeb { get; }
     public bool ProtectionProfileMode => _stored.ProtectionProfileMode;
+    public bool UserApprovalMode => _stored.UserApprovalMode;
     public bool UseSafariForAuthentication => _stored.UseSafariForAuthentication;
     public TimeoutSettings TimeoutSettings => _stored.TimeoutSettings;
 
@@ -94,6 +98,22 @@ public class SettingsManager : ISettingsManager
     }
 
     /// <summary>
+    /// Raised after each change, so a web client can hand what it stores to its UI.
+    /// </summary>
+    public event Action? OnChanged;
+
+    /// <summary>
+    /// Takes settings.json as it is now, with what was written into it from outside.
+    /// </summary>
+    public void Reload()
+    {
+        lock (_lock)
+        {
+            _stored = JsonFile.Read<Stored>(_path);
+        }
+    }
+
+    /// <summary>
     /// One confirmed message is kept per collective; a new message replaces the old one.
     /// </summary>
     public void AddOrUpdateConfirmedMessageOfTheDay(string collective, string message)
@@ -114,15 +134,36 @@ public class SettingsManager : ISettingsManager
     /// </summary>
     public void Wipe()
     {
+        SaveFromBlob(null);
+        OnChanged?.Invoke();
+    }
+
+    /// <summary>
+    /// The settings as a web UI keeps them in its blob.
+    /// </summary>
+    public JsonElement ToBlob()
+    {
         lock (_lock)
         {
-            _stored = new Stored
-            {
-                ProtectionProfileMode = _stored.ProtectionProfileMode,
-                UseSafariForAuthentication = _stored.UseSafariForAuthentication,
-                CertificatesPath = _stored.CertificatesPath,
-                TimeoutSettings = _stored.TimeoutSettings
-            };
+            return JsonSerializer.SerializeToElement(_stored, Serializer.DefaultJson);
+        }
+    }
+
+    /// <summary>
+    /// The settings of a web UI's blob, the defaults without one. The administrator's entries
+    /// stay, so neither can lift them.
+    /// </summary>
+    public void SaveFromBlob(JsonElement? blob)
+    {
+        var stored = blob?.Deserialize<Stored>(Serializer.DefaultJson) ?? new Stored();
+        lock (_lock)
+        {
+            stored.ProtectionProfileMode = _stored.ProtectionProfileMode;
+            stored.UserApprovalMode = _stored.UserApprovalMode;
+            stored.UseSafariForAuthentication = _stored.UseSafariForAuthentication;
+            stored.CertificatesPath = _stored.CertificatesPath;
+            stored.TimeoutSettings = _stored.TimeoutSettings;
+            _stored = stored;
             JsonFile.Write(_path, _stored);
         }
     }
@@ -134,12 +175,14 @@ public class SettingsManager : ISettingsManager
             change(_stored);
             JsonFile.Write(_path, _stored);
         }
+        OnChanged?.Invoke();
     }
 
     private class Stored
     {
         public string Profile = "";
         public bool ProtectionProfileMode;
+        public bool UserApprovalMode;
         public bool UseSafariForAuthentication;
         public string? CertificatesPath;
         public bool HasPendingVersionUpdate;

@@ -1,12 +1,15 @@
 using Client.Platform;
 using Shared.Base.Types;
 using Shared.Client.App;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.Logic;
 using Shared.Client.Logic.Components.AutoUpdate;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Profiles;
 using Shared.Client.Logic.Components.Session;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.VpnDriver;
 using Shared.Client.Logic.Factory;
 using Shared.Debug;
@@ -37,6 +40,71 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
         sessions[1].UnavailableAt = now;
         Assert.Equal("p3", (await sessions.SelectSessionLogicAsync(now, CancellationToken.None)).Profile.ExtractedId);
         await Assert.ThrowsAsync<OperationCanceledException>(() => sessions.SelectSessionLogicAsync(now, new CancellationToken(true)));
+    }
+
+    /// <summary>
+    /// Signed in to the fallback while the preferred profile's controller does not answer, the UI
+    /// has one reconnect prompt. The two answers take no other prompt; reconnect tries the group
+    /// again and, with the preferred profile still unreachable, stays on the fallback with its
+    /// prompt; cancel takes the prompt down.
+    /// </summary>
+    [Fact]
+    public async Task AFallbackSessionOffersToReconnectToItsGroup()
+    {
+        var data = CreateData(fixture.StandIn, "g", ("p1", 1), ("p2", 0));
+        var settings = new SettingsManager(data, isService: false, isWeb: false);
+        settings.Profiles = settings.Profiles.Select(p => { p.ControllerUrl = p.Id == "p1" ? "https://localhost:1/" : p.ControllerUrl; return p; }).ToList();
+        var client = new SetupTests.TestClient(data);
+        var status = client.StatusProvider;
+        var businessLogic = client.Factory.CreateBusinessLogic(waitForReady: false);
+        async Task RunUntilAsync(Func<bool> condition)
+        {
+            for (var pass = 0; !condition(); pass++)
+            {
+                Assert.True(pass < 200, "The client did not get there in time.");
+                await businessLogic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
+                await Task.Delay(50);
+            }
+        }
+        await RunUntilAsync(() => status.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any());
+        await client.CallAsync(new LoginCredentialsContractLogic(new LoginCredentialsContract { Username = "gina", Password = "gina-password" },
+            status.AppSettings.CryptoKey));
+        await RunUntilAsync(() => status.GetPendingConsumerActions().OfType<MessageOfTheDayAction>().Any());
+
+        Assert.Equal("p2", status.SelectedProfile?.ExtractedId);
+        var prompt = Assert.Single(status.GetPendingConsumerActions().OfType<ReconnectFallbackProfileAction>());
+        var motd = status.GetPendingConsumerActions().OfType<MessageOfTheDayAction>().Single();
+        Assert.False((await client.CallAsync(new RespondReconnectFallbackProfile(new RespondGenericContract { Id = motd.Id }))).Success);
+        Assert.False((await client.CallAsync(new RespondCancelReconnectFallbackProfile(new RespondGenericContract { Id = motd.Id }))).Success);
+        Assert.Contains(motd, status.GetPendingConsumerActions());
+
+        Assert.True((await client.CallAsync(new RespondReconnectFallbackProfile(new RespondGenericContract { Id = prompt.Id }))).Success);
+        await RunUntilAsync(() => !status.ProfileSelectionOngoing);
+        Assert.Equal("p2", status.SelectedProfile?.ExtractedId);
+        Assert.Single(status.GetPendingConsumerActions().OfType<ReconnectFallbackProfileAction>());
+
+        Assert.True((await client.CallAsync(new RespondCancelReconnectFallbackProfile(new RespondGenericContract { Id = prompt.Id }))).Success);
+        Assert.Empty(status.GetPendingConsumerActions().OfType<ReconnectFallbackProfileAction>());
+        Assert.Contains(motd, status.GetPendingConsumerActions());
+    }
+
+    /// <summary>
+    /// Profiles an administrator writes into the settings after the start come in with the web
+    /// reload, also while the session waits for its sign-in.
+    /// </summary>
+    [Fact]
+    public async Task ReloadingWebProfilesTakesTheProfilesStoredNow()
+    {
+        var data = CreateData(fixture.StandIn, null, ("p1", 0));
+        var client = new SetupTests.TestClient(data, "web");
+        await client.Factory.CreateBusinessLogic(waitForReady: false).ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
+        Assert.Equal(ConnectionStatus.Disconnected, client.StatusProvider.ConnectionStatus);
+
+        var written = new SettingsManager(CreateData(fixture.StandIn, null, ("p1", 0), ("p2", 0)), isService: false, isWeb: true).Profiles;
+        _ = new SettingsManager(data, isService: false, isWeb: true) { Profiles = written };
+        client.StatusProvider.ReloadWebProfiles();
+
+        Assert.Equal(["p1", "p2"], client.StatusProvider.Profiles.Select(p => p.ExtractedId));
     }
 
     /// <summary>

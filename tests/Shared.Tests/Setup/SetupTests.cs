@@ -1,6 +1,8 @@
 using System.Buffers.Text;
 using System.Text;
 using Client;
+using Client.Platform;
+using Shared.Base.Types;
 using Shared.Client.App.Configuration;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
@@ -97,6 +99,32 @@ public class SetupTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         Assert.Equal(Shared.Client.App.ProfileSwitching.Switching, client.StatusProvider.AppSettings.LastProfileSwitch.SwitchingStatus);
     }
 
+    /// <summary>
+    /// Giving the link of a profile again leaves it as it is: its session stays the selected one,
+    /// and the settings keep its group, weight and remembered sign-in.
+    /// </summary>
+    [Fact]
+    public async Task GivingTheLinkOfAProfileAgainKeepsIt()
+    {
+        var data = Directory.CreateTempSubdirectory().FullName;
+        await new TestClient(data).CallAsync(new SetMimeUrlContractLogic(new UrlContract { Url = StandIn.ProfileLink("local") }));
+        var settings = new SettingsManager(data, isService: false, isWeb: false);
+        settings.Profiles = settings.Profiles.Select(p => { (p.Group, p.Weight, p.RememberMe) = ("g", 3, true); return p; }).ToList();
+        var client = new TestClient(data);
+        var businessLogic = client.Factory.CreateBusinessLogic(waitForReady: false);
+        await businessLogic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
+        var (selected, session) = (client.StatusProvider.SelectedProfile, client.StatusProvider.ActionCenter);
+
+        var response = await client.CallAsync(new SetMimeUrlContractLogic(new UrlContract { Url = StandIn.ProfileLink("local") }));
+        await businessLogic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
+
+        Assert.True(response.Success, response.Error);
+        Assert.Same(selected, client.StatusProvider.SelectedProfile);
+        Assert.Same(session, client.StatusProvider.ActionCenter);
+        var stored = Assert.Single(new SettingsManager(data, isService: false, isWeb: false).Profiles);
+        Assert.Equal(("g", 3, true), (stored.Group, stored.Weight, stored.RememberMe));
+    }
+
     [Fact]
     public async Task RemovingAProfileDropsItAndItsCredentialsForGood()
     {
@@ -128,9 +156,9 @@ public class SetupTests(StandInFixture fixture) : IClassFixture<StandInFixture>
     {
         private readonly EmpowerIncomingContractLogic _incoming;
 
-        public TestClient(string data)
+        public TestClient(string data, string variant = "full")
         {
-            var options = ClientOptions.Parse(["--port", "0", "--data", data]);
+            var options = ClientOptions.Parse(["--port", "0", "--data", data, "--variant", variant]);
             AppConfig = ClientStart.CreateAppConfiguration(options);
             Factory = ClientStart.CreateLogicFactory(options, AppConfig);
             _incoming = new EmpowerIncomingContractLogic(Factory.StatusProvider);

@@ -238,6 +238,7 @@ public class TokenTests
         public Dictionary<string, string> ClientCertificates { get; } = new();
 
         public event Action OnReload { add { } remove { } }
+        public event Action<string> OnBlobChanged { add { } remove { } }
         public string? FetchClientCertificate(string storageName) => ClientCertificates.GetValueOrDefault(storageName);
         public void StoreClientCertificate(string storageName, string certificate) => ClientCertificates[storageName] = certificate;
         public void RemoveClientCertificate(string storageName) => ClientCertificates.Remove(storageName);

@@ -6,6 +6,8 @@ using System.Text.Json;
 using Client;
 using Shared.Client.Logic.Factory;
 using Shared.Client.Service;
+using Shared.Client.Tokens;
+using Shared.Cryptography;
 using Xunit;
 
 namespace Shared.Tests.Ui;
@@ -54,6 +56,61 @@ public class UiBridgeTests
         Assert.True(stored.GetProperty("AutoSaml").GetBoolean());
         Assert.False(stored.GetProperty("PinCaching").GetBoolean());
         Assert.True(stored.GetProperty("NoIntroMessage").GetBoolean());
+    }
+
+    /// <summary>
+    /// The answer is the administrator's UserApprovalMode in settings.json.
+    /// </summary>
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task VerifyUserApprovalAnswersTheAdministratorsSetting(bool userApprovalMode)
+    {
+        var options = Options("full");
+        File.WriteAllText(Path.Combine(options.DataDirectory, "settings.json"), $"{{\"UserApprovalMode\": {(userApprovalMode ? "true" : "false")}}}");
+        var logicFactory = ClientStart.CreateLogicFactory(options, ClientStart.CreateAppConfiguration(options));
+        using var listener = new TcpServiceListener(logicFactory.EmpowerLiveAppFactory, options.Port, false);
+        listener.Start();
+        using var ui = await UiClient.ConnectAsync(options.Port);
+
+        var answer = (await ui.CallAsync("verifyUserApproval")).GetProperty("result");
+
+        Assert.True(answer.GetProperty("success").GetBoolean());
+        Assert.Equal(userApprovalMode, answer.GetProperty("result").GetBoolean());
+    }
+
+    /// <summary>
+    /// A web client hands what it stores to its UI each time it changes; a new web client given
+    /// that blob in ready has the credentials and the settings the first one stored.
+    /// </summary>
+    [Fact]
+    public async Task AWebClientsStoredSettingsComeBackInReady()
+    {
+        string blob;
+        var options = Options("web");
+        var appConfig = ClientStart.CreateAppConfiguration(options);
+        using (var listener = new TcpServiceListener(ClientStart.CreateLogicFactory(options, appConfig).EmpowerLiveAppFactory, options.Port, false))
+        {
+            listener.Start();
+            using var ui = await UiClient.ConnectAsync(options.Port);
+            await ui.CallAsync("setNoIntroMessage");
+            appConfig.SecureStorage.StoreCredentials(new Credentials("alice", new SecureBytes("alice-password"u8.ToArray())), "p1");
+            await ui.CallAsync("setAutoSaml", true);
+            await ui.CallAsync("verifyUserApproval");
+            blob = ui.Notification("sendStoredSettings").GetProperty("secureStorageBlob").GetString()!;
+        }
+
+        var next = Options("web");
+        var nextConfig = ClientStart.CreateAppConfiguration(next);
+        using var nextListener = new TcpServiceListener(ClientStart.CreateLogicFactory(next, nextConfig).EmpowerLiveAppFactory, next.Port, false);
+        nextListener.Start();
+        using var nextUi = await UiClient.ConnectAsync(next.Port);
+        await nextUi.CallAsync("ready", true, blob);
+
+        var settings = nextUi.Notification("sendCurrentState").GetProperty("settings");
+        Assert.True(settings.GetProperty("autoSaml").GetBoolean());
+        Assert.True(settings.GetProperty("noIntroMessage").GetBoolean());
+        Assert.Equal("alice", nextConfig.SecureStorage.FetchCredentials("p1")?.Username);
     }
 
     [Fact]

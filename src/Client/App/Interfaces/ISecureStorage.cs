@@ -5,6 +5,10 @@ namespace Shared.Client.App.Interfaces;
 public interface ISecureStorage
 {
     event Action OnReload;
+    /// <summary>
+    /// A web client's storage raises it with the blob for its UI, each time what it stores changes.
+    /// </summary>
+    event Action<string> OnBlobChanged;
     string? FetchOnBoardingCookie(string key);
     void StoreOnBoardingCookie(string key, string? cookie);
     string? FetchCaCertificate(string host, bool throwIfNotStoredInSystem);

@@ -20,6 +20,10 @@ public interface ISettingsManager
     bool IsService { get; }
     bool IsWeb { get; }
     bool ProtectionProfileMode { get; }
+    /// <summary>
+    /// Whether the UI enforces User Approval Mode, as an administrator set it.
+    /// </summary>
+    bool UserApprovalMode { get; }
     bool UseSafariForAuthentication { get; }
     bool HasPendingVersionUpdate { get; set; }
     bool AutoStart { get; set; }
@@ -32,5 +36,9 @@ public interface ISettingsManager
     UiControllerSettingsContract UiControllerSettings { set; }
     void AddOrUpdateConfirmedMessageOfTheDay(string collective, string message);
     bool IsConfirmedMessageOfTheDay(string collective, string message);
+    /// <summary>
+    /// Takes the settings as they are stored now.
+    /// </summary>
+    void Reload();
     void Wipe();
 }

@@ -28,6 +28,7 @@ using Shared.Client.Logic.Components.Sites;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.Extensions;
 using Shared.Client.Logic.Components.Ui.Interfaces;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.Components.UserAction;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
@@ -582,6 +583,10 @@ namespace Shared.Client.Logic.Components.Session
 					// over here. From this point AddConsumableAsync passes new ones straight
 					// through.
 					await _userActionLifeCycleLogic.ConsumeAsync(_loginData.Consumables);
+					if (_statusProvider.IsSessionFallback() && _statusProvider.SetupLogic.ShouldTryReconnectOnTokenRenewal())
+					{
+						await _userActionLifeCycleLogic.RequestNewInputAsync(new ReconnectFallbackProfileAction());
+					}
 
 					//SitesLogic, information about sites fetched from coordination service
 					_sitesLogic = _connectedLogicFactory.CreateSitesLogic(_tokenProvider, _userActionLifeCycleLogic, _siteStatusProvider);

@@ -38,15 +38,16 @@ public class Setup
     public Profile? FindProfile(string? profileId) => Profiles.FirstOrDefault(p => p.ExtractedId == profileId);
 
     /// <summary>
-    /// A profile with the same id is replaced, together with its session.
+    /// A profile with the same id stays as it is, with its session, its group and weight and the
+    /// remembered sign-in.
     /// </summary>
     public void AddProfile(Profile profile, StoredProfile stored)
     {
         lock (_lock)
         {
-            if (FindProfile(profile.ExtractedId) is { } replaced)
+            if (FindProfile(profile.ExtractedId) != null)
             {
-                SessionCollection.RemoveProfile(replaced);
+                return;
             }
             _settingsManager.Profiles = _settingsManager.Profiles.Where(p => p.Id != stored.Id).Append(stored).ToList();
             SessionCollection.AddProfile(profile);
@@ -67,13 +68,14 @@ public class Setup
     }
 
     /// <summary>
-    /// Brings the live profiles in line with the stored ones, when the storage was replaced from
-    /// outside. Unchanged profiles keep their sessions.
+    /// Brings the live profiles in line with the stored ones as they are now, when the storage was
+    /// replaced or written from outside. Unchanged profiles keep their sessions.
     /// </summary>
     public void Reload()
     {
         lock (_lock)
         {
+            _settingsManager.Reload();
             var stored = _settingsManager.Profiles;
             foreach (var profile in Profiles.Where(p => stored.All(s => s.Id != p.ExtractedId)))
             {

@@ -104,6 +104,7 @@ namespace Shared.Client.Logic.Components.Ui
         public Profile? SelectedProfile => _sessionCollection.SelectedProfile;
 
         public bool HasPendingVersionUpdate => _versionUpdateLogic.HasPendingVersionUpdate();
+        public bool UserApprovalMode => _settingsManager.UserApprovalMode;
 
         public IReadOnlyList<string> ProfilesControlledByAdminCollectives
         {
@@ -136,6 +137,7 @@ namespace Shared.Client.Logic.Components.Ui
             _settingsManager = settingsManager;
             _secureStorage = secureStorage;
             _secureStorage.OnReload += ReloadWebProfiles;
+            _secureStorage.OnBlobChanged += SendStoredSettings;
             _systemInformationProvider = systemInformationProvider;
             AppSettings = appSettings;
             _sessionCollection = sessionCollection;
@@ -280,8 +282,9 @@ namespace Shared.Client.Logic.Components.Ui
         public void ReloadWebProfiles()
         {
             Log.Info("Signal received for reloading web profiles.");
-            // Reloading happens only while idle. Otherwise it is postponed until Logout.
-            if (ConnectionStatus == ConnectionStatus.Idle)
+            // Reloading happens only while no session is signed in: idle, or waiting for the sign-in.
+            // Otherwise it is postponed until Logout.
+            if (ConnectionStatus is ConnectionStatus.Idle or ConnectionStatus.Disconnected)
             {
                 SetupLogic.ReloadProfilesForWebAsync();
             }

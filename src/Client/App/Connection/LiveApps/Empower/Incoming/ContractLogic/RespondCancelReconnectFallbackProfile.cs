@@ -13,7 +13,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
         : IncomingContractLogic<RespondGenericContract>(contract)
     {
         public override Task<ResponseContract> ResponseAsync(StatusProvider statusProvider) =>
-            WithUserActionAsync<IUserAction>(statusProvider, Contract.Id,
+            WithUserActionAsync<ReconnectFallbackProfileAction>(statusProvider, Contract.Id,
                 action => statusProvider.ActionCenter.RemoveRequestAsync(action));
     }
 }

@@ -7,7 +7,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
     /// Answers the prompt of a fallback session with reconnect: the profile group is tried again
-    /// from its first profile.
+    /// from its first profile. The prompt stays with the fallback session, for as long as that
+    /// session is the one in use.
     /// </summary>
     public class RespondReconnectFallbackProfile(RespondGenericContract contract)
         : IncomingContractLogic<RespondGenericContract>(contract)
@@ -18,11 +19,11 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
             {
                 return Task.FromResult(ResponseContract.Refused("The session is no fallback session."));
             }
-            return WithUserActionAsync<IUserAction>(statusProvider, Contract.Id, async action =>
+            return WithUserActionAsync<ReconnectFallbackProfileAction>(statusProvider, Contract.Id, _ =>
             {
-                await statusProvider.ActionCenter.RemoveRequestAsync(action).ConfigureAwait(false);
                 statusProvider.SetupLogic.ResetAllUnavailableAtForCurrentProfileGroup();
                 statusProvider.SetupLogic.RefreshSelectedProfile();
+                return Task.CompletedTask;
             });
         }
     }
