@@ -15,6 +15,7 @@ using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Factory;
 using Shared.Client.Resources;
 using Shared.Tests.Controller;
+using Shared.Tests.Sites;
 using Xunit;
 
 namespace Shared.Tests.ProfileSetup;
@@ -55,14 +56,14 @@ public class PolicyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         }
     }
 
-    private async Task<SignedInClient> SignInAsync(object policy)
+    private async Task<SignedInClient> SignInAsync(object policy, string? driverSocket = null)
     {
         using (var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true }))
         {
             (await http.PostAsJsonAsync($"https://localhost:{fixture.StandIn.Port}/admin/policy", policy)).EnsureSuccessStatusCode();
         }
         var data = SessionTests.CreateData(fixture.StandIn, null, ("p1", 0));
-        var options = ClientOptions.Parse(["--port", "0", "--data", data]);
+        var options = ClientOptions.Parse(["--port", "0", "--data", data, "--driver", driverSocket ?? Path.Combine(data, "driver.sock")]);
         var start = ClientStart.CreateAppConfiguration(options);
         var system = new TestSystem(data);
         var appConfig = new AppConfiguration(start.SettingsManager, start.SecureStorage, start.PlatformTools, system,
@@ -120,20 +121,26 @@ public class PolicyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
     }
 
     /// <summary>
-    /// The user's suspend (as the UI's suspend and resume reach it) is not one by policy.
+    /// The user's suspend (as the UI's suspend and resume reach it) is not one by policy. The
+    /// connected sites leave the state while suspended and come back after the resume.
     /// </summary>
     [Fact]
     public async Task TheUsersSuspendDropsTheConnectionUntilResumed()
     {
-        var client = await SignInAsync(new { });
+        var driverSocket = Path.Combine(Directory.CreateTempSubdirectory().FullName, "driver.sock");
+        await using var driver = new ConnectSitesTests.DriverStandInRun(driverSocket);
+        var client = await SignInAsync(new { }, driverSocket);
         var status = client.Factory.StatusProvider;
         var ui = new EmpowerIncomingContractLogic(status);
+        await client.RunUntilAsync(() => status.SessionDetailsHandler.Sites.Count(site => site.Connected) == 2);
 
         await ui.SuspendAsync();
         Assert.Equal((true, false), (status.Suspended, status.SessionDetailsHandler.SessionDetails.SuspendedByPolicy));
+        Assert.Empty(status.SessionDetailsHandler.Sites);
         ui.Resume();
         Assert.False(status.Suspended);
         Assert.Equal(ConnectionStatus.Connecting, status.ConnectionStatus);
+        await client.RunUntilAsync(() => status.SessionDetailsHandler.Sites.Count(site => site.Connected) == 2);
     }
 
     /// <summary>

@@ -306,7 +306,7 @@ namespace Shared.Client.Logic.Components.Session
 		/// <summary>
 		/// Does nothing when disconnected. Otherwise it synchronizes against an empty site set with
 		/// the changed flag set, so every site is dropped. Then the VPN driver and client apps are
-		/// processed so they see the empty set.
+		/// processed so they see the empty set, and the UI gets the empty site list.
 		/// </summary>
 		public async Task SuspendAsync(bool byPolicy = false)
 		{
@@ -326,6 +326,7 @@ namespace Shared.Client.Logic.Components.Session
 			await _sitesLogic.SynchronizeSitesAsync(new Sites.Types.Sites(), true, currentTime).ConfigureAwait(false);
 			ProcessVpnDriver(currentTime);
 			await _clientAppLogic.ProcessAsync();
+			UpdateAvailableSites();
 		}
 
 		public void ResetAllSitesDownTimeStamp()
