@@ -6,8 +6,8 @@ namespace Client.Platform;
 
 /// <summary>
 /// Opens app shortcuts in this machine's browser or URL handler. The web client hands every link
-/// to its UI instead, since the machine it runs on is not the user's; so does the desktop client
-/// when the link cannot be opened here.
+/// to its UI instead, since the machine it runs on is not the user's. A link the desktop client
+/// cannot open here is not handled.
 /// </summary>
 public class ShortcutHandler(bool openLinksInUi) : IShortcutHandler
 {
@@ -26,8 +26,10 @@ public class ShortcutHandler(bool openLinksInUi) : IShortcutHandler
             }
             catch (ErrorMessageException)
             {
-                // OpenUrl logged the failure; the UI may still open the link.
+                // OpenUrl logged the failure.
             }
+
+            return false;
         }
 
         WeblinkActivated?.Invoke(uri);

@@ -9,6 +9,7 @@ using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.DeviceClaims.Interfaces;
 using Shared.Client.Logic;
+using Shared.Client.Logic.Components.ClientApps.Types;
 using Shared.Client.Logic.Components.Session;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
@@ -141,6 +142,29 @@ public class PolicyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         Assert.False(status.Suspended);
         Assert.Equal(ConnectionStatus.Connecting, status.ConnectionStatus);
         await client.RunUntilAsync(() => status.SessionDetailsHandler.Sites.Count(site => site.Connected) == 2);
+    }
+
+    /// <summary>
+    /// The desktop client reports a shortcut this machine cannot open (it has no URL handler) as
+    /// not handled, instead of handing it to the UI; the user is told, and answers the notice.
+    /// </summary>
+    [Fact]
+    public async Task AShortcutThisMachineCannotOpenRaisesTheUnsupportedShortcutNotice()
+    {
+        var client = await SignInAsync(new { });
+        var status = client.Factory.StatusProvider;
+        var weblinks = new List<string>();
+        status.OnSendWeblink += weblinks.Add;
+        await client.RunUntilAsync(() => status.GetPendingConsumerActions().OfType<AppShortcut>().Any());
+        var shortcut = status.GetPendingConsumerActions().OfType<AppShortcut>().First();
+
+        await new ActivateActionContractLogic(new UserActionContract { Id = shortcut.Id }).ResponseAsync(status);
+        Assert.IsType<UnsupportedShortcutAction>(status.GetUserActionFromId("unsupported-shortcut"));
+        Assert.Empty(weblinks);
+        var answer = await new RespondUnsupportedShortcutContractLogic(new RespondGenericContract { Id = "unsupported-shortcut" })
+            .ResponseAsync(status);
+        Assert.True(answer.Success);
+        await client.RunUntilAsync(() => status.GetUserActionFromId("unsupported-shortcut") == null, passes: 20);
     }
 
     /// <summary>
