@@ -285,12 +285,12 @@ public partial class StandIn
         {
             return Error(401, "Invalid username or password.");
         }
-        if (user.OtpSecret != null && !IsOnBoarded(login.OnBoardingCookie, user, login.DeviceId))
+        if ((user.OtpSecret != null || user.Fido2) && !IsOnBoarded(login.OnBoardingCookie, user, login.DeviceId))
         {
             return Results.Json(new
             {
                 otpRequired = true,
-                otpMessage = "Enrol an authenticator app to finish signing in.",
+                otpMessage = user.Fido2 ? "Register a security key to finish signing in." : "Enrol an authenticator app to finish signing in.",
                 username = user.Username,
                 message = "One-time password on-boarding is required."
             }, statusCode: 412);
@@ -304,6 +304,15 @@ public partial class StandIn
         if (user == null || user.Password != login.Password)
         {
             return Error(401, "Invalid username or password.");
+        }
+        if (user.Fido2)
+        {
+            return Results.Json(new
+            {
+                type = "Fido2",
+                challenge = Base64Url.EncodeToString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32)),
+                isRegistrationFlow = true
+            });
         }
         if (user.OtpSecret == null)
         {

@@ -100,9 +100,10 @@ public static class Totp
 /// <summary>
 /// RefuseEntitlement: the gateways refuse the user's entitlement tokens as revoked.
 /// MessageOfTheDay: goes with the user's authorization.
+/// Fido2: the user must register a FIDO2 authenticator, as others with an OtpSecret enrol it.
 /// </summary>
 public record User(string Username, string Password, string Provider, string? OtpSecret, bool RefuseEntitlement = false,
-    string? MessageOfTheDay = null);
+    string? MessageOfTheDay = null, bool Fido2 = false);
 
 /// <summary>
 /// users.json: "providers" maps each identity provider's name to its kind (Credentials, Saml,

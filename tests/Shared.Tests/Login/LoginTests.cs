@@ -208,26 +208,23 @@ public class LoginTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         Assert.Equal("bob", client.Controller.Tokens.ClaimsToken.Info.Username);
     }
 
+    /// <summary>
+    /// henry's on-boarding asks for a FIDO2 authenticator; this machine has none, and going back
+    /// leads to the sign-in again.
+    /// </summary>
     [Fact]
     public async Task Fido2OnBoardingEndsInTheMissingAuthenticatorMessage()
     {
         var client = new LoginClient(_standIn, "local");
-        client.LoginData.OnBoardingOtpSeed = new Shared.Client.Logic.Components.UserAction.Types.Otp.FIDO2Otp("challenge", false);
-        var handler = new LoginHandlerFactory(null!, client.ActionCenter, client.AppSettings, client.Controller.AppConfig.SettingsManager,
-            client.Controller.AppConfig.SecureStorage, client.Controller.LoginApi, client.Controller.AppConfig.Fido2Handler)
-            .CreateOnBoardingHandler(client.LoginData);
-        var step = handler.StartAsync();
-        var action = client.Action<OnboardingOtpLoginAction>();
-        Assert.Equal("Fido2", action.OtpType);
-        await action.SubmitWithLinksAsync();
-        Assert.Equal(LoginState.NeedsProcessing, (await step).LoginState);
+        await client.RunAsync(() => client.ActionCenter.GetPendingConsumerActions().Count > 0);
+        Assert.False(await client.SubmitAsync<CredentialsLoginAction>(a => Fill(a, "henry", "henry-password")));
+        Assert.Equal("Fido2", client.Action<OnboardingOtpLoginAction>().OtpType);
 
-        _ = handler.ProcessAsync();
-        for (var i = 0; i < 100 && action.ErrorMessage == null; i++)
-        {
-            await Task.Delay(50);
-        }
-        Assert.Equal(I18NHelper.Localize("DisplayMessages.FIDO2UnsupportedPlatform"), action.ErrorMessage?.Message);
+        Assert.False(await client.SubmitAsync<OnboardingOtpLoginAction>(a => a.Otp = null));
+        Assert.Equal(I18NHelper.Localize("DisplayMessages.FIDO2UnsupportedPlatform"), client.Action<OnboardingOtpLoginAction>().ErrorMessage?.Message);
+
+        await client.Action<OnboardingOtpLoginAction>().CancelAsync();
+        Assert.False(await client.RunAsync(() => client.ActionCenter.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any()));
     }
 
     [Fact]
