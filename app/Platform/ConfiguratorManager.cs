@@ -49,6 +49,13 @@ public class ConfiguratorManager : IConfiguratorManager
         return username == null || stored == null ? null : new Credentials(username, stored.SecurePassword);
     }
 
+    public Credentials? GetCertificateCredentials()
+    {
+        var path = _inForce.AuthenticationCertificatePath;
+        var stored = _secureStorage.FetchCredentials(CertificateKey);
+        return path == null ? null : new Credentials(path, stored?.SecurePassword ?? new SecureBytes([]));
+    }
+
     public void ReloadConfiguration()
     {
         var configuration = Configuration;

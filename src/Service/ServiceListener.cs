@@ -35,7 +35,7 @@ public class ServiceListener : IDisposable
 	private void OnConnectionOpen(ICommunication communication)
 	{
 		var newCommunication = new TextLineStreamToMessageCommunication(communication);
-		var rpc = JsonRpcFactory.CreateJsonRpc(newCommunication, "HeadlessRpc", _serviceFactory.CreateService());
+		var rpc = JsonRpcFactory.CreateJsonRpc(newCommunication, "HeadlessRpc", _serviceFactory.CreateService(), true);
 		rpc.Disconnected += (sender, e) =>
 		{
 			rpc.Dispose();

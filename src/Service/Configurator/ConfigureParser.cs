@@ -1,4 +1,5 @@
 using Shared.Client.App.Interfaces;
+using Shared.Debug;
 using Shared.Service.Configurator.Contracts;
 using Shared.Utility.Url;
 
@@ -59,7 +60,8 @@ public class ConfigureParser
 			parameters.AuthenticationCertificatePassword);
 		parameters.LocalComputerCertificateName = Check(results, "localComputerCertificateName",
 			parameters.LocalComputerCertificateName);
-		if (Check(results, "logLevel", config.LogLevel) == null)
+		if (Check(results, "logLevel", config.LogLevel,
+			level => Enum.GetNames<LogLevel>().Contains(level.Trim(), StringComparer.OrdinalIgnoreCase), "is not a log level") == null)
 		{
 			parameters.LogLevel = null;
 		}

@@ -26,17 +26,18 @@ public class ConfigureParserTests
         var results = parser.ParseConfigureParams(new ConfigurationContract
         {
             ProfileLink = "https://controller.test/<script>", Username = " ", Password = "other",
-            AuthenticationCertificatePath = "/no/such/file.p12"
+            AuthenticationCertificatePath = "/no/such/file.p12", LogLevel = "Verbose"
         });
 
         Assert.Equal([
             "profileLink is not a profile link.", "username is empty.", "password is set.",
-            "authenticationCertificatePath names no file."
+            "authenticationCertificatePath names no file.", "logLevel is not a log level."
         ], results.Select(result => result.Response));
-        Assert.Equal([false, false, true, false], results.Select(result => result.Success));
+        Assert.Equal([false, false, true, false, false], results.Select(result => result.Success));
         var stored = parser.GetConfig(false);
         Assert.Equal("https://controller.test/abc", stored.ProfileLink);
         Assert.Equal("alice", stored.Username);
+        Assert.Null(stored.LogLevel);
         manager.ReloadConfiguration();
         Assert.Equal("other", manager.GetCredentials()!.Password);
         Assert.Null(parser.GetConfig(true).Username);

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
@@ -109,6 +110,29 @@ public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<Sta
             (string?)response["results"]![3]!["response"]);
         var status = await service.StatusUntilAsync(s => (string?)s["status"] == "Connected");
         Assert.Equal("Connected", (string?)status["status"]);
+    }
+
+    [Fact]
+    public async Task SendConfigWithACertificateSignsInWithItUnlockedByItsPassword()
+    {
+        await using var service = new HeadlessService();
+        var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "frank.p12");
+        using (var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true }))
+        {
+            await File.WriteAllBytesAsync(path, await (await http.PostAsJsonAsync(
+                $"https://localhost:{controller.StandIn.Port}/admin/user-certificate",
+                new { username = "frank", pin = "1234" })).Content.ReadAsByteArrayAsync());
+        }
+
+        await service.CallAsync("send-config", new
+        {
+            profileLink = controller.StandIn.ProfileLink("corp-cert"), authenticationCertificatePath = path,
+            authenticationCertificatePassword = "1234"
+        });
+
+        var status = await service.StatusUntilAsync(s => (string?)s["status"] == "Connected");
+        Assert.Equal("Connected", (string?)status["status"]);
+        Assert.Equal(2, status["siteDetails"]!.AsArray().Count);
     }
 
     [Fact]

@@ -15,6 +15,11 @@ public interface IConfiguratorManager
     /// The username in force with its stored password; null while either is missing.
     /// </summary>
     Credentials? GetCredentials();
+    /// <summary>
+    /// The certificate path in force (as Username) with its stored password, empty while none is
+    /// stored; null without a path.
+    /// </summary>
+    Credentials? GetCertificateCredentials();
     void ReloadConfiguration();
     StoredConfigurationContract Configuration { get; }
     /// <summary>

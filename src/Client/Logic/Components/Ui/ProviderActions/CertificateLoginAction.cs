@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Net;
 using System.Security;
 using System.Threading.Tasks;
 using Shared.Client.App.Interfaces;
@@ -43,8 +44,20 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
             CancelPinUi = true;
         }
 
+        /// <summary>
+        /// The configured certificate (without one, the one the certificates path offers), unlocked by
+        /// the configured password. No one can type a PIN here, so without a password the empty one
+        /// is tried and a locked key fails with its error.
+        /// </summary>
         public override Task ServiceResponseAsync(IConfiguratorManager configurationManager)
         {
+            var certificate = configurationManager.GetCertificateCredentials();
+            if (certificate != null)
+            {
+                Certificates = SecureCertificate.Load(certificate.Username);
+                SelectedCertificate = Certificates.FirstOrDefault();
+            }
+            Pin = new NetworkCredential("", certificate?.Password).SecurePassword;
             return SubmitAsync();
         }
     }
