@@ -210,7 +210,7 @@ public class LoginTests(StandInFixture fixture) : IClassFixture<StandInFixture>
 
     /// <summary>
     /// henry's on-boarding asks for a FIDO2 authenticator; this machine has none, and going back
-    /// leads to the sign-in again.
+    /// leads to the sign-in again, also while an answer waits to be checked.
     /// </summary>
     [Fact]
     public async Task Fido2OnBoardingEndsInTheMissingAuthenticatorMessage()
@@ -223,7 +223,9 @@ public class LoginTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         Assert.False(await client.SubmitAsync<OnboardingOtpLoginAction>(a => a.Otp = null));
         Assert.Equal(I18NHelper.Localize("DisplayMessages.FIDO2UnsupportedPlatform"), client.Action<OnboardingOtpLoginAction>().ErrorMessage?.Message);
 
-        await client.Action<OnboardingOtpLoginAction>().CancelAsync();
+        var action = client.Action<OnboardingOtpLoginAction>();
+        await action.SubmitWithLinksAsync();
+        await action.CancelAsync();
         Assert.False(await client.RunAsync(() => client.ActionCenter.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any()));
     }
 

@@ -108,6 +108,13 @@ public class ConnectOnBoardingOtpLoginHandler : LoginHandler<OnboardingOtpLoginA
             action.ErrorMessage = e.ErrorMessage;
         }
 
+        // Going back while the answer was checked ends the handler, also when the back came
+        // before this processing began.
+        if (_canceled)
+        {
+            await FinishAsync(LoginState.Login).ConfigureAwait(false);
+            return;
+        }
         await RequestNewInputAsync(action).ConfigureAwait(false);
     }
 }
