@@ -19,17 +19,13 @@ public class ShortcutHandler(bool openLinksInUi) : IShortcutHandler
         {
             try
             {
-                if (ProcessExecution.OpenUrl(uri))
-                {
-                    return true;
-                }
+                return ProcessExecution.OpenUrl(uri);
             }
             catch (ErrorMessageException)
             {
                 // OpenUrl logged the failure.
+                return false;
             }
-
-            return false;
         }
 
         WeblinkActivated?.Invoke(uri);
