@@ -53,8 +53,12 @@ public class ConfiguratorManager : IConfiguratorManager
     {
         var path = _inForce.AuthenticationCertificatePath;
         var stored = _secureStorage.FetchCredentials(CertificateKey);
-        return path == null ? null : new Credentials(path, stored?.SecurePassword ?? new SecureBytes([]));
+        return path == null && LocalComputerCertificateName == null
+            ? null
+            : new Credentials(path ?? "", stored?.SecurePassword ?? new SecureBytes([]));
     }
+
+    public string? LocalComputerCertificateName => _inForce.LocalComputerCertificateName;
 
     public void ReloadConfiguration()
     {

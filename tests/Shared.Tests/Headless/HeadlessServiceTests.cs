@@ -23,7 +23,7 @@ internal sealed class HeadlessService : IAsyncDisposable
 
     public HeadlessService()
     {
-        var data = Directory.CreateTempSubdirectory().FullName;
+        var data = Data = Directory.CreateTempSubdirectory().FullName;
         _socket = Path.Combine(data, "service.sock");
         _driver = new ConnectSitesTests.DriverStandInRun(Path.Combine(data, "driver.sock"));
         var options = ClientOptions.Parse(["--headless", "--socket", _socket, "--data", data]);
@@ -31,6 +31,8 @@ internal sealed class HeadlessService : IAsyncDisposable
         var logicFactory = ClientStart.CreateLogicFactory(options, appConfig);
         _run = ClientStart.RunHeadlessAsync(ClientStart.CreateHeadlessApp(options, appConfig, logicFactory), logicFactory, _stop.Token);
     }
+
+    public string Data { get; }
 
     public async Task<JsonNode?> CallAsync(string method, object? parameters = null)
     {
@@ -133,6 +135,19 @@ public class HeadlessServiceTests(StandInFixture controller) : IClassFixture<Sta
         var status = await service.StatusUntilAsync(s => (string?)s["status"] == "Connected");
         Assert.Equal("Connected", (string?)status["status"]);
         Assert.Equal(2, status["siteDetails"]!.AsArray().Count);
+
+        // Without a path, the certificate of this machine with the configured common name.
+        File.Copy(path, Path.Combine(Directory.CreateDirectory(Path.Combine(service.Data, "certificates")).FullName, "frank.p12"));
+        await service.CallAsync("remove-config");
+        await service.CallAsync("send-config", new
+        {
+            profileLink = controller.StandIn.ProfileLink("corp-cert"), localComputerCertificateName = "nobody",
+            authenticationCertificatePassword = "1234"
+        });
+        status = await service.StatusUntilAsync(s => s["errors"] != null);
+        Assert.Equal("No certificate was found.", (string?)status["errors"]![0]);
+        await service.CallAsync("send-config", new { localComputerCertificateName = "frank" });
+        Assert.Equal("Connected", (string?)(await service.StatusUntilAsync(s => (string?)s["status"] == "Connected"))["status"]);
     }
 
     [Fact]

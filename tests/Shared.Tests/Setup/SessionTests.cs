@@ -57,15 +57,7 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
         var client = new SetupTests.TestClient(data);
         var status = client.StatusProvider;
         var businessLogic = client.Factory.CreateBusinessLogic(waitForReady: false);
-        async Task RunUntilAsync(Func<bool> condition)
-        {
-            for (var pass = 0; !condition(); pass++)
-            {
-                Assert.True(pass < 200, "The client did not get there in time.");
-                await businessLogic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
-                await Task.Delay(50);
-            }
-        }
+        Task RunUntilAsync(Func<bool> condition) => RunBusinessLogicUntilAsync(businessLogic, condition);
         await RunUntilAsync(() => status.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any());
         await client.CallAsync(new LoginCredentialsContractLogic(new LoginCredentialsContract { Username = "gina", Password = "gina-password" },
             status.AppSettings.CryptoKey));
@@ -90,21 +82,36 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
 
     /// <summary>
     /// Profiles an administrator writes into the settings after the start come in with the web
-    /// reload, also while the session waits for its sign-in.
+    /// reload, also while the session waits for its sign-in. Signed in, the reload waits for the
+    /// logout, and what the client writes meanwhile keeps the written profiles.
     /// </summary>
     [Fact]
     public async Task ReloadingWebProfilesTakesTheProfilesStoredNow()
     {
         var data = CreateData(fixture.StandIn, null, ("p1", 0));
         var client = new SetupTests.TestClient(data, "web");
-        await client.Factory.CreateBusinessLogic(waitForReady: false).ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
-        Assert.Equal(ConnectionStatus.Disconnected, client.StatusProvider.ConnectionStatus);
+        var status = client.StatusProvider;
+        var businessLogic = client.Factory.CreateBusinessLogic(waitForReady: false);
+        await businessLogic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
+        Assert.Equal(ConnectionStatus.Disconnected, status.ConnectionStatus);
 
-        var written = new SettingsManager(CreateData(fixture.StandIn, null, ("p1", 0), ("p2", 0)), isService: false, isWeb: true).Profiles;
-        _ = new SettingsManager(data, isService: false, isWeb: true) { Profiles = written };
-        client.StatusProvider.ReloadWebProfiles();
+        void WriteProfiles(params (string Id, int Weight)[] profiles) => _ = new SettingsManager(data, isService: false, isWeb: true)
+            { Profiles = new SettingsManager(CreateData(fixture.StandIn, null, profiles), isService: false, isWeb: true).Profiles };
+        WriteProfiles(("p1", 0), ("p2", 0));
+        status.ReloadWebProfiles();
 
-        Assert.Equal(["p1", "p2"], client.StatusProvider.Profiles.Select(p => p.ExtractedId));
+        Assert.Equal(["p1", "p2"], status.Profiles.Select(p => p.ExtractedId));
+
+        await RunBusinessLogicUntilAsync(businessLogic, () => status.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any());
+        await client.CallAsync(new LoginCredentialsContractLogic(new LoginCredentialsContract { Username = "alice", Password = "alice-password" },
+            status.AppSettings.CryptoKey));
+        await RunBusinessLogicUntilAsync(businessLogic, () => status.ConnectionStatus is not (ConnectionStatus.Disconnected or ConnectionStatus.Idle));
+        WriteProfiles(("p1", 0), ("p2", 0), ("p3", 0));
+        status.ReloadWebProfiles();
+        status.SetAutoSaml(true);
+        Assert.Equal(["p1", "p2"], status.Profiles.Select(p => p.ExtractedId));
+        status.Logout(false);
+        Assert.Equal(["p1", "p2", "p3"], status.Profiles.Select(p => p.ExtractedId));
     }
 
     /// <summary>
@@ -176,6 +183,16 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
             }).ToList()
         };
         return data;
+    }
+
+    private static async Task RunBusinessLogicUntilAsync(BusinessLogic businessLogic, Func<bool> condition)
+    {
+        for (var pass = 0; !condition(); pass++)
+        {
+            Assert.True(pass < 200, "The client did not get there in time.");
+            await businessLogic.ProcessProfileAsync(Time.GetTimeInSecondsSinceStart());
+            await Task.Delay(50);
+        }
     }
 
     private async Task<List<ISessionLogic>> CreateSessionsAsync(params (string Id, int Weight)[] profiles)

@@ -34,6 +34,9 @@ public class UiBridgeTests
         Assert.Equal(0, state.GetProperty("pendingActions").GetArrayLength());
     }
 
+    /// <summary>
+    /// A restart on the same data folder starts with the stored preferences.
+    /// </summary>
     [Fact]
     public async Task PreferenceSettersAreStoredAndPushed()
     {
@@ -56,6 +59,8 @@ public class UiBridgeTests
         Assert.True(stored.GetProperty("AutoSaml").GetBoolean());
         Assert.False(stored.GetProperty("PinCaching").GetBoolean());
         Assert.True(stored.GetProperty("NoIntroMessage").GetBoolean());
+        var restart = ClientOptions.Parse(["--port", $"{FreePort()}", "--data", data]);
+        Assert.True(ClientStart.CreateLogicFactory(restart, ClientStart.CreateAppConfiguration(restart)).StatusProvider.AppSettings.NoIntroMessage);
     }
 
     /// <summary>

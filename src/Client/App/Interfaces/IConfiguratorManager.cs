@@ -16,10 +16,14 @@ public interface IConfiguratorManager
     /// </summary>
     Credentials? GetCredentials();
     /// <summary>
-    /// The certificate path in force (as Username) with its stored password, empty while none is
-    /// stored; null without a path.
+    /// The certificate path in force (as Username, empty without one) with its stored password,
+    /// empty while none is stored; null without a path and a certificate name.
     /// </summary>
     Credentials? GetCertificateCredentials();
+    /// <summary>
+    /// The common name in force of the certificate to take from this machine's certificates.
+    /// </summary>
+    string? LocalComputerCertificateName { get; }
     void ReloadConfiguration();
     StoredConfigurationContract Configuration { get; }
     /// <summary>

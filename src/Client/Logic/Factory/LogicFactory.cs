@@ -123,6 +123,7 @@ public class LogicFactory
                 AutoStart = settingsManager.AutoStart,
                 AutoSaml = settingsManager.AutoSaml,
                 PinCaching = settingsManager.PinCaching,
+                NoIntroMessage = settingsManager.NoIntroMessage,
                 ClientType = clientType
             },
             sessionCollection);

@@ -290,6 +290,8 @@ namespace Shared.Client.Logic.Components.Ui
             }
             else
             {
+                // The file is taken now, so what the client writes before the logout keeps the profiles.
+                _settingsManager.Reload();
                 _profilesNeedReload = true;
             }
         }

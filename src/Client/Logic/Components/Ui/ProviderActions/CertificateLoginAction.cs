@@ -45,17 +45,22 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
         }
 
         /// <summary>
-        /// The configured certificate (without one, the one the certificates path offers), unlocked by
-        /// the configured password. No one can type a PIN here, so without a password the empty one
-        /// is tried and a locked key fails with its error.
+        /// The configured certificate file; without one, the certificate of the configured common
+        /// name among those the certificates path offers, or else the one it offers. It is unlocked
+        /// by the configured password. No one can type a PIN here, so without a password the empty
+        /// one is tried and a locked key fails with its error.
         /// </summary>
         public override Task ServiceResponseAsync(IConfiguratorManager configurationManager)
         {
             var certificate = configurationManager.GetCertificateCredentials();
-            if (certificate != null)
+            if (certificate?.Username is { Length: > 0 } path)
             {
-                Certificates = SecureCertificate.Load(certificate.Username);
+                Certificates = SecureCertificate.Load(path);
                 SelectedCertificate = Certificates.FirstOrDefault();
+            }
+            else if (configurationManager.LocalComputerCertificateName is { } name)
+            {
+                SelectedCertificate = Certificates?.Find(c => c.UserName == name);
             }
             Pin = new NetworkCredential("", certificate?.Password).SecurePassword;
             return SubmitAsync();
