@@ -12,6 +12,27 @@ public static class CollectionExtensions
         return items == null ? "null" : "[" + string.Join(", ", items.Select(item => $"'{item}'")) + "]";
     }
 
+    /// <summary>
+    /// Equal when both are null, or when both hold equal items in the same order.
+    /// </summary>
+    public static bool NullableSequenceEqual<T>(this IEnumerable<T>? items, IEnumerable<T>? others)
+    {
+        return items == null ? others == null : others != null && items.SequenceEqual(others);
+    }
+
+    /// <summary>
+    /// A hash of the items in order, so equal sequences hash alike; 0 for null.
+    /// </summary>
+    public static int GetSequenceHashCode<T>(this IEnumerable<T>? items)
+    {
+        var hashCode = new HashCode();
+        foreach (var item in items ?? Enumerable.Empty<T>())
+        {
+            hashCode.Add(item);
+        }
+        return items == null ? 0 : hashCode.ToHashCode();
+    }
+
     public static bool CaseInsensitiveContains(this IEnumerable<string> items, string value)
     {
         return items.Contains(value, StringComparer.OrdinalIgnoreCase);

@@ -64,6 +64,7 @@ public class BusinessLogic : IStateLogic, IAsyncDisposable {
         _statusProvider.OnReady         -=  HandleOnReady;
         _statusProvider.OnCleanUpState  -=  HandleOnCleanUpState;
         _statusProvider.OnShutdown      -=  HandleOnShutdown;
+        _setupLogic.OnSetupWillBeUpdated -= HandleOnSetupWillBeUpdated;
         
         Log.Debug("Dispose completed");
         
@@ -141,15 +142,15 @@ public class BusinessLogic : IStateLogic, IAsyncDisposable {
     }
 
     private async Task UpdateToQueuedStateAsync() {
-        if (_queuedState is null) {
+        // Taken off the queue before the transition, so a refused state is not retried and a
+        // state queued meanwhile waits for the next pass.
+        var queuedState = Interlocked.Exchange(ref _queuedState, null);
+        if (queuedState is null) {
             return;
         }
         
-        Log.Debug($"Queued state ['{_queuedState}']");
-        // The queue is cleared even if the transition is rejected, so a refused state is not
-        // retried.
-        await UpdateInternalStateAsync(_queuedState);
-        _queuedState = null;
+        Log.Debug($"Queued state ['{queuedState}']");
+        await UpdateInternalStateAsync(queuedState);
     }
     
     private async Task UpdateInternalStateAsync(BusinessLogicState newState) {

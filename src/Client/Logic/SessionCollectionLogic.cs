@@ -140,20 +140,21 @@ namespace Shared.Client.Logic
             // Captured before the switch so the finally block can tell whether the profile
             // actually changed.
             string lastProfileId = CurrentSessionLogic?.Profile?.ExtractedId;
-
-            // A logged-in previous session is suspended and processed once so the suspension takes
-            // effect before another session is chosen.
-            if (CurrentSessionLogic?.ConnectionStatus.IsLoggedIn() == true)
-            {
-                Log.Info($"Suspending the previous {CurrentSessionLogic.Profile.ToLogString()}");
-                await CurrentSessionLogic.SuspendAsync(manualSwitch: false);
-                await CurrentSessionLogic.ProcessAsync(currentTime);
-            }
-
-            List<ISessionLogic> sessionLogics = await FindOrCreateSessionLogicsAsync(profile);
+            List<ISessionLogic> sessionLogics = null;
 
             try
             {
+                // A logged-in previous session is suspended and processed once so the suspension
+                // takes effect before another session is chosen.
+                if (CurrentSessionLogic?.ConnectionStatus.IsLoggedIn() == true)
+                {
+                    Log.Info($"Suspending the previous {CurrentSessionLogic.Profile.ToLogString()}");
+                    await CurrentSessionLogic.SuspendAsync(manualSwitch: false);
+                    await CurrentSessionLogic.ProcessAsync(currentTime);
+                }
+
+                sessionLogics = await FindOrCreateSessionLogicsAsync(profile);
+
                 // On cancellation this assignment never happens, so the previous session stays
                 // current.
                 CurrentSessionLogic = await sessionLogics.SelectSessionLogicAsync(currentTime.ToDateTimeOffset(), _profileSelectionCts.Token);

@@ -164,8 +164,9 @@ public class RemedyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         var session = await PromptSession.LogInBobAsync(_standIn);
         var client = session.Client;
         // The controller no longer knows this device (its on-boarding cookie is gone).
-        client.AppConfig.SecureStorage.StoreOnBoardingCookie(ControllerOnBoarding.DistinguishedOnBoardingCookieKey(
+        void ForgetDevice() => client.AppConfig.SecureStorage.StoreOnBoardingCookie(ControllerOnBoarding.DistinguishedOnBoardingCookieKey(
             client.Certificates.CaCertificate, session.LoginData.IdentityProvider, client.AppConfig.SystemInformationProvider.DeviceInfo), null);
+        ForgetDevice();
         var controller = session.Factory.CreateControllerLogic(session.LoginData, session.Logic, session.Factory.CreateSiteStatusProvider(session.LoginData));
         var tokenId = client.Tokens.ClaimsToken.Info.TokenId;
         client.Tokens.UpdateTokenId(tokenId, 0);
@@ -178,6 +179,15 @@ public class RemedyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         await session.AnswerAsync<OtpAction>("mfa-renewal", action => action.Otp = PromptSession.BobCode());
         Assert.True(prompt.ShowSuccessfulCheck);
         Assert.NotEqual(tokenId, client.Tokens.ClaimsToken.Info.TokenId);
+
+        // The next renewal tries the code that worked before it prompts.
+        await session.RunUntilAsync(() => session.Pending<OtpAction>("mfa-renewal") == null);
+        ForgetDevice();
+        tokenId = client.Tokens.ClaimsToken.Info.TokenId;
+        client.Tokens.UpdateTokenId(tokenId, 0);
+        await session.RunUntilAsync(() => client.Tokens.ClaimsToken.Info.TokenId != tokenId,
+            () => controller.ProcessAsync(Time.GetTimeInSecondsSinceStart()));
+        Assert.Null(session.Pending<OtpAction>("mfa-renewal"));
     }
 
     [Fact]

@@ -165,6 +165,14 @@ public class PolicyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
             .ResponseAsync(status);
         Assert.True(answer.Success);
         await client.RunUntilAsync(() => status.GetUserActionFromId("unsupported-shortcut") == null, passes: 20);
+
+        // A launch that reaches the client after the sign-out is told at the next sign-in.
+        status.Logout(false);
+        await client.RunUntilAsync(() => status.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any());
+        await shortcut.ActivateAsync();
+        await new LoginCredentialsContractLogic(new LoginCredentialsContract { Username = "alice", Password = "alice-password" },
+            status.AppSettings.CryptoKey).ResponseAsync(status);
+        await client.RunUntilAsync(() => status.GetUserActionFromId("unsupported-shortcut") != null);
     }
 
     /// <summary>

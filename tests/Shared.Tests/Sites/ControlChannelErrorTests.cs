@@ -2,6 +2,7 @@ using Nerdbank.Streams;
 using Shared.Base.Exceptions;
 using Shared.Client.Logic.Components.ControlChannel;
 using Shared.Client.Tokens;
+using Shared.Communication;
 using StreamJsonRpc;
 using Xunit;
 
@@ -16,6 +17,33 @@ public class ControlChannelErrorTests
     {
         [JsonRpcMethod("login", UseSingleObjectParameterDeserialization = true)]
         public bool Login(object tokens) => throw new LocalRpcException($"Refused with {code}.") { ErrorCode = code };
+    }
+
+    /// <summary>
+    /// A gateway that stays connected but never answers.
+    /// </summary>
+    private class SilentGateway
+    {
+        [JsonRpcMethod("update-tokens", UseSingleObjectParameterDeserialization = true)]
+        public async Task<bool> UpdateTokens(object tokens, CancellationToken cancellation)
+        {
+            await Task.Delay(Timeout.Infinite, cancellation);
+            return true;
+        }
+    }
+
+    [Fact]
+    public async Task ARequestTheGatewayNeverAnswersTimesOut()
+    {
+        var (clientStream, gatewayStream) = FullDuplexStream.CreatePair();
+        using var gateway = JsonRpc.Attach(gatewayStream, new SilentGateway());
+        var rpc = new JsonRpc(clientStream);
+        rpc.StartListening();
+        using var client = new ControlChannelClient(rpc, 1, "test");
+
+        var request = client.BeginUpdateTokens(null, null, null);
+        await SitesTestHelpers.WaitUntilAsync(request.ResultCollected, CommunicationHelper.DefaultTimeoutMilliseconds / 1000 + 10);
+        Assert.Throws<IOException>(() => request.GetResult());
     }
 
     [Theory]

@@ -78,6 +78,25 @@ public class TokenTests
         Assert.Equal("c2", provider.AuthenticationData.ClaimsToken.Info.TokenId);
     }
 
+    /// <summary>
+    /// After the sign-out's CleanUp, or with authorization data that holds no tokens, tokens and
+    /// token ids that still come in find nothing to update.
+    /// </summary>
+    [Fact]
+    public void ASignedOutProviderTakesNoTokens()
+    {
+        var provider = new TokenProvider { AuthenticationData = Authentication(Claims("c1", "CN=alice")) };
+        provider.CleanUp();
+        provider.ClaimsToken = Claims("c2", "CN=alice");
+        Assert.Null(provider.ClaimsToken);
+        Assert.False(provider.UpdateTokenId("e1", 0));
+
+        provider.AuthorizationData = new AuthorizationData();
+        Assert.Equal(TokenValidity.Expired, provider.EntitlementTokensValidity);
+        Assert.Null(provider.GetEntitlementToken("Office"));
+        Assert.False(provider.UpdateTokenId("e1", 0));
+    }
+
     [Fact]
     public void EntitlementTokensAreReplacedPerSite()
     {
@@ -97,6 +116,9 @@ public class TokenTests
         Assert.Equal(["Office wiki"], office.SiteEntitlements.Entitlements.Select(entitlement => entitlement.Name));
         var site = SiteParser.CreateSite(office, new Shared.Client.Spa.SpaConfigWithMode());
         Assert.Equal("tls", site.Gateways.Single().Protocol);
+        // Sites built apart are equal and hash alike, unless their SPA settings differ.
+        Assert.Equal(site.GetHashCode(), SiteParser.CreateSite(office, new Shared.Client.Spa.SpaConfigWithMode()).GetHashCode());
+        Assert.NotEqual(site, SiteParser.CreateSite(office, new Shared.Client.Spa.SpaConfigWithMode { Mode = "Enabled" }));
         Assert.Null(provider.GetEntitlementToken("NotEntitled"));
         Assert.Null(provider.AuthorizationData.ClaimsToken);
 

@@ -46,7 +46,7 @@ namespace Shared.Client.Logic.Provider {
         /// </summary>
         private bool _sitesChanged;
 
-        public bool TamperProofing => _tokenProvider.AuthorizationData.TamperProofing;
+        public bool TamperProofing => _tokenProvider.AuthorizationData?.TamperProofing ?? false;
 
         /// <summary>
         /// The null-conditional means no authorization data gives null here and false for the
@@ -165,13 +165,13 @@ namespace Shared.Client.Logic.Provider {
             set {
                 lock (_internalLock) {
                     // Compares old and new snapshots site by site. Sites missing from the new
-                    // snapshot or with an unchanged state are skipped, and sites only in the new
-                    // one are not logged.
+                    // snapshot or with an unchanged state and error are skipped, and sites only in
+                    // the new one are not logged.
                     foreach (var (site, existingStatus) in SitesProp.Statuses) {
                         if (!value.Statuses.TryGetValue(site, out var newStatus)) {
                             continue;
                         }
-                        if (existingStatus.SiteState == newStatus.SiteState) {
+                        if (existingStatus.SiteState == newStatus.SiteState && existingStatus.Error == newStatus.Error) {
                             continue;
                         }
                         var newStatusError = !String.IsNullOrEmpty(newStatus.Error) ? $"Error '{newStatus.Error}'." : "";
@@ -182,7 +182,7 @@ namespace Shared.Client.Logic.Provider {
                         switch (existingStatus.SiteState) {
                             case SiteState.Up when newStatus.SiteState == SiteState.Disconnected:
                             case SiteState.Connected when newStatus.SiteState == SiteState.Disconnected:
-                            case SiteState.Disconnected when newStatus.SiteState == SiteState.Disconnected && existingStatus.Error == "Suspended" && newStatusError != "Suspended": {
+                            case SiteState.Disconnected when newStatus.SiteState == SiteState.Disconnected && existingStatus.Error == "Suspended" && newStatus.Error != "Suspended": {
                                 var message = $"VPN failure with status '{newStatus.SiteState}' on site '{site}'. {newStatusError}";
                                 Log.Info(LogExtensions.CreateCallerLog(site, message));
                                 OnVpndDisconnected?.Invoke(site);

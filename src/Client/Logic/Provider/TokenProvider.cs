@@ -63,11 +63,16 @@ namespace Shared.Client.Logic.Provider {
         /// Null clears the authentication data, and the Expired assignment runs first while the
         /// data still exists, so OnClaimsTokenExpired fires. A non-null token must keep the current
         /// distinguished name or InvalidClaimsTokenException is thrown; otherwise it replaces the
-        /// token inside the existing authentication data.
+        /// token inside the existing authentication data. With no authentication data (after
+        /// CleanUp) no session holds the token, and it is dropped.
         /// </summary>
         public ClaimsToken ClaimsToken {
             get => AuthenticationData?.ClaimsToken;
             set {
+                if (value != null && AuthenticationData == null) {
+                    return;
+                }
+
                 ClaimsTokenValidity = value == null ? TokenValidity.Expired : TokenValidity.Ok;
 
                 if (value == null) {
@@ -149,7 +154,7 @@ namespace Shared.Client.Logic.Provider {
         /// data.
         /// </summary>
         public EntitlementToken GetEntitlementToken(string site) {
-            return AuthorizationData?.Tokens.Find(token => token.SiteInfo.Name == site);
+            return AuthorizationData?.Tokens?.Find(token => token.SiteInfo.Name == site);
         }
 
         private bool CheckIfTokenIdMatchClaimsToken(string tokenId) {
@@ -158,7 +163,7 @@ namespace Shared.Client.Logic.Provider {
         }
 
         private bool CheckIfTokenIdMatchEntitlementToken(string tokenId) {
-            foreach (var entitlementToken in AuthorizationData.Tokens) {
+            foreach (var entitlementToken in AuthorizationData?.Tokens ?? []) {
                 Log.Debug($"Incoming TokenId '{tokenId}', current entitlementTokenId '{entitlementToken.TokenInfo.TokenId}'");
 
                 if (entitlementToken.TokenInfo.TokenId == tokenId) {

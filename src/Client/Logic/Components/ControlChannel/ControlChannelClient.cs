@@ -105,14 +105,15 @@ public class ControlChannelClient : IControlChannelClient, IDisposable
       // This writes the version into the caller's contract object on every request.
       data.Version = _apiVersion;
       var handler = new ControlChannelRequestHandler(_debugName);
-      using var tokenSource = CommunicationHelper.GetTimeoutTokenSource();
+      var tokenSource = CommunicationHelper.GetTimeoutTokenSource();
       // The request is not awaited. The handler is returned at once and gets its result from this
-      // continuation, which runs on the thread pool whatever the task's outcome. The result is
-      // always reported as a bool, whatever T is.
+      // continuation, which runs on the thread pool whatever the task's outcome and disposes the
+      // timeout source. The result is always reported as a bool, whatever T is.
       _rpc.InvokeWithParameterObjectAsync<T>(method, data, tokenSource.Token).ContinueWith((task)
          =>
       {
          Log.Debug(_debugName.CreateCallerLog($"Request '{method}' completed."));
+         tokenSource.Dispose();
          if (task.IsFaulted)
          {
             // Faulted tasks wrap the real error in an AggregateException. The error is unwrapped

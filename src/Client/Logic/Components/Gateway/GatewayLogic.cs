@@ -335,6 +335,7 @@ namespace Shared.Client.Logic.Components.Gateway
 					_debugName.CreateCallerLog(@"Gateway connection is lost. Will reconnect.")
 				);
 				DisposeControlChannel();
+				IsConnected = false;
 			}
 
 			if (_controlChannelClient != null)
@@ -396,6 +397,11 @@ namespace Shared.Client.Logic.Components.Gateway
 					}
 
 					Log.Info(_debugName.CreateCallerLog(@"Successfully logged in."));
+				}
+				else
+				{
+					// No login was sent, so the Login action stays for the renewed token.
+					return result;
 				}
 
 				// Tokens that arrived while the login was in flight are sent straight away, as an

@@ -131,7 +131,7 @@ public class LoginLogic : IAsyncDisposable
 
         if (_autoLoginUnreachable)
         {
-            // The handler was left in its automatic sign-in; the user gets a fresh one.
+            // The handler of the failed automatic sign-in is dropped; the user gets a fresh one.
             _autoLoginUnreachable = false;
             await DisposeHandlerAsync().ConfigureAwait(false);
             _handler = _loginHandlerFactory.CreateLoginHandler(_loginData);

@@ -762,7 +762,7 @@ namespace Shared.Client.Logic.Components.Session
 		{
 			if (succeeded == false)
 			{
-				await _userActionLifeCycleLogic.ConsumeAsync(new UnsupportedShortcutConsumable(source)).ConfigureAwait(false);
+				await AddConsumableAsync(new UnsupportedShortcutConsumable(source)).ConfigureAwait(false);
 			}
 		}
 
@@ -1063,7 +1063,7 @@ namespace Shared.Client.Logic.Components.Session
 			SessionDetailsHandler.CleanUp();
 
 			// Apply disk profile configurations
-			_statusProvider.SetupLogic.ApplyProfileConfigurationsFromDiskAsync();
+			await _statusProvider.SetupLogic.ApplyProfileConfigurationsFromDiskAsync().ConfigureAwait(false);
 
 			// Restart authentication process
 			await UpdateInternalStateAsync(new LoggingInState(this));

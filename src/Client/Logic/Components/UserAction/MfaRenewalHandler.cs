@@ -102,8 +102,8 @@ public class MfaRenewalHandler : OtpRemedyHandler
     {
         try
         {
-            // Stored before validation. On the exception paths CleanUp is skipped, so this code
-            // stays cached for the next renewal.
+            // Stored before validation. A rejected code is dropped; on success and on the other
+            // exception paths this code stays cached for the next renewal.
             _cachedOtp = otpInfo.Otp;
             var response = await Logic.ValidateOnBoardingOtpAsync(_renewalOtpSeed, otpInfo.Otp, isCanceled);
             // A result that arrives after cancellation is discarded and the state is left as it
@@ -117,6 +117,7 @@ public class MfaRenewalHandler : OtpRemedyHandler
         }
         catch (OnBoardingLoginException e)
         {
+            _cachedOtp = null;
             if (!isCanceled())
             {
                 // Rejected login: ask for new credentials and remove the prompt, unless the user
@@ -152,8 +153,10 @@ public class MfaRenewalHandler : OtpRemedyHandler
             throw new ErrorMessageException(DisplayMessages.PleaseContactYourAdministrator);
         }
 
-        // Reached only after a successful validation that was not cancelled.
-        CleanUp();
+        // Reached only after a successful validation that was not cancelled. The code and its seed
+        // stay, so the next renewal tries them before prompting.
+        _renewalDoneAsync = null;
+        _needNewCredentials = null;
     }
 
     /// <summary>

@@ -73,6 +73,7 @@ public class PasswordRemedyHandler : UserActionLifeCycleHandler
         // attempt.
         await CleanUpProviderHandlerAsync().ConfigureAwait(false);
         _providerHandler = Logic.CreateProviderHandler(action.RemedyProperties.ProviderId);
+        var answered = false;
         try
         {
             if (_providerHandler is not null)
@@ -81,6 +82,7 @@ public class PasswordRemedyHandler : UserActionLifeCycleHandler
                 // and validates it.
                 await _providerHandler.RenewTokenAsync(async () =>
                 {
+                    answered = true;
                     var samlProvider = _providerHandler?.Provider as SamlProvider;
                     var oidcProvider = _providerHandler?.Provider as OidcProvider;
                     // The error branch runs only for an OIDC provider that has no tokens; for a
@@ -123,11 +125,15 @@ public class PasswordRemedyHandler : UserActionLifeCycleHandler
             // prompt, and any other exception reaches the caller.
             Log.Warn($"SAML token renewal failed '{exception.Message}'");
             action.ErrorMessage = exception.ErrorMessage;
+            answered = false;
         }
 
-        // Runs after renewal returns or fails with ErrorMessageException, so the prompt is sent
-        // once more after any updates made inside the callback.
-        await Logic.RequestNewInputAsync(action).ConfigureAwait(false);
+        // Runs after renewal returns or fails with ErrorMessageException, unless the callback has
+        // already sent the prompt with its outcome.
+        if (!answered)
+        {
+            await Logic.RequestNewInputAsync(action).ConfigureAwait(false);
+        }
     }
 
     private async Task HandleEnterPasswordCredentialResultAsync(EnterPasswordCredentialsAction credentialsAction)

@@ -22,13 +22,14 @@ namespace Shared.Client.Logic.Components.UserAction;
 public class ProfileConfigurationUpdateHandler : UserActionLifeCycleHandler
 {
     /// <summary>
-    /// Not null while a prompt is pending; cleared only after a successful apply.
+    /// Not null while a prompt is pending; cleared only after a successful apply of this update.
     /// </summary>
     private ProfileConfigurationUpdateConsumable _profileConfigurationUpdate;
     /// <summary>
-    /// The ??= below reuses a running task across polls, so only one apply runs at a time.
+    /// The ??= below reuses a running task across polls, so only one apply runs at a time. It
+    /// ends with the update it applied.
     /// </summary>
-    private Task _applyConfigurationTask;
+    private Task<ProfileConfigurationUpdateConsumable> _applyConfigurationTask;
 
     public ProfileConfigurationUpdateHandler(UserActionLifeCycleLogic logic) : base(logic)
     {
@@ -60,10 +61,12 @@ public class ProfileConfigurationUpdateHandler : UserActionLifeCycleHandler
 
         _applyConfigurationTask ??= Task.Run(async () =>
         {
+            var update = _profileConfigurationUpdate;
             Log.Info("Trigger profile configuration update");
-            await _profileConfigurationUpdate.ApplyProfileConfigurationAsync();
+            await update.ApplyProfileConfigurationAsync();
             // Clears any error left from an earlier failed attempt.
             profileConfigurationUpdateAction.ErrorMessage = null;
+            return update;
         });
 
         // While the task is still running, the else branch re-queues the action, so ProcessAsync
@@ -71,8 +74,15 @@ public class ProfileConfigurationUpdateHandler : UserActionLifeCycleHandler
         if (_applyConfigurationTask.IsCompletedSuccessfully)
         {
             Log.Info("Profile configuration update successfully applied");
-            _profileConfigurationUpdate = null;
+            var applied = _applyConfigurationTask.Result;
             _applyConfigurationTask = null;
+            if (applied != _profileConfigurationUpdate)
+            {
+                // A newer update arrived meanwhile: it stays pending, and the prompt asks for it.
+                await Logic.RequestNewInputAsync(profileConfigurationUpdateAction).ConfigureAwait(false);
+                return;
+            }
+            _profileConfigurationUpdate = null;
             await Logic.RemoveRequestAsync(profileConfigurationUpdateAction).ConfigureAwait(false);
         } else if (_applyConfigurationTask.IsFaulted || _applyConfigurationTask.IsCanceled)
         {

@@ -5,6 +5,7 @@
  */
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
+using Shared.Extensions;
 
 namespace Shared.Client.Logic.Provider.Contracts {
     public class RingfenceContract {
@@ -27,11 +28,11 @@ namespace Shared.Client.Logic.Provider.Contracts {
         public List<string> Ports { get; set; }
 
         /// <summary>
-        /// Hosts and Ports go through object.Equals, which compares List instances by reference, so
-        /// equal but separate lists make two contracts unequal.
+        /// Hosts and Ports are compared item by item, so equal but separate lists make two
+        /// contracts equal.
         /// </summary>
         private bool Equals(RingfenceContract other) {
-            return string.Equals(Name, other.Name) && string.Equals(Action, other.Action) && string.Equals(Protocol, other.Protocol) && string.Equals(Direction, other.Direction) && Equals(Hosts, other.Hosts) && Equals(Ports, other.Ports);
+            return string.Equals(Name, other.Name) && string.Equals(Action, other.Action) && string.Equals(Protocol, other.Protocol) && string.Equals(Direction, other.Direction) && Hosts.NullableSequenceEqual(other.Hosts) && Ports.NullableSequenceEqual(other.Ports);
         }
 
         public override bool Equals(object obj) {
@@ -50,8 +51,8 @@ namespace Shared.Client.Logic.Provider.Contracts {
                 hashCode = (hashCode * 397) ^ (Action != null ? Action.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (Protocol != null ? Protocol.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (Direction != null ? Direction.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (Hosts != null ? Hosts.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (Ports != null ? Ports.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ Hosts.GetSequenceHashCode();
+                hashCode = (hashCode * 397) ^ Ports.GetSequenceHashCode();
                 return hashCode;
             }
         }

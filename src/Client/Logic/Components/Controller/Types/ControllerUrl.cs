@@ -5,7 +5,7 @@ using Shared.Extensions;
 
 namespace Shared.Client.Logic.Components.Controller.Types
 {
-    public class ControllerUrl
+    public class ControllerUrl : IEquatable<ControllerUrl>
     {
         public readonly Uri Url;
         public SpaConfig? Spa { get; set; }
@@ -46,6 +46,11 @@ namespace Shared.Client.Logic.Components.Controller.Types
             }
 
             return Equals(Url, other.Url) && Equals(Spa, other.Spa);
+        }
+
+        public override bool Equals(object? obj)
+        {
+            return Equals(obj as ControllerUrl);
         }
     }
 }

@@ -47,10 +47,15 @@ public abstract class LoginHandler<T> : ILoginHandler, IAsyncDisposable where T 
         _consumerLoginAction.SetAutoLoginOngoingIfApplicable(true);
         await RequestNewInputAsync(_consumerLoginAction, true).ConfigureAwait(false);
 
-        await HandleInputAsync(_consumerLoginAction);
-
-        AutoLoginOngoing = false;
-        _consumerLoginAction.SetAutoLoginOngoingIfApplicable(false);
+        try
+        {
+            await HandleInputAsync(_consumerLoginAction);
+        }
+        finally
+        {
+            AutoLoginOngoing = false;
+            _consumerLoginAction.SetAutoLoginOngoingIfApplicable(false);
+        }
 
         // The input pass ended without finishing, so it falls back to the Login state with the
         // action's error.

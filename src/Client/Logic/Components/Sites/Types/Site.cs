@@ -95,7 +95,8 @@ namespace Shared.Client.Logic.Components.Sites.Types
                    && Gateways.SequenceEqual(other.Gateways)
                    && ConnectionBrokers.SequenceEqual(other.ConnectionBrokers)
                    && EntitlementBasedRouting == other.EntitlementBasedRouting
-                   && Routes.SequenceEqual(other.Routes);
+                   && Routes.SequenceEqual(other.Routes)
+                   && Equals(SpaConfigWithMode, other.SpaConfigWithMode);
         }
 
         public override bool Equals(object obj)
@@ -105,7 +106,7 @@ namespace Shared.Client.Logic.Components.Sites.Types
 
         /// <summary>
         /// Unchecked multiplication by 397 lets overflow wrap instead of throwing. Each list
-        /// contributes its own GetHashCode.
+        /// contributes the hash of its items, so equal sites hash alike.
         /// </summary>
         public override int GetHashCode()
         {
@@ -114,11 +115,11 @@ namespace Shared.Client.Logic.Components.Sites.Types
                 var hashCode = (Id != null ? Id.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (AllocatedIpv4 != null ? AllocatedIpv4.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (AllocatedIpv6 != null ? AllocatedIpv6.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (Gateways != null ? Gateways.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (ConnectionBrokers != null ? ConnectionBrokers.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ Gateways.GetSequenceHashCode();
+                hashCode = (hashCode * 397) ^ ConnectionBrokers.GetSequenceHashCode();
                 hashCode = (hashCode * 397) ^ EntitlementBasedRouting.GetHashCode();
-                hashCode = (hashCode * 397) ^ (Routes != null ? Routes.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (ExcludedRoutes != null ? ExcludedRoutes.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ Routes.GetSequenceHashCode();
+                hashCode = (hashCode * 397) ^ ExcludedRoutes.GetSequenceHashCode();
                 hashCode = (hashCode * 397) ^ (SpaConfigWithMode != null ? SpaConfigWithMode.GetHashCode() : 0);
                 return hashCode;
             }

@@ -129,21 +129,26 @@ namespace Shared.Client.Logic.Components.Sites.Types
         }
 
         /// <summary>
-        /// Compares only the fields listed below. Lists are compared in order with SequenceEqual,
-        /// and RingfenceRules uses List.Equals, which compares references. This instance's
-        /// RingfenceRules and the compared lists must be non-null, or the call throws.
+        /// Compares the fields the driver is sent. Lists are compared in order, and a null list
+        /// equals only a null one. Sites must be non-null, or the call throws.
         /// </summary>
         protected bool Equals(SiteConfig other)
         {
             if (BlockLocalDnsRequests.Equals(other.BlockLocalDnsRequests)
-                && RingfenceRules.Equals(other.RingfenceRules)
+                && RingfenceRules.NullableSequenceEqual(other.RingfenceRules)
                 && ClientCertificateP12 == other.ClientCertificateP12 && CaCert == other.CaCert
-                && Sites.SequenceEqual(other.Sites) && Id == other.Id && DnsServers.SequenceEqual(other.DnsServers)
-                && DnsSearchDomains.SequenceEqual(other.DnsSearchDomains)
-                && Controllers.SequenceEqual(other.Controllers)
+                && Sites.SequenceEqual(other.Sites) && Id == other.Id && DnsServers.NullableSequenceEqual(other.DnsServers)
+                && DnsSearchDomains.NullableSequenceEqual(other.DnsSearchDomains)
+                && Controllers.NullableSequenceEqual(other.Controllers)
                 && VerifyFirewall.Equals(other.VerifyFirewall)
                 && VerifyRoutes.Equals(other.VerifyRoutes)
-                && VerifyAutoConfigUrl.Equals(other.VerifyAutoConfigUrl))
+                && VerifyAutoConfigUrl.Equals(other.VerifyAutoConfigUrl)
+                && PolicyDnsDomains.NullableSequenceEqual(other.PolicyDnsDomains)
+                && DnsIpRegistrations.NullableSequenceEqual(other.DnsIpRegistrations)
+                && EnforceWindowsNetworkProfileAsDomain == other.EnforceWindowsNetworkProfileAsDomain
+                && Background == other.Background && ProxyAutoConfigUrl == other.ProxyAutoConfigUrl
+                && ProxyAutoConfigUrlPersist == other.ProxyAutoConfigUrlPersist
+                && OverrideSrcIp == other.OverrideSrcIp && NetworkIdleTimeout == other.NetworkIdleTimeout)
             {
                 return true;
             }
@@ -174,19 +179,19 @@ namespace Shared.Client.Logic.Components.Sites.Types
 
         public override int GetHashCode()
         {
-            // Overflow wraps. Each list contributes its own GetHashCode, and RingfenceRules must
-            // be non-null here.
+            // Overflow wraps. Each list contributes the hash of its items, so equal configs hash
+            // alike.
             unchecked
             {
                 var hashCode = (ClientCertificateP12 != null ? ClientCertificateP12.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (CaCert != null ? CaCert.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (Sites != null ? Sites.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ Sites.GetSequenceHashCode();
                 hashCode = (hashCode * 397) ^ (Id != null ? Id.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (DnsServers != null ? DnsServers.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (DnsSearchDomains != null ? DnsSearchDomains.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (Controllers != null ? Controllers.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ DnsServers.GetSequenceHashCode();
+                hashCode = (hashCode * 397) ^ DnsSearchDomains.GetSequenceHashCode();
+                hashCode = (hashCode * 397) ^ Controllers.GetSequenceHashCode();
                 hashCode = (hashCode * 397) ^ BlockLocalDnsRequests.GetHashCode();
-                hashCode = (hashCode * 397) ^ RingfenceRules.GetHashCode();
+                hashCode = (hashCode * 397) ^ RingfenceRules.GetSequenceHashCode();
                 hashCode = (hashCode * 397) ^ VerifyFirewall.GetHashCode();
                 hashCode = (hashCode * 397) ^ VerifyRoutes.GetHashCode();
                 hashCode = (hashCode * 397) ^ VerifyAutoConfigUrl.GetHashCode();
