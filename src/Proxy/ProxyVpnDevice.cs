@@ -36,6 +36,7 @@ namespace Shared.Proxy
 		private readonly string _currentPacScript = string.Empty;
 		private string _enforcePacScript = string.Empty;
 		private bool _keepConnecting = true;
+		private int _connectingSites = 0;
 		private const string _debugName = "VPN Proxy Device";
 		private const string _dnsPolicyFallbackServer = "169.254.254.169";
 
@@ -298,7 +299,7 @@ namespace Shared.Proxy
 		/// <summary>
 		/// Null arguments are ignored. An identical JSON/p12/ca triple, or a deployment equal to
 		/// the current one, returns before anything is reset. Redeploy runs on the calling thread
-		/// and blocks until a site registers.
+		/// and blocks until a site registers or no site is still connecting.
 		/// </summary>
 		public void Deploy(string deploymentJson, string p12, string ca)
 		{
@@ -358,14 +359,14 @@ namespace Shared.Proxy
 
 			//site guard
 			bool siteSentOk = false;
-			// Locks the same Sites list that Logout locks, so a send and a logout do not overlap.
-			// contract.SiteId must be the name of a site already registered by ConnectSite.
-			lock (_vpnDeployment.Sites)
+			// Locks the site dictionary, which Logout locks too, so a send and a logout do not
+			// overlap. A site not registered by ConnectSite, or gone, is not sent to.
+			lock (_vpnProxySites)
 			{
-				var site = _vpnProxySites[contract.SiteId];
+				var site = _vpnProxySites.GetValueOrDefault(contract.SiteId);
 			
-				Log.Debug("SendToServer / " + site.Name + " : " + msgCensored);
-				siteSentOk = site.SendTo(Serializer.ToJson(contract.Message));
+				Log.Debug("SendToServer / " + contract.SiteId + " : " + msgCensored);
+				siteSentOk = site?.SendTo(Serializer.ToJson(contract.Message)) == true;
 			}
 
 			//proper control channel error notify
@@ -439,6 +440,7 @@ namespace Shared.Proxy
 				_keepConnecting = false;
 				
 				lock (oldDeployment?.Sites)
+				lock (_vpnProxySites)
 				{
 					Log.Debug("Sites Logout");
 					foreach (var site in oldDeployment?.Sites ?? new List<VpnSite>())
@@ -467,7 +469,10 @@ namespace Shared.Proxy
 				lock (_sites)
 				{
 					_sites.Statuses.Clear();
-					_vpnProxySites.Clear();
+					lock (_vpnProxySites)
+					{
+						_vpnProxySites.Clear();
+					}
 				}
 				
 				// A persisting policy PAC URL is left in place. Otherwise the OS settings captured
@@ -542,11 +547,20 @@ namespace Shared.Proxy
 			_keepConnecting = true;
 
 			// The native proxy is reset only when sites are already registered, which drops their
-			// gateways and routes.
+			// gateways and routes; their tunnels are closed.
 			if (_vpnProxySites.Count > 0)
 			{
 				SdpProxyWrapper.sdp_proxy_reset(_proxyPtr);
-				_vpnProxySites.Clear();
+				lock (_vpnProxySites)
+				{
+					foreach (var oldSite in _vpnProxySites.Values)
+					{
+						oldSite?.Logout();
+						oldSite?.CloseTunnel(false);
+					}
+
+					_vpnProxySites.Clear();
+				}
 			}
 
 
@@ -578,8 +592,8 @@ namespace Shared.Proxy
 			//delay to wait until sites are deployed in proxy
 			bool empty = true;
 			// PAC pushes from the native callback are held back while DNS is configured. This loop
-			// polls every 500 ms and moves on only once ConnectSite has registered at least one
-			// site.
+			// polls every 500 ms and moves on once ConnectSite has registered at least one site, or
+			// once no ConnectSite is left running.
 			_proxyPacUpdateDisabled = true;
 			do
 			{
@@ -589,7 +603,12 @@ namespace Shared.Proxy
 				}
 
 				Thread.Sleep(500);
-			} while (empty);
+			} while (empty && _connectingSites > 0);
+
+			if (_vpnDeployment == null)
+			{
+				return;
+			}
 
 			//reset to default the route
 			//dns servers are handled by the proxy
@@ -755,7 +774,8 @@ namespace Shared.Proxy
 				Log.Info("Reconnecting to Site: '" + site.Name + "'");
 			}
 
-			var thread = new Thread(() => { ConnectSite(site); });
+			Interlocked.Increment(ref _connectingSites);
+			var thread = new Thread(() => { ConnectSite(site); Interlocked.Decrement(ref _connectingSites); });
 			thread.IsBackground = true;
 			thread.Start();
 			Thread.Sleep(50); //give dll time to spawn

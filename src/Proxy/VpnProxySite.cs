@@ -377,8 +377,8 @@ namespace Shared.Proxy
                 return false; // multicast
             if (addr[0] == 0xfe && (addr[1] & 0xc0) == 0x80)
                 return false; // link-local
-            if (addr[0] == 0x20 && (addr[1] == 0x01 || addr[1] == 0x02))
-                return false; // site-local + reserved
+            if (addr[0] == 0xfe && (addr[1] & 0xc0) == 0xc0)
+                return false; // site-local
             // i stops at the first non-zero byte. i == 15 with a last byte of 1 means the address
             // is ::1.
             var i = 0;
@@ -870,7 +870,7 @@ namespace Shared.Proxy
                     splitPacket[3] = (byte)((splitLength + CTRL_FRAGMENT_HDR_SIZE) % 256);
                     // fragmented packet content
                     splitPacket[4] = VpnSubTypeJsonRpc;
-                    splitPacket[5] = ZlibCompression;
+                    splitPacket[5] = data[CTRL_MSG_HDR_SIZE];
                     var rest = msgLength - pos - splitLength;
                     splitPacket[6] = (byte)((rest >> 24) & 0xff);
                     splitPacket[7] = (byte)((rest >> 16) & 0xff);
