@@ -128,11 +128,12 @@ public class ServiceUiHandler : ServiceConfigHandler, IDisposable
 		{
 			await HandleLoginActionAsync(loginAction).ConfigureAwait(false);
 		}
-		// always handle certificate and configuration renewal actions
-		// by submitting them automatically.
+		// always handle certificate and configuration renewal actions: a certificate renewal
+		// without an error is submitted automatically; a failed one, or a credentials renewal
+		// (which carries no password here), logs out so the configuration signs in again.
 		foreach (var action in actions.Where(action => action is RenewCertificateAction or RenewCredentialsAction))
 		{
-			if (action.ErrorMessage.HasError())
+			if (action is RenewCertificateAction && !action.ErrorMessage.HasError())
 			{
 				await action.SubmitAsync().ConfigureAwait(false);
 			}

@@ -116,7 +116,7 @@ public static class ConsoleExecutor
         Log.Debug($"Process '''{fileName} {arguments}''' completed.\n" +
                   $"stdout: {stdout}\n" +
                   $"stderr: {stderr}\n" +
-                  $"exit code: {process.ExitCode}\n" +
+                  $"exit code: {(timedOut ? null : (int?)process.ExitCode)}\n" +
                   $"timed out: {timedOut}");
 
         // After a timeout the exit code of the killed process is not reported.

@@ -226,7 +226,7 @@ public static class Filesystem
         var dirs = dirInfo.GetDirectories();
         foreach (var dir in dirs)
         {
-            result = result && RemoveFolder(dir.FullName);
+            result = RemoveFilesInFolder(dir) && result;
             try
             {
                 dir.Delete();

@@ -37,9 +37,8 @@ public class ApplicationVersion
             return new ApplicationVersion("Evsatix SDP Service", "0.0.0");
         }
 
-        // Version is null when the attribute is missing. Name is the full assembly name with its
-        // version and culture.
+        // Version is null when the attribute is missing. Name is the assembly's simple name.
         var version = entryAssembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
-        return new ApplicationVersion(entryAssembly.FullName, version);
+        return new ApplicationVersion(entryAssembly.GetName().Name, version);
     }
 }

@@ -51,7 +51,7 @@ public class UtilityTests
         finally
         {
             File.Delete(zip);
-            Filesystem.RemoveFolder(directory);
+            Assert.True(Filesystem.RemoveFolder(directory));
             Assert.False(Directory.Exists(directory));
         }
     }
