@@ -3,8 +3,9 @@
  * constructor subscribes to the channel's events, which are re-raised as this class's own events,
  * and the class tracks whether the channel is connected and which site configuration was last
  * deployed. SynchronizeSiteConfig deploys only when the configuration differs from the recorded
- * one. Disconnection, resume after a pause and RPC failure clear that record, so the next call
- * deploys again. Every site reported as disconnected is also raised as a control channel error.
+ * one. Disconnection, resume after a pause, RPC failure and cancellation clear that record, so
+ * the next call deploys again. Every site reported as disconnected is also raised as a control
+ * channel error.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -65,15 +66,14 @@ namespace Shared.Client.Logic.Components.VpnDriver
         public void UnDeploy()
         {
             // The channel is told to undeploy only when a configuration is recorded; the record
-            // and Connected are cleared either way, and Connected is cleared without closing the
-            // channel.
+            // is cleared and the channel closed either way.
             if (_synchronizedSiteConfig != null)
             {
                 _communication.UnDeploy();
             }
 
             _synchronizedSiteConfig = null;
-            Connected = false;
+            Close();
         }
 
         public void Connect()
@@ -124,8 +124,9 @@ namespace Shared.Client.Logic.Components.VpnDriver
             }
             catch (OperationCanceledException ocEx)
             {
-                // Cancellation is logged and not rethrown; the record keeps the new configuration,
-                // and OutOfSync is reset below.
+                // Cancellation is logged and not rethrown; the record is cleared so the next
+                // synchronization deploys again, and OutOfSync is reset below.
+                _synchronizedSiteConfig = null;
                 Log.Warn(_debugName.CreateCallerLog($"Synchronizing VPN failed. Reason '{ocEx.Message}'."));
             }
 

@@ -100,20 +100,23 @@ namespace Shared.Client.Logic.Components.VpnDriver
             {
                 _sendBuffer += message;
                 // Fragments accumulate until one contains a newline. For example, "{\"a\":"
-                // followed by "1}\n" sends {"a":1}. The whole buffer is then parsed as one JSON
+                // followed by "1}\n" sends {"a":1}. Each line is then parsed as one JSON
                 // document.
                 if (_sendBuffer.IndexOf('\n') == -1)
                 {
                     // Message is INCOMPLETE, no newline means at least one json message is incomplete, wait for another call.
                     return;
                 }
-                var fragment = _sendBuffer;
-                // The buffer is cleared before parsing, so a parse failure does not carry text
-                // into the next call.
-                _sendBuffer = "";
-                var jsonDocument = JsonDocument.Parse(fragment);
-                var contract = new VpnDriverControlChannelMessageContract { SiteId = _siteId, Message = jsonDocument };
-                _vpnDriverCommunication.SendControlChannelMessage(contract);
+                var fragments = _sendBuffer.Split('\n');
+                // Only the text after the last newline stays, kept before parsing, so a parse
+                // failure carries no complete line into the next call.
+                _sendBuffer = fragments[^1];
+                foreach (var fragment in fragments[..^1])
+                {
+                    var jsonDocument = JsonDocument.Parse(fragment);
+                    var contract = new VpnDriverControlChannelMessageContract { SiteId = _siteId, Message = jsonDocument };
+                    _vpnDriverCommunication.SendControlChannelMessage(contract);
+                }
             }
         }
 
@@ -127,6 +130,9 @@ namespace Shared.Client.Logic.Components.VpnDriver
             // Inform subscribers of the error and cancel them
             try
             {
+                _vpnDriverCommunication.OnControlChannelMessageReceived -= FilterIncomingMessage;
+                _vpnDriverCommunication.OnControlChannelErrorReceived -= Disconnect;
+                _vpnDriverCommunication.OnConnectionChanged -= ConnectionChanged;
                 // Cancel comes before Complete, so pending readers get "connection is lost" rather
                 // than "already closed".
                 _cancellationTokenSource.Cancel();
