@@ -12,7 +12,7 @@ public class ClientUpdateTests
     /// <summary>
     /// The update the controller names in the authorization is downloaded by the update logic the
     /// start builds, and the user's go-ahead starts its installer; before the download there is
-    /// nothing to start.
+    /// nothing to start. A url naming no file downloads nothing and does not hold up the next.
     /// </summary>
     [Fact]
     public async Task TheNamedUpdateIsDownloadedAndItsInstallerStarted()
@@ -36,6 +36,7 @@ public class ClientUpdateTests
         };
 
         Assert.Equal((false, DisplayMessages.ClientUpdateStartError), await StartAsync(update.StartUpdatingAsync));
+        Assert.True(await update.TriggerVersionUpdateAsync(new Uri(new Uri(client.Tokens.AuthorizationData.ClientUpdateUrl!), ".").ToString(), false));
         Assert.True(await update.TriggerVersionUpdateAsync(client.Tokens.AuthorizationData.ClientUpdateUrl!, false));
         var downloaded = await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
 

@@ -172,8 +172,6 @@ namespace Shared.Client.Logic.Components.AutoUpdate
                 return;
             }
 
-            _downloading = true;
-
             var path = _downloadDestinationPath;
 
             var folder = Directory.GetParent(path);
@@ -200,6 +198,7 @@ namespace Shared.Client.Logic.Components.AutoUpdate
             path = Path.Combine(path, fileName);
 
             Log.Info($"Starting package download to '{path}' from '{url}'.");
+            _downloading = true;
             DownloadFile(url, path, forceUpdate);
         }
 

@@ -52,6 +52,7 @@ namespace Shared.Client.Logic.Components.AutoUpdate
                 catch (DirectoryNotFoundException)
                 {
                 }
+                await UpdateStateChangedAsync.InvokeAsync(new UpdateClientResult(UpdateClientState.Error)).ConfigureAwait(false);
                 return;
             }
 
@@ -61,8 +62,10 @@ namespace Shared.Client.Logic.Components.AutoUpdate
             {
                 OnDownloadComplete(filePath);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Error($"Handling the downloaded installer failed. {e.Message}");
+                await UpdateStateChangedAsync.InvokeAsync(new UpdateClientResult(UpdateClientState.Error)).ConfigureAwait(false);
                 return;
             }
 
