@@ -83,7 +83,8 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
     /// <summary>
     /// Profiles an administrator writes into the settings after the start come in with the web
     /// reload, also while the session waits for its sign-in. Signed in, the reload waits for the
-    /// logout, and what the client writes meanwhile keeps the written profiles.
+    /// logout, and what the client writes meanwhile keeps the written profiles. A listener that
+    /// comes while the session waits hears of the sign-in's web status.
     /// </summary>
     [Fact]
     public async Task ReloadingWebProfilesTakesTheProfilesStoredNow()
@@ -103,9 +104,11 @@ public class SessionTests(StandInFixture fixture) : IClassFixture<StandInFixture
         Assert.Equal(["p1", "p2"], status.Profiles.Select(p => p.ExtractedId));
 
         await RunBusinessLogicUntilAsync(businessLogic, () => status.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any());
+        var loggedIn = false;
+        status.OnWebStatusUpdated += () => loggedIn = status.SessionDetailsHandler.WebStatus.LoggedIn;
         await client.CallAsync(new LoginCredentialsContractLogic(new LoginCredentialsContract { Username = "alice", Password = "alice-password" },
             status.AppSettings.CryptoKey));
-        await RunBusinessLogicUntilAsync(businessLogic, () => status.ConnectionStatus is not (ConnectionStatus.Disconnected or ConnectionStatus.Idle));
+        await RunBusinessLogicUntilAsync(businessLogic, () => loggedIn && status.ConnectionStatus is not (ConnectionStatus.Disconnected or ConnectionStatus.Idle));
         WriteProfiles(("p1", 0), ("p2", 0), ("p3", 0));
         status.ReloadWebProfiles();
         status.SetAutoSaml(true);

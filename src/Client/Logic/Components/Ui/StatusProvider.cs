@@ -200,7 +200,7 @@ namespace Shared.Client.Logic.Components.Ui
             }
             if (SessionDetailsHandler != null)
             {
-                SessionDetailsHandler.OnWebStatusUpdated -= OnWebStatusUpdated;
+                SessionDetailsHandler.OnWebStatusUpdated -= NotifyOnWebStatusUpdated;
             }
             // A null session leaves everything detached, and no web status refresh is raised.
             if (sessionLogic == null)
@@ -208,7 +208,7 @@ namespace Shared.Client.Logic.Components.Ui
                 Log.Info("No session currently in use");
                 return;
             }
-            sessionLogic.SessionDetailsHandler.OnWebStatusUpdated += OnWebStatusUpdated;
+            sessionLogic.SessionDetailsHandler.OnWebStatusUpdated += NotifyOnWebStatusUpdated;
             // Refreshes the user interface at once, so the new session's web status shows before
             // its first own event.
             OnWebStatusUpdated?.Invoke();
@@ -509,6 +509,11 @@ namespace Shared.Client.Logic.Components.Ui
         {
             Log.Trace($"[NotifyOnSendWeblink]");
             OnSendWeblink?.Invoke(url);
+        }
+
+        private void NotifyOnWebStatusUpdated()
+        {
+            OnWebStatusUpdated?.Invoke();
         }
 
         /// <summary>
