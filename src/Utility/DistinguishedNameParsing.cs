@@ -28,7 +28,7 @@ public static class DistinguishedNameParsing
         var startIndex = 0;
         string val;
 
-        var foo = new List<KeyValuePair<string, string>>();
+        var pairs = new List<KeyValuePair<string, string>>();
 
         while (i < input.Length)
         {
@@ -51,14 +51,14 @@ public static class DistinguishedNameParsing
             {
                 var length = i - startIndex - 1;
                 val = input.Substring(startIndex, length);
-                foo.Add(new KeyValuePair<string, string>(type, val));
+                pairs.Add(new KeyValuePair<string, string>(type, val));
 
                 startIndex = i;
             }
         }
         // The last value has no trailing comma and is added after the loop.
         val = input.Substring(startIndex);
-        foo.Add(new KeyValuePair<string, string>(type, val));
-        return foo;
+        pairs.Add(new KeyValuePair<string, string>(type, val));
+        return pairs;
     }
 }
