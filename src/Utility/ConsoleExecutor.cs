@@ -33,7 +33,7 @@ public static class ConsoleExecutor
     {
         Log.Debug($"Running '''{fileName} {arguments}''' with timeout {timeoutMilliseconds}ms.");
 
-        var processStatInfo = new ProcessStartInfo
+        var processStartInfo = new ProcessStartInfo
         {
             FileName = fileName,
             Arguments = arguments,
@@ -48,7 +48,7 @@ public static class ConsoleExecutor
         using var process = new Process();
 
        
-        process.StartInfo = processStatInfo;
+        process.StartInfo = processStartInfo;
         process.EnableRaisingEvents = false;
 
         // Start the process.
