@@ -158,9 +158,9 @@ namespace Shared.Proxy
 			VpnProxySite site = (VpnProxySite)handle.Target;
 
 			Log.Debug($"Vpn Control Packet Received on site: '{site.Name}' ControlPacketLen: {len}");
-			byte[] ret = new byte[len];
-			Marshal.Copy(buf, ret, 0, len);
-			site.HandleControlPacket(ret, len, true);
+			byte[] packet = new byte[len];
+			Marshal.Copy(buf, packet, 0, len);
+			site.HandleControlPacket(packet, len, true);
 		}
 
 		/// <summary>
@@ -616,13 +616,13 @@ namespace Shared.Proxy
 			var containsADomain = false;
 			var dnsDefaultServers = new List<string>();
 			var dnsDomainServers = new List<string>();
-			foreach (var searchDomain in _vpnDeployment.DnsServers ?? [])
+			foreach (var dnsServer in _vpnDeployment.DnsServers ?? [])
 			{
-				if (searchDomain.IndexOf(':') == -1 && _ip4 != null)
+				if (dnsServer.IndexOf(':') == -1 && _ip4 != null)
 				{
-					SdpProxyWrapper.sdp_proxy_add_dns_server(_proxyPtr, searchDomain);
-					dnsDefaultServers.Add(searchDomain);
-					Log.Info("Default DNS Server: " + searchDomain);
+					SdpProxyWrapper.sdp_proxy_add_dns_server(_proxyPtr, dnsServer);
+					dnsDefaultServers.Add(dnsServer);
+					Log.Info("Default DNS Server: " + dnsServer);
 				}
 			}
 			
@@ -645,25 +645,25 @@ namespace Shared.Proxy
 					var firstColon = domain.IndexOf(':', startSearchDomainIndex);
 					if (firstColon == -1)
 					{
-						var index = 0;
-						var ctr = startSearchDomainIndex;
-						while (index < 4 && (ctr = domain.IndexOf('.', ctr + 1)) != -1)
+						var dotCount = 0;
+						var dotIndex = startSearchDomainIndex;
+						while (dotCount < 4 && (dotIndex = domain.IndexOf('.', dotIndex + 1)) != -1)
 						{
-							index++;
+							dotCount++;
 						}
 
-						domain = searchDomain.Substring(ctr + 1);
-						server = searchDomain.Substring(startSearchDomainIndex, ctr - startSearchDomainIndex);
+						domain = searchDomain.Substring(dotIndex + 1);
+						server = searchDomain.Substring(startSearchDomainIndex, dotIndex - startSearchDomainIndex);
 						dnsDomainServers.Add(searchDomain);
 					}
 					else
 					{
 						//ipv6 dns.server.ipv6:addr::domain eg dns.server.ipv6:fd12::1.foo.demo.evsatix.net
-						var ctr2 = domain.IndexOf('.', startSearchDomainIndex);
-						if (ctr2 != -1)
+						var firstDot = domain.IndexOf('.', startSearchDomainIndex);
+						if (firstDot != -1)
 						{
-							domain = searchDomain.Substring(ctr2 + 1);
-							server = searchDomain.Substring(startSearchDomainIndex, ctr2 - startSearchDomainIndex);
+							domain = searchDomain.Substring(firstDot + 1);
+							server = searchDomain.Substring(startSearchDomainIndex, firstDot - startSearchDomainIndex);
 							dnsDomainServers.Add(searchDomain);
 						}
 						else
@@ -731,12 +731,12 @@ namespace Shared.Proxy
 			if (!string.IsNullOrEmpty(_vpnDeployment.ProxyAutoConfigUrl))
 			{
 				Log.Info("Using Proxy Auto Config URL from policy: " + _vpnDeployment.ProxyAutoConfigUrl);
-				var tmpProxyConfig = new OsProxyConfig
+				var policyProxyConfig = new OsProxyConfig
 				{
 					IsAutoConfigUrlEnabled = true,
 					AutoConfigUrl = _vpnDeployment.ProxyAutoConfigUrl
 				};
-				var pacfile = tmpProxyConfig.GetProxyAutoConfigScript();
+				var pacfile = policyProxyConfig.GetProxyAutoConfigScript();
 				Log.Debug("Pac File Content " + pacfile);
 				// The native PAC script is replaced only when the policy script's content differs
 				// from the last one sent.
@@ -797,8 +797,8 @@ namespace Shared.Proxy
 			while (_keepConnecting)
 			{
 				//Don't retry on bad certificate
-				var ret = site.Connect(_p12, _ca); //blocking
-				if (ret == VpnErrorCode.None && site.Tunnel != 0)
+				var errorCode = site.Connect(_p12, _ca); //blocking
+				if (errorCode == VpnErrorCode.None && site.Tunnel != 0)
 				{
 					Log.Info("Site '" + site.Name + "' connected. Registering in SdpProxy");
 					// These handles become the param of the native control and close callbacks.
@@ -859,12 +859,12 @@ namespace Shared.Proxy
 
 					break;
 				}
-				else if (ret == VpnErrorCode.BadClientCertificate
-				         || ret == VpnErrorCode.BadServerCertificate
-				         || ret == VpnErrorCode.BadCACertificate
-				         || ret == VpnErrorCode.ServerNameError
-				         || ret == VpnErrorCode.CrlMissing
-				         || ret == VpnErrorCode.CrlCertRevoked
+				else if (errorCode == VpnErrorCode.BadClientCertificate
+				         || errorCode == VpnErrorCode.BadServerCertificate
+				         || errorCode == VpnErrorCode.BadCACertificate
+				         || errorCode == VpnErrorCode.ServerNameError
+				         || errorCode == VpnErrorCode.CrlMissing
+				         || errorCode == VpnErrorCode.CrlCertRevoked
 				        )
 				{
 					Log.Warn("Unrecoverable SSL Error while connecting with site. Aborting site connection");
