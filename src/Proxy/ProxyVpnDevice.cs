@@ -287,9 +287,7 @@ namespace Shared.Proxy
 			{
 				foreach (var entry in SiteConfigToDeploy.ConvertToSiteStatus(site, gatewayId, gatewayHost, gatewayIp, status, vpnErrorCode, natMode))
 				{
-					var key = entry.Key;
-					var statusEntry = entry.Value;
-					_sites.Statuses[key] = statusEntry;
+					_sites.Statuses[entry.Key] = entry.Value;
 				}
 
 				OnSiteStatusChanged?.Invoke(_sites, _ip4, _ip6);
