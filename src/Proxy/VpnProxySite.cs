@@ -121,9 +121,9 @@ namespace Shared.Proxy
         /// Routes, Gateways and ExcludedRoutes are reference assignments, so they share the site's
         /// lists.
         /// </summary>
-        public VpnProxySite(VpnSite site, ProxyVpnDevice vpn)
+        public VpnProxySite(VpnSite site, ProxyVpnDevice vpnDevice)
         {
-            _vpnDevice = vpn;
+            _vpnDevice = vpnDevice;
             _dynamicRoutes = new List<string>();
             _dynamicExcludedRoutes = new List<string>();
             Name = site.Name;
@@ -198,25 +198,25 @@ namespace Shared.Proxy
             var unhealthiest = Gateways.Min(gw => gw.AppsUnhealthy);
 
             // count all weigths from the gateways that are healthier 
-            var weigthTotal = 0;
+            var weightTotal = 0;
             foreach (var gw in Gateways)
             {
                 if (DateTime.Now.Subtract(gw.DeadAt).TotalSeconds >= 30 && gw.AppsUnhealthy <= unhealthiest)
-                    weigthTotal += gw.Weight;
+                    weightTotal += gw.Weight;
             }
 
             // if it has a weight, if not, skip respecting the weights
-            if (weigthTotal > 0)
+            if (weightTotal > 0)
             {
-                var val = new Random().Next(0, weigthTotal);
+                var val = new Random().Next(0, weightTotal);
 
-                weigthTotal = 0;
+                weightTotal = 0;
                 foreach (var gw in Gateways)
                 {
                     if (DateTime.Now.Subtract(gw.DeadAt).TotalSeconds >= 30 && gw.AppsUnhealthy <= unhealthiest)
                     {
-                        weigthTotal += gw.Weight;
-                        if (weigthTotal > val)
+                        weightTotal += gw.Weight;
+                        if (weightTotal > val)
                             return gw;
                     }
                 }
@@ -765,9 +765,9 @@ namespace Shared.Proxy
         /// <summary>
         /// Big-endian read. It needs pos + 3 to be inside the array.
         /// </summary>
-        private uint GetUInt32(byte[] x, int pos)
+        private uint GetUInt32(byte[] bytes, int pos)
         {
-            return ((uint)x[pos] << 24) + ((uint)x[pos + 1] << 16) + ((uint)x[pos + 2] << 8) + x[pos + 3];
+            return ((uint)bytes[pos] << 24) + ((uint)bytes[pos + 1] << 16) + ((uint)bytes[pos + 2] << 8) + bytes[pos + 3];
         }
 
         /// <summary>
@@ -777,8 +777,8 @@ namespace Shared.Proxy
         /// </summary>
         private void UpdateDynamicRoutes(List<string> routes, bool excluded ) 
         {
-            var exiting_routes = excluded ? _dynamicExcludedRoutes : _dynamicRoutes;
-            foreach (var route in exiting_routes)
+            var existingRoutes = excluded ? _dynamicExcludedRoutes : _dynamicRoutes;
+            foreach (var route in existingRoutes)
             {
                 if (!routes.Exists(x => x.Equals(route)))
                 {
@@ -791,7 +791,7 @@ namespace Shared.Proxy
             }
             foreach (var route in routes)
             {
-                if (!exiting_routes.Exists(x => x.Equals(route)) && !Routes.Exists(x => x.Equals(route)))
+                if (!existingRoutes.Exists(x => x.Equals(route)) && !Routes.Exists(x => x.Equals(route)))
                 {
                     Log.Debug(LogExtensions.CreateCallerLog(_debugName, $"Route '{route}' was added, updating in SdpProxy"));
                     if ( excluded )
