@@ -97,9 +97,9 @@ public abstract class SocketListener : ICommunicationServer
 
 	public event ConnectionOpenDelegate OnConnectionOpen;
 
-	private void NotifyOnConnectionOpen(ICommunication socket)
+	private void NotifyOnConnectionOpen(ICommunication communication)
 	{
-		OnConnectionOpen?.Invoke(socket);
+		OnConnectionOpen?.Invoke(communication);
 	}
 }
 
