@@ -61,12 +61,12 @@ public abstract class ConfiguratorJsonRpcService
 		config.ProfileLink = profileLink;
 		config.Password = password;
 		config.AuthenticationCertificatePassword = certificatePassword;
-		var res = _configureParser.ParseConfigureParams(config);
+		var results = _configureParser.ParseConfigureParams(config);
 		await ReloadServiceAsync().ConfigureAwait(false);
-		var success = res.Exists(result => result.Success);
+		var success = results.Exists(result => result.Success);
 		if (success)
 		{
-			res.Add(new ParseResultContract
+			results.Add(new ParseResultContract
 			{
 				Success = true,
 				Response = "The client is going to apply the new configuration. Check client status to see the result."
@@ -75,14 +75,14 @@ public abstract class ConfiguratorJsonRpcService
 
 		if (_configHandler.Suspended)
 		{
-			res.Add(new ParseResultContract
+			results.Add(new ParseResultContract
 			{
 				Success = true,
 				Response = SuspendedMessage
 			});
 		}
 		
-		return new ConfigurationResponseContract { Success = success, Results = res };
+		return new ConfigurationResponseContract { Success = success, Results = results };
 	}
 
 	[JsonRpcMethod("request-reload")]
