@@ -8,6 +8,7 @@ using System.Text.Json;
 using Shared.Http;
 using Shared.Http.Exceptions;
 using Shared.Ssl.Exceptions;
+using Shared.Utility.Constants;
 using Shared.Utility.Json;
 
 namespace Shared.Communication.Rpc.Fetcher.Factory;
@@ -126,13 +127,13 @@ public class RestFetcher : IRestFetcher
         throw (int)response.StatusCode switch
         {
             303 => new HttpSeeOtherException(body, message),
-            401 => new HttpUnauthorizedException(body, message),
+            HttpStatusCodes.HttpUnauthorized => new HttpUnauthorizedException(body, message),
             402 => new HttpLicenseException(body, message),
             404 => new HttpNotFoundException(body, message),
             405 => new HttpNotAllowedException(body, message),
             406 => new HttpNotAcceptableException(body, message),
             412 => new HttpPreconditionFailedException(body, message),
-            500 => new HttpInternalServerError(body, message),
+            HttpStatusCodes.HttpInternalServerError => new HttpInternalServerError(body, message),
             var code => new HttpException(code, body, message)
         };
     }
