@@ -60,10 +60,10 @@ public abstract class IdentityProvider
     }
 
     /// <summary>
-    /// Drops the sign-in token the provider holds, and with the flag its refresh token too. A
+    /// Drops the sign-in token the provider holds, and with discardRefreshToken its refresh token too. A
     /// provider that holds none has nothing to drop.
     /// </summary>
-    public virtual void DiscardToken(bool flag = false)
+    public virtual void DiscardToken(bool discardRefreshToken = false)
     {
     }
 

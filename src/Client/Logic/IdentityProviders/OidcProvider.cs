@@ -76,14 +76,14 @@ public class OidcProvider : IdentityProvider
     }
 
     /// <summary>
-    /// The ID and access tokens are good for one sign-in; with the flag the refresh token goes
+    /// The ID and access tokens are good for one sign-in; with discardRefreshToken the refresh token goes
     /// too, since the controller refused what it gave.
     /// </summary>
-    public override void DiscardToken(bool flag = false)
+    public override void DiscardToken(bool discardRefreshToken = false)
     {
         IdToken = null;
         AccessToken = null;
-        if (flag)
+        if (discardRefreshToken)
         {
             RefreshToken = null;
         }

@@ -30,7 +30,7 @@ public class SamlProvider : IdentityProvider
     /// <summary>
     /// A SAMLResponse is good for one sign-in only.
     /// </summary>
-    public override void DiscardToken(bool flag = false)
+    public override void DiscardToken(bool discardRefreshToken = false)
     {
         Token = null;
     }
