@@ -396,9 +396,9 @@ public class ControllerFetcher : IControllerFetcher, IDisposable
         try
         {
             var authorizationHeader = CreateAuthorizationHeader(claimsToken, deviceClaimsToken);
-            var license = Request<AuthorizationResponseContract, AuthTokenContract>("GET:" +  UriAuthorization, null,
+            var authorizationResponse = Request<AuthorizationResponseContract, AuthTokenContract>("GET:" +  UriAuthorization, null,
                 authorizationHeader, extraTimeout);
-            return TokenParser.ParseAuthorizationData(license);
+            return TokenParser.ParseAuthorizationData(authorizationResponse);
         }
         catch (ArgumentNullException)
         {
