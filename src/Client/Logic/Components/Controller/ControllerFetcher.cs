@@ -371,9 +371,7 @@ public class ControllerFetcher : IControllerFetcher, IDisposable
             authorizationHeader = CreateAuthorizationHeader(claimsToken);
         }
 
-        var authenticationData = RequestAuthenticationResponse(contract, authorizationHeader, UriAuthentication);
-
-        return authenticationData;
+        return RequestAuthenticationResponse(contract, authorizationHeader, UriAuthentication);
     }
 
     public ClaimsToken RefreshClaimsToken(ClaimsToken claimsToken)
@@ -523,8 +521,7 @@ public class ControllerFetcher : IControllerFetcher, IDisposable
         {
             // The name is escaped so that it stays a single path segment. A 404 means "no such
             // provider" and returns null, while other errors propagate.
-            var response = Request<ProviderNameObject, object>("GET:" + UriProviderNames + Uri.EscapeDataString(name), null);
-            return response;
+            return Request<ProviderNameObject, object>("GET:" + UriProviderNames + Uri.EscapeDataString(name), null);
         }
         catch (HttpNotFoundException)
         {
@@ -536,8 +533,7 @@ public class ControllerFetcher : IControllerFetcher, IDisposable
     {
         try
         {
-            var response = Request<ProviderNameObject, object>("GET:" + UriProviderNamesId + Uri.EscapeDataString(id.ToString()), null);
-            return response;
+            return Request<ProviderNameObject, object>("GET:" + UriProviderNamesId + Uri.EscapeDataString(id.ToString()), null);
         }
         catch (Exception e) when (e is HttpNotFoundException or IOException)
         {

@@ -223,9 +223,7 @@ namespace Shared.Client.Logic.Components.Controller
                     throw new ErrorMessageException(DisplayMessages.InvalidIdentityProvider);
                 }
 
-                var identityProvider = IdentityProvider.CreateDefaultProviderFromContract(providerDetails);
-
-                return identityProvider;
+                return IdentityProvider.CreateDefaultProviderFromContract(providerDetails);
             }
             catch (HttpException e)
             {

@@ -22,8 +22,7 @@ namespace Shared.Client.Logic.Components.Controller.Factory
         public IControllerFetcher CreateControllerFetcher(int apiVersion, ControllerUrl controllerUrl, string? overrideSrcIp, string caCertificate, int connectionTimeout)
         {
             HttpAcceptHeader acceptHeader = HeaderFactory.CreateAcceptHeaderWithApiVersion(apiVersion);
-            ControllerUrl url = controllerUrl;
-            RestFetcher controllerFetcher = new MultiFetcherEndpoint(connectionTimeout).GetFetcher(url, overrideSrcIp, caCertificate, acceptHeader);
+            RestFetcher controllerFetcher = new MultiFetcherEndpoint(connectionTimeout).GetFetcher(controllerUrl, overrideSrcIp, caCertificate, acceptHeader);
             if (apiVersion == SupportedApi)
             {
                 return new ControllerFetcher(controllerFetcher, controllerUrl.Url.Host);

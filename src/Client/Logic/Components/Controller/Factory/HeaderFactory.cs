@@ -20,8 +20,7 @@ namespace Shared.Client.Logic.Components.Controller.Factory
         /// </summary>
         public static string CreateAcceptHeaderStringWithApiVersion(int version)
         {
-            var apiVersionHeader = $"application/vnd.torlavio.client-v{version}+json";
-            return $"{apiVersionHeader}";
+            return $"application/vnd.torlavio.client-v{version}+json";
         }
     }
 }
