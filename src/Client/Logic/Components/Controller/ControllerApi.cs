@@ -673,9 +673,9 @@ public class ControllerApi(
 
             // Passed through rather than fixed, so non-input failures get the generic wording from
             // GetOtpErrorMessage.
-            bool validInput = HttpResponseCode.IsHttpErrorInvalidInput(ex.StatusCode);
+            bool invalidInput = HttpResponseCode.IsHttpErrorInvalidInput(ex.StatusCode);
             string errorMessage = ControllerOtp.GetOtpErrorMessage(
-                info.Push, info.FIDO2, validInput);
+                info.Push, info.FIDO2, invalidInput);
             throw new ErrorMessageException(errorMessage, message);
         }
         catch (InvalidClaimsTokenException ex)

@@ -5,17 +5,18 @@ namespace Shared.Client.Logic.Components.Controller
     public static class ControllerOtp
     {
         /// <summary>
-        /// Non-global failures always map to the internal error, even for push or FIDO2. Only
-        /// global failures separate additional-authentication failures from a bad OTP.
+        /// Failures other than invalid input always map to the internal error, even for push or
+        /// FIDO2. Only invalid-input failures separate additional-authentication failures from a
+        /// bad OTP.
         /// </summary>
         public static string GetOtpErrorMessage(
             bool isPush,
             bool isFIDO2,
-            bool isGlobal)
+            bool isInvalidInput)
         {
             string errorMessage = DisplayMessages.InvalidOtp;
 
-            if (!isGlobal)
+            if (!isInvalidInput)
             {
                 errorMessage = DisplayMessages.InternalError;
             }
