@@ -84,8 +84,8 @@ public abstract class LoginHandler<T> : ILoginHandler, IAsyncDisposable where T 
 
         // Handlers are attached before the request goes out, so input answering it reaches this
         // handler.
-        _consumerLoginAction.OnUserInputAsync += HandleInputAsyncLoginLoginActionAsync;
-        _consumerLoginAction.OnCancelAsync += HandleCancelAsyncLoginLoginActionAsync;
+        _consumerLoginAction.OnUserInputAsync += HandleActionUserInputAsync;
+        _consumerLoginAction.OnCancelAsync += HandleActionCancelAsync;
 
         await RequestNewInputAsync(_consumerLoginAction).ConfigureAwait(false);
 
@@ -113,7 +113,7 @@ public abstract class LoginHandler<T> : ILoginHandler, IAsyncDisposable where T 
         return await _taskSource.Task;
     }
 
-    private async Task HandleInputAsyncLoginLoginActionAsync()
+    private async Task HandleActionUserInputAsync()
     {
         if (_consumerLoginAction.GoToLogin)
         {
@@ -132,7 +132,7 @@ public abstract class LoginHandler<T> : ILoginHandler, IAsyncDisposable where T 
         _taskSource.TrySetResult(new LoginHandlerResult(LoginState.NeedsProcessing));
     }
 
-    private async Task HandleCancelAsyncLoginLoginActionAsync()
+    private async Task HandleActionCancelAsync()
     {
         Log.Debug("Process cancel for action");
         await RequestNewInputAsync(_consumerLoginAction, true).ConfigureAwait(false);
@@ -163,8 +163,8 @@ public abstract class LoginHandler<T> : ILoginHandler, IAsyncDisposable where T 
         Log.Debug($"Finish handler with new state '{result.LoginState}'");
 
         // Unsubscribed first, so input arriving during cleanup no longer reaches this handler.
-        _consumerLoginAction.OnUserInputAsync -= HandleInputAsyncLoginLoginActionAsync;
-        _consumerLoginAction.OnCancelAsync -= HandleCancelAsyncLoginLoginActionAsync;
+        _consumerLoginAction.OnUserInputAsync -= HandleActionUserInputAsync;
+        _consumerLoginAction.OnCancelAsync -= HandleActionCancelAsync;
 
         await CleanUpAsync(_consumerLoginAction).ConfigureAwait(false);
         await ActionCenter.RemoveRequestAsync(_consumerLoginAction).ConfigureAwait(false);
