@@ -96,12 +96,12 @@ public class ConnectCredentialsLoginHandler : ConnectLoginHandler<CredentialsLog
 
         // If the profile has no stored entry this is null, and the Credentials below get an empty
         // password instead of failing here.
-        var storedPassword = action.UseStoredCredentials
+        var loginPassword = action.UseStoredCredentials
             ? _secureStorage.FetchCredentials(_settingsManager.Profile)?.SecurePassword
             : password;
         // Cloned again because the local password is disposed when the method returns, while the
         // Credentials stay on the provider.
-        var credentials = new Credentials(username, storedPassword?.Clone() ?? new SecureBytes(Array.Empty<byte>()));
+        var credentials = new Credentials(username, loginPassword?.Clone() ?? new SecureBytes(Array.Empty<byte>()));
         // Assigned before LoginAsync, which itself takes no credentials as arguments.
         _provider.Credentials = credentials;
         ErrorMessage? errorMessage;

@@ -81,8 +81,8 @@ public abstract class ConnectLoginHandler<T> : LoginHandler<T> where T : class, 
         await InitializeAsync(LoginData).ConfigureAwait(false);
         // Initialization comes first because the details request goes through the controller,
         // keyed by the identity provider name on LoginData.
-        var controllerIdentityProvider = LoginData.IdentityProvider.Name;
-        return await LoginApi.GetProviderDetailsAsync(controllerIdentityProvider).ConfigureAwait(false);
+        var providerName = LoginData.IdentityProvider.Name;
+        return await LoginApi.GetProviderDetailsAsync(providerName).ConfigureAwait(false);
     }
 
     private async Task InitializeAsync(LoginData loginData)
