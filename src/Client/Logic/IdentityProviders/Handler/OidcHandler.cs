@@ -208,15 +208,15 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
         /// </summary>
         private async Task<HttpResponseMessage> PostFormRequestAsync(string url, Dictionary<string, string> form)
         {
-            var fromUrlEncodedContent = new FormUrlEncodedContent(form);
+            var formUrlEncodedContent = new FormUrlEncodedContent(form);
             if (!string.IsNullOrEmpty(_browserOrigin))
             {
-                fromUrlEncodedContent.Headers.Add("Origin", _browserOrigin);
+                formUrlEncodedContent.Headers.Add("Origin", _browserOrigin);
             }
 
             try
             {
-                var result = await Client.PostAsync(url, fromUrlEncodedContent);
+                var result = await Client.PostAsync(url, formUrlEncodedContent);
                 if (!result.IsSuccessStatusCode)
                 {
                     var content = await result.Content.ReadAsStringAsync();
@@ -264,13 +264,13 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
                 queryStringParameters.Add("prompt", "consent");
             }
 
-            var datas = queryStringParameters.Select(e =>
+            var encodedParameters = queryStringParameters.Select(e =>
                 $"{e.Key}={HttpUtility.UrlEncode(e.Value)}");
 
             // Setting Query replaces any query string already present in AuthUrl.
             return new UriBuilder(_oidcProvider.AuthUrl)
             {
-                Query = string.Join("&", datas.ToArray())
+                Query = string.Join("&", encodedParameters.ToArray())
             }.ToString();
         }
 
