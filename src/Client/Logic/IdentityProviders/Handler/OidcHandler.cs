@@ -71,7 +71,7 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
             }
             else if (string.IsNullOrEmpty(_browserOrigin))
             {
-                _redirectUrl = "http://localhost:29001/oidc";
+                _redirectUrl = AuthenticationService.ListenerUrl + "oidc";
             }
             else
             {
