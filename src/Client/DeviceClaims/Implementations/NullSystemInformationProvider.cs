@@ -14,11 +14,10 @@ public class NullSystemInformationProvider : ISystemInformationProvider
     {
         get
         {
-            string name;
-            string version;
-            // Name and version are both the PrintOs string. The machine name is always null,
+            string name = PlatformInformation.PrintOs();
+            // Name and family are both the PrintOs string. The machine name is always null,
             // because DeviceInfo sets it so.
-            return new Os(name = version = PlatformInformation.PrintOs(), name, "x", "desktop", "x64", DeviceInfo.MachineName);
+            return new Os(name, name, "x", "desktop", "x64", DeviceInfo.MachineName);
         }
     }
 
