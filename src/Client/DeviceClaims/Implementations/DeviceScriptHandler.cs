@@ -199,9 +199,9 @@ public class DeviceScriptHandler : IDeviceScriptHandler
                 string fileExtension = Path.GetExtension(filePath).ToLowerInvariant();
                 ProcessStartInfo? startInfo = null;
                 // With no handler for the extension, startInfo stays null.
-                if (_extensionHandlers.TryGetValue(fileExtension, out ScriptExtensionHandler? options))
+                if (_extensionHandlers.TryGetValue(fileExtension, out ScriptExtensionHandler? extensionHandler))
                 {
-                    startInfo = options.CreateProcessInfo(filePath, args);
+                    startInfo = extensionHandler.CreateProcessInfo(filePath, args);
                 }
 
                 return ProcessExecution.RunProcessAndGetOutput(filePath, args, startInfo, timeout);
