@@ -325,7 +325,7 @@ namespace Shared.Client.Logic.Components.Controller
                 // gets it turned into the NoEntitlementToken message.
                 switch (loginData.IdentityProvider)
                 {
-                     case SamlProvider p:
+                     case SamlProvider:
                         throw;
                 }
                 throw new ErrorMessageException(DisplayMessages.NoEntitlementToken);
