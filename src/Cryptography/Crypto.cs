@@ -11,7 +11,7 @@ public static class Crypto
     /// A string of the given length drawn uniformly from letters and digits by the system's
     /// cryptographic random generator.
     /// </summary>
-    public static string GenerateAlphaNumericRandomBytes(int length)
+    public static string GenerateAlphaNumericRandomString(int length)
     {
         return RandomNumberGenerator.GetString(AlphaNumeric, length);
     }

@@ -182,7 +182,7 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
         /// </summary>
         private string CreateCodeChallenge()
         {
-            _codeVerifier = Crypto.GenerateAlphaNumericRandomBytes(60);
+            _codeVerifier = Crypto.GenerateAlphaNumericRandomString(60);
             using (var sha = SHA256.Create())
             {
                 return Base64UrlEncoder.Encode(sha.ComputeHash(Encoding.UTF8.GetBytes(_codeVerifier)));
