@@ -223,9 +223,7 @@ namespace Shared.Client.Logic.Components.Controller
                     throw new ErrorMessageException(DisplayMessages.InvalidIdentityProvider);
                 }
 
-                var identityProvider = IdentityProvider.CreateDefaultProviderFromContract(providerDetails);
-
-                return identityProvider;
+                return IdentityProvider.CreateDefaultProviderFromContract(providerDetails);
             }
             catch (HttpException e)
             {
@@ -327,7 +325,7 @@ namespace Shared.Client.Logic.Components.Controller
                 // gets it turned into the NoEntitlementToken message.
                 switch (loginData.IdentityProvider)
                 {
-                     case SamlProvider p:
+                     case SamlProvider:
                         throw;
                 }
                 throw new ErrorMessageException(DisplayMessages.NoEntitlementToken);
