@@ -18,8 +18,8 @@ public class App : ApplicationContext
     private IServiceListenerFactory _serviceListenerFactory;
     private IServiceListener? _serviceListener;
 
-    public App(LogicFactory logicConfig, IServiceListenerFactory serviceListenerFactory)
-        : base(logicConfig)
+    public App(LogicFactory logicFactory, IServiceListenerFactory serviceListenerFactory)
+        : base(logicFactory)
     {
         _serviceListenerFactory = serviceListenerFactory;
     }
