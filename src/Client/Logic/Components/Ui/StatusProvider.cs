@@ -466,10 +466,10 @@ namespace Shared.Client.Logic.Components.Ui
                 // Direct application also turns on auto-login before the configuration is handled.
                 ShouldAutoLogin = true;
             }
-            bool alreadyApplied = SetupLogic.HandleProfileConfiguration(profileSettings, configuringCollectiveIdentifier, applyProfilesDirectly);
+            bool awaitsApproval = SetupLogic.HandleProfileConfiguration(profileSettings, configuringCollectiveIdentifier, applyProfilesDirectly);
             // A true result adds a user action that applies the configurations from disk.
             // Otherwise any pending such action is removed.
-            if (alreadyApplied)
+            if (awaitsApproval)
             {
                 await SessionCollectionLogic.AddProfileConfigurationUserActionAsync(() => SetupLogic.ApplyProfileConfigurationsFromDiskAsync());
             }
