@@ -210,15 +210,15 @@ public class PasswordRemedyHandler : UserActionLifeCycleHandler
         EnterPasswordInfo enterPasswordInfo
     )
     {
-        // On failure, value carries the error message to show on the prompt.
-        if (Logic.ValidateEnterPassword(enterPasswordInfo, out var value))
+        // On failure, errorMessage carries the error message to show on the prompt.
+        if (Logic.ValidateEnterPassword(enterPasswordInfo, out var errorMessage))
         {
             await ShowSuccessfulFeedbackAsync(enterPasswordAction).ConfigureAwait(false);
         }
         else
         {
             // The same prompt is sent again with the error, so the user can retry.
-            enterPasswordAction.ErrorMessage = value;
+            enterPasswordAction.ErrorMessage = errorMessage;
             await Logic.RequestNewInputAsync(enterPasswordAction).ConfigureAwait(false);
         }
     }
