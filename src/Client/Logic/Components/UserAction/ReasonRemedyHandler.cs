@@ -41,15 +41,15 @@ public class ReasonRemedyHandler : UserActionLifeCycleHandler
 
     public override async Task ProcessAsync(IUserAction action)
     {
-        if (action is not ReasonAction reasonProvider) return;
-        if (string.IsNullOrEmpty(reasonProvider.Reason))
+        if (action is not ReasonAction reasonAction) return;
+        if (string.IsNullOrEmpty(reasonAction.Reason))
         {
-            await Logic.RequestNewInputAsync(reasonProvider).ConfigureAwait(false);
+            await Logic.RequestNewInputAsync(reasonAction).ConfigureAwait(false);
             return;
         }
 
         // The claim is added before the feedback, so it already exists while the check mark shows.
-        _claimsHandler.AddReasonClaim(reasonProvider.ClaimsSuffix, reasonProvider.Reason);
+        _claimsHandler.AddReasonClaim(reasonAction.ClaimsSuffix, reasonAction.Reason);
         await ShowSuccessfulFeedbackAsync(action).ConfigureAwait(false);
     }
 }
