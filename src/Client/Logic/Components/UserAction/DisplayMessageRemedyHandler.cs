@@ -14,10 +14,10 @@ public class DisplayMessageRemedyHandler : UserActionLifeCycleHandler
     public DisplayMessageRemedyHandler(UserActionLifeCycleLogic logic) : base(logic)
     { }
 
-    public override async Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
         // Other consumables are ignored.
-        if (action is RemedyDisplayMessage remedy)
+        if (consumable is RemedyDisplayMessage remedy)
         {
             var displayMessageAction = new DisplayMessageAction(remedy.ActionIdentifier, remedy.Message, remedy.GroupId);
             await RequestActionAsync(displayMessageAction, props).ConfigureAwait(false);

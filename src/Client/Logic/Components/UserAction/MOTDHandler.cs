@@ -22,9 +22,9 @@ public class MOTDHandler : UserActionLifeCycleHandler
         _settingsManager = settingsManager;
     }
 
-    public override async Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
-        if (action is not MotdConsumable motd) return;
+        if (consumable is not MotdConsumable motd) return;
 
         // _lastMessage catches repeats within this instance; settings catch messages confirmed for
         // the collective. A null message arriving while _lastMessage is still null is ignored

@@ -28,9 +28,9 @@ public class MfaRenewalHandler : OtpRemedyHandler
     public MfaRenewalHandler(UserActionLifeCycleLogic logic) : base(logic)
     { }
 
-    public override async Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
-        if (action is RenewalMfaConsumable renewal)
+        if (consumable is RenewalMfaConsumable renewal)
         {
             // Stored before the cached path, because TryValidateCachedOtpAsync calls it before the
             // other callbacks are set.

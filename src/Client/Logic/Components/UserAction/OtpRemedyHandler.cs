@@ -30,9 +30,9 @@ public class OtpRemedyHandler : UserActionLifeCycleHandler
     {
     }
 
-    public override async Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
-        if (action is not RemedyOtp remedy) return;
+        if (consumable is not RemedyOtp remedy) return;
 
         var otpAction = new OtpAction(remedy.ActionIdentifier, remedy.Message, remedy.RemedyProperties, remedy.GroupId);
         await RequestActionAsync(otpAction, props).ConfigureAwait(false);

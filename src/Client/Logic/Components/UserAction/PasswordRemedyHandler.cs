@@ -36,9 +36,9 @@ public class PasswordRemedyHandler : UserActionLifeCycleHandler
     {
     }
 
-    public override async Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
-        if (action is not RemedyEnterPassword remedyEnterPasswordAction) return;
+        if (consumable is not RemedyEnterPassword remedyEnterPasswordAction) return;
 
         // When no handler exists for the provider id, no prompt is shown at all.
         var handler = Logic.CreateProviderHandler(remedyEnterPasswordAction.RemedyProperties.ProviderId);

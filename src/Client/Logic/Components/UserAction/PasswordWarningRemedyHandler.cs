@@ -17,9 +17,9 @@ public class PasswordWarningRemedyHandler : UserActionLifeCycleHandler
     {
     }
 
-    public override async Task ConsumeAsync(IConsumable blueprint, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
-        if (blueprint is not PasswordWarningConsumable passwordWarningAction) return;
+        if (consumable is not PasswordWarningConsumable passwordWarningAction) return;
 
         var userAction = new PasswordExpirationAction(passwordWarningAction.Message, passwordWarningAction.Expires);
         await RequestActionAsync(userAction, props).ConfigureAwait(false);

@@ -23,9 +23,9 @@ public class ReasonRemedyHandler : UserActionLifeCycleHandler
         _claimsHandler = claimsHandler;
     }
     
-    public override async Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
-        if (action is not RemedyReason remedyReasonAction) return;
+        if (consumable is not RemedyReason remedyReasonAction) return;
         
         var remedyProps = remedyReasonAction.RemedyProperties;
         var reasonAction = new ReasonAction(

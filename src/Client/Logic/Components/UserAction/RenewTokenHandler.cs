@@ -30,11 +30,11 @@ public class RenewTokenHandler : UserActionLifeCycleHandler
     {
     }
 
-    public override async Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
         // While a renewal prompt exists, further renewal consumables are ignored and their Done
         // callbacks are never kept.
-        if (action is not TokenRenewalConsumable renewTokenAction || _renewUserAction != null) return;
+        if (consumable is not TokenRenewalConsumable renewTokenAction || _renewUserAction != null) return;
 
         _done = renewTokenAction.Done;
         // _done is stored before the handler check, so it stays set even when no handler is

@@ -17,9 +17,9 @@ public class UnsupportedShortcutHandler : UserActionLifeCycleHandler
     {
     }
 
-    public override async Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
-        if (action is not UnsupportedShortcutConsumable unsupportedShortcutConsumable) return;
+        if (consumable is not UnsupportedShortcutConsumable unsupportedShortcutConsumable) return;
 
         var userAction = new UnsupportedShortcutAction(unsupportedShortcutConsumable.Source);
         // Deactivation removes the prompt as well, so it does not stay shown when the user never

@@ -25,7 +25,7 @@ public abstract class UserActionLifeCycleHandler
         Logic = logic;
     }
 
-    public virtual Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public virtual Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
         return Task.CompletedTask;
     }
