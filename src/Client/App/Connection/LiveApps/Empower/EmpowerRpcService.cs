@@ -842,10 +842,9 @@ namespace Shared.Client.App.Connection.LiveApps.Empower
         {
             Log.Debug($"getEntitlements");
             // The logic's response is returned unchanged.
-            var response = await incomingContractLogic.ContractResponseAsync<EmptyContract>(
+            return await incomingContractLogic.ContractResponseAsync<EmptyContract>(
                 new GetEntitlementsContractLogic(new EmptyContract())
             ).ConfigureAwait(false);
-            return response;
         }
 
         /// <summary>
