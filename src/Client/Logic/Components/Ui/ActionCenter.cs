@@ -250,11 +250,11 @@ namespace Shared.Client.Logic.Components.Ui
                 var existingAction = GetUserActionFromId(userAction.Id);
                 if (existingAction != null)
                 {
-                    userAction.GroupIds.ForEach(e =>
+                    userAction.GroupIds.ForEach(groupId =>
                     {
-                        if (!existingAction.GroupIds.Contains(e))
+                        if (!existingAction.GroupIds.Contains(groupId))
                         {
-                            existingAction.GroupIds.Add(e);
+                            existingAction.GroupIds.Add(groupId);
                         }
                     });
                     return;
