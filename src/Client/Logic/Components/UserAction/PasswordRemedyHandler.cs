@@ -36,9 +36,9 @@ public class PasswordRemedyHandler : UserActionLifeCycleHandler
     {
     }
 
-    public override async Task ConsumeAsync(IConsumable action, ConsumableProperties props)
+    public override async Task ConsumeAsync(IConsumable consumable, ConsumableProperties props)
     {
-        if (action is not RemedyEnterPassword remedyEnterPasswordAction) return;
+        if (consumable is not RemedyEnterPassword remedyEnterPasswordAction) return;
 
         // When no handler exists for the provider id, no prompt is shown at all.
         var handler = Logic.CreateProviderHandler(remedyEnterPasswordAction.RemedyProperties.ProviderId);
@@ -210,15 +210,15 @@ public class PasswordRemedyHandler : UserActionLifeCycleHandler
         EnterPasswordInfo enterPasswordInfo
     )
     {
-        // On failure, value carries the error message to show on the prompt.
-        if (Logic.ValidateEnterPassword(enterPasswordInfo, out var value))
+        // On failure, errorMessage carries the error message to show on the prompt.
+        if (Logic.ValidateEnterPassword(enterPasswordInfo, out var errorMessage))
         {
             await ShowSuccessfulFeedbackAsync(enterPasswordAction).ConfigureAwait(false);
         }
         else
         {
             // The same prompt is sent again with the error, so the user can retry.
-            enterPasswordAction.ErrorMessage = value;
+            enterPasswordAction.ErrorMessage = errorMessage;
             await Logic.RequestNewInputAsync(enterPasswordAction).ConfigureAwait(false);
         }
     }
