@@ -13,7 +13,7 @@ namespace Shared.Client.Logic.Provider.Interfaces
         string VpnCertificate { get; }
         CertificationForceUpdate CertificationForceUpdate { get; set; }
         string RetrieveCaCertificate(ControllerUrl controllerUrl, ICaCertificateFetcher fetcher, ISecureStorage storage, bool throwIfNotStoredInSystem);
-        // ControllerLogic's timed refresh (jobs.md B2) checks for a next CA through this.
+        // ControllerLogic's timed refresh checks for a next CA through this.
         void RetrieveNextCaCertificate(ControllerUrl controllerUrl, ICaCertificateFetcher fetcher);
         void CleanLoginTokens();
         SpaConfig GetSpa(EntitlementToken entitlementToken);
