@@ -24,11 +24,11 @@ public class ControlChannelClientRpcService
    /// <summary>
    /// Every gateway request is forwarded to this receiver once its contract is parsed.
    /// </summary>
-   private readonly IControlChannelRemedyEvents ael;
+   private readonly IControlChannelRemedyEvents _receiver;
 
    public ControlChannelClientRpcService(IControlChannelRemedyEvents receiver)
    {
-      ael = receiver;
+      _receiver = receiver;
    }
 
    [JsonRpcMethod("gateway-config-relay", UseSingleObjectParameterDeserialization = true)]
@@ -36,7 +36,7 @@ public class ControlChannelClientRpcService
    {
       var contract = ConvertToContract<GatewayConfigRelayContract>(node);
       Log.Debug($"Received gateway config relay with '{contract.Gateways.Count}' gateways");
-      ael.HandleGatewayConfigRelay(new GatewayConfigRelay(contract.Gateways));
+      _receiver.HandleGatewayConfigRelay(new GatewayConfigRelay(contract.Gateways));
    }
 
    [JsonRpcMethod("remedy-actions-one-of", UseSingleObjectParameterDeserialization = true)]
@@ -52,20 +52,20 @@ public class ControlChannelClientRpcService
          switch (action.Type)
          {
             case "display-message":
-               await ael.HandleDisplayMessageAsync(new RemedyDisplayMessage(action.Message, action.ActionIdentifier, contract.GroupId));
+               await _receiver.HandleDisplayMessageAsync(new RemedyDisplayMessage(action.Message, action.ActionIdentifier, contract.GroupId));
                break;
             case "otp-authentication":
                // ProviderId is parsed as a Guid here. A malformed value throws and ends the loop,
                // so later actions are not handled.
-               await ael.HandleOtpAsync(new RemedyOtp(action.Message,
+               await _receiver.HandleOtpAsync(new RemedyOtp(action.Message,
                   new RemedyProperties(action.ClaimSuffix, new Guid(action.ProviderId), contract.DisplayName), action.ActionIdentifier, contract.GroupId));
                break;
             case "password-authentication":
-               await ael.HandleEnterPasswordAsync(new RemedyEnterPassword(action.Message,
+               await _receiver.HandleEnterPasswordAsync(new RemedyEnterPassword(action.Message,
                   new RemedyProperties(action.ClaimSuffix, action.ProviderId, contract.DisplayName), action.ActionIdentifier, contract.GroupId));
                break;
             case "reason":
-               await ael.HandleReasonAsync(new RemedyReason(action.Message,
+               await _receiver.HandleReasonAsync(new RemedyReason(action.Message,
                   new RemedyProperties(action.ClaimSuffix, Guid.Empty, contract.DisplayName), action.ActionIdentifier, contract.GroupId));
                break;
          }
@@ -78,7 +78,7 @@ public class ControlChannelClientRpcService
       var contract = ConvertToContract<DisplayMessageContract>(node);
       Log.Debug($"Display Message '{contract.Message}'");
       // Standalone prompts have no group, so a null group id is passed.
-      await ael.HandleDisplayMessageAsync(new RemedyDisplayMessage(contract.Message,
+      await _receiver.HandleDisplayMessageAsync(new RemedyDisplayMessage(contract.Message,
          contract.ActionIdentifier, null));
    }
 
@@ -87,7 +87,7 @@ public class ControlChannelClientRpcService
    {
       var contract = ConvertToContract<RemedyContract>(node);
       Log.Debug($"On Otp '{contract.ProviderId}'");
-      await ael.HandleOtpAsync(new RemedyOtp(contract.Message, new RemedyProperties(contract.ClaimSuffix, new Guid(contract.ProviderId), ParseRemedyName(contract)), contract.ActionIdentifier, null));
+      await _receiver.HandleOtpAsync(new RemedyOtp(contract.Message, new RemedyProperties(contract.ClaimSuffix, new Guid(contract.ProviderId), ParseRemedyName(contract)), contract.ActionIdentifier, null));
    }
 
    [JsonRpcMethod("password-authentication", UseSingleObjectParameterDeserialization = true)]
@@ -95,7 +95,7 @@ public class ControlChannelClientRpcService
    {
       var contract = ConvertToContract<RemedyContract>(node);
       Log.Debug($"On EnterPassword '{contract.Message}'");
-      await ael.HandleEnterPasswordAsync(new RemedyEnterPassword(contract.Message, new RemedyProperties(contract.ClaimSuffix, contract.ProviderId, ParseRemedyName(contract)), contract.ActionIdentifier, null));
+      await _receiver.HandleEnterPasswordAsync(new RemedyEnterPassword(contract.Message, new RemedyProperties(contract.ClaimSuffix, contract.ProviderId, ParseRemedyName(contract)), contract.ActionIdentifier, null));
    }
 
    [JsonRpcMethod("reason", UseSingleObjectParameterDeserialization = true)]
@@ -103,7 +103,7 @@ public class ControlChannelClientRpcService
    {
       var contract = ConvertToContract<RemedyContract>(node);
       Log.Debug($"On Reason '{contract.Message}'");
-      await ael.HandleReasonAsync(new RemedyReason(contract.Message, new RemedyProperties(contract.ClaimSuffix, Guid.Empty, ParseRemedyName(contract)), contract.ActionIdentifier, null));
+      await _receiver.HandleReasonAsync(new RemedyReason(contract.Message, new RemedyProperties(contract.ClaimSuffix, Guid.Empty, ParseRemedyName(contract)), contract.ActionIdentifier, null));
    }
 
    [JsonRpcMethod("token-renewal-notification", UseSingleObjectParameterDeserialization = true)]
@@ -111,7 +111,7 @@ public class ControlChannelClientRpcService
    {
       var contract = ConvertToContract<TokenRenewalNotificationContract>(node);
       Log.Debug($"On Token renewal notification '{contract.Id}'");
-      ael.HandleTokenRenewal(new TokenRenewal(contract.Id, contract.TimeLeft));
+      _receiver.HandleTokenRenewal(new TokenRenewal(contract.Id, contract.TimeLeft));
    }
 
    [JsonRpcMethod("token-revocation", UseSingleObjectParameterDeserialization = true)]
@@ -119,7 +119,7 @@ public class ControlChannelClientRpcService
    {
       var contract = ConvertToContract<TokenRevocationContract>(node);
       Log.Debug($"On Token revocation notification '{contract.Id}'");
-      ael.HandleTokenRevocation(new TokenRevocation(contract.Id, contract.Reason, contract.TimeLeft));
+      _receiver.HandleTokenRevocation(new TokenRevocation(contract.Id, contract.Reason, contract.TimeLeft));
    }
 
    [JsonRpcMethod("session-removed", UseSingleObjectParameterDeserialization = true)]
@@ -127,7 +127,7 @@ public class ControlChannelClientRpcService
    {
       var contract = ConvertToContract<SessionRemovedContract>(node);
       Log.Debug($"On Session removed notification '{contract.Reason}'");
-      ael.HandleSessionRemoved(new SessionRemoved(contract.Reason));
+      _receiver.HandleSessionRemoved(new SessionRemoved(contract.Reason));
    }
 
    /// <summary>
@@ -145,7 +145,7 @@ public class ControlChannelClientRpcService
       }
 #pragma warning restore CA2254
 
-      ael.HandleAppUpdate(new AppsContract { Apps = apps });
+      _receiver.HandleAppUpdate(new AppsContract { Apps = apps });
    }
 
    [JsonRpcMethod("send-logs", UseSingleObjectParameterDeserialization = true)]
@@ -161,7 +161,7 @@ public class ControlChannelClientRpcService
       var contract = ConvertToContract<SendLogsContract>(node);
       try
       {
-         ael.HandleSendLogs(contract.Id, contract.Hostname);
+         _receiver.HandleSendLogs(contract.Id, contract.Hostname);
       }
       catch (NotImplementedException)
       {
