@@ -149,7 +149,7 @@ namespace Shared.Client.Logic
                 if (CurrentSessionLogic?.ConnectionStatus.IsLoggedIn() == true)
                 {
                     Log.Info($"Suspending the previous {CurrentSessionLogic.Profile.ToLogString()}");
-                    await CurrentSessionLogic.SuspendAsync(manualSwitch: false);
+                    await CurrentSessionLogic.SuspendAsync(byPolicy: false);
                     await CurrentSessionLogic.ProcessAsync(currentTime);
                 }
 
@@ -290,7 +290,7 @@ namespace Shared.Client.Logic
         {
             if (CurrentSessionLogic != null)
             {
-                await CurrentSessionLogic.SuspendAsync(manualSwitch: false);
+                await CurrentSessionLogic.SuspendAsync(byPolicy: false);
             }
         }
         

@@ -20,7 +20,7 @@ namespace Shared.Client.Logic.Components.Session
         Task ProcessAsync(Time currentTime);
         Task<bool?> IsControllerReachable(CancellationToken cancellationToken);
         Task EvaluateIdleTimeoutAsync(int userSecondsIdle, Time currentTime);
-        Task SuspendAsync(bool manualSwitch = false);
+        Task SuspendAsync(bool byPolicy = false);
         void Resume();
         void Logout(bool removeCredentials, ErrorMessage? errorMessage = null);
         bool IsLicenseExpiredErrorMessage();
