@@ -63,7 +63,7 @@ namespace Shared.Client.Logic
         /// Returns a time stamp, which indicates if the profile was already unavailable last connection and when.
         /// This information is required for gateway selection, especially when entitlement based mode is active.
         /// </summary>
-        public DateTimeOffset GetFirstUnavailableAtAtInGroup()
+        public DateTimeOffset GetFirstUnavailableAtInGroup()
         {
             // Requires a current session; with none this throws before the group lookup.
             Profile profile = CurrentSessionLogic.Profile;

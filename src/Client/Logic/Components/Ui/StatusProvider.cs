@@ -67,7 +67,7 @@ namespace Shared.Client.Logic.Components.Ui
 
         public DateTimeOffset GetFirstUnavailableAtAtInGroup()
         {
-            return _sessionCollectionLogic.GetFirstUnavailableAtAtInGroup();
+            return _sessionCollectionLogic.GetFirstUnavailableAtInGroup();
         }
         /// <summary>
         /// Null when no session is in use. Members below fall back to defaults, Idle or false in
