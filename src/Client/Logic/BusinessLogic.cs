@@ -19,7 +19,7 @@ public class BusinessLogic : IStateLogic, IAsyncDisposable {
     private BusinessLogicState _internalState;
     private BusinessLogicState? _queuedState;
 
-    public static BusinessLogic CreateAsync(SetupLogic setupLogic, StatusProvider statusProvider, SessionCollectionLogic sessionCollectionLogic, int processLoopWait, bool waitForReady = true) {
+    public static BusinessLogic Create(SetupLogic setupLogic, StatusProvider statusProvider, SessionCollectionLogic sessionCollectionLogic, int processLoopWait, bool waitForReady = true) {
         return new BusinessLogic(setupLogic, statusProvider, sessionCollectionLogic, processLoopWait, waitForReady);
     }
 

@@ -52,7 +52,7 @@ public class BusinessLogicTests
     }
 
     private BusinessLogic Create(bool waitForReady) =>
-        BusinessLogic.CreateAsync(_setupLogic, _statusProvider, _sessionCollectionLogic, 1, waitForReady);
+        BusinessLogic.Create(_setupLogic, _statusProvider, _sessionCollectionLogic, 1, waitForReady);
 
     [Fact]
     public async Task IdleGoesToSetupAndSetupRefusesASecondSetup()

@@ -161,7 +161,7 @@ public class LogicFactory
     public BusinessLogic CreateBusinessLogic(bool waitForReady = true)
     {
         // Passes the configured logic timeout and forwards waitForReady unchanged.
-        return BusinessLogic.CreateAsync(_setupLogic, StatusProvider, _sessionCollectionLogic,
+        return BusinessLogic.Create(_setupLogic, StatusProvider, _sessionCollectionLogic,
             _appConfig.SettingsManager.TimeoutSettings.LogicTimeout,
             waitForReady);
     }
