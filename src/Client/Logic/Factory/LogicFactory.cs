@@ -48,7 +48,7 @@ public class LogicFactory
     {
         // Mobile builds use the Full client type, but with a no-op update logic instead of a
         // caller-supplied one.
-        return new LogicFactory(appConfig, createVpnDriver, new NullVersionUpdateLogic() as IVersionUpdateLogic,
+        return new LogicFactory(appConfig, createVpnDriver, new NullVersionUpdateLogic(),
             ClientType.Full);
     }
 
