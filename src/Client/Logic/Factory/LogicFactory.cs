@@ -87,7 +87,7 @@ public class LogicFactory
         // A local function rather than a value: each call builds a separate device claims handler,
         // one for the profile-creation controller API and one per session through the delegate
         // passed below.
-        DeviceClaimsHandler Handler() =>
+        DeviceClaimsHandler CreateDeviceClaimsHandler() =>
             _appConfig.CreateDeviceClaimsHandler(setup, _appConfig, clientType);
 
         OverrideSrcIpProvider = new OverrideSrcIpProvider();
@@ -105,7 +105,7 @@ public class LogicFactory
             certificateProviderForProfileCreation,
             tokenProvider,
             setup,
-            Handler(),
+            CreateDeviceClaimsHandler(),
             OverrideSrcIpProvider,
             settingsManager.TimeoutSettings.ConnectionTimeout);
 
@@ -137,7 +137,7 @@ public class LogicFactory
             createVpnDriver,
             appConfig.ExternalAuthenticationHandler,
             versionUpdateLogic,
-            Handler,
+            CreateDeviceClaimsHandler,
             clientType,
             logPackageHandler,
             OverrideSrcIpProvider);
