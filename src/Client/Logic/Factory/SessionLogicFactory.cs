@@ -82,14 +82,14 @@ public class SessionLogicFactory
         // _createVpnDriver() is invoked here, so each session owns its own driver instance; the
         // connected logic factory receives it together with this session's controller API and
         // claims handler.
-        var businessLogicFactoryNew = new ConnectedLogicFactory(tokenProvider, certificateProvider, controllerApi,
+        var connectedLogicFactory = new ConnectedLogicFactory(tokenProvider, certificateProvider, controllerApi,
             deviceClaimsHandler,
             actionCenter, _appConfig, _createVpnDriver(), _providerHandlerFactory,
             sessionDetailsHandler, _logPackageHandler, _overrideSrcIpProvider);
         // The session logic receives both the login path and the connected path, and they share
         // the token and certificate providers built above.
         return await SessionLogic.CreateAsync(actionCenter, profile, tokenProvider, deviceClaimsHandler,
-            loginLogicFactory, businessLogicFactoryNew,
+            loginLogicFactory, connectedLogicFactory,
             _appConfig, _versionUpdateLogic, _statusProvider, sessionDetailsHandler, certificateProvider, _clientType, controllerApi,
             controllerLoginApi);
     }
