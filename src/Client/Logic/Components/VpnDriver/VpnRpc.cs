@@ -64,8 +64,8 @@ public class VpnRpc
             // IOException, with the original as the inner exception.
             try
             {
-                var indexableStream = _vpnDriverCommunicationFactory.Create();
-                _rpc = JsonRpcFactory.CreateJsonRpc(indexableStream, "VpnRpc", _service);
+                var communication = _vpnDriverCommunicationFactory.Create();
+                _rpc = JsonRpcFactory.CreateJsonRpc(communication, "VpnRpc", _service);
                 // Subscribe before StartListening, so a disconnect that happens right away is
                 // still reported.
                 _rpc.Disconnected += RpcOnDisconnected;
