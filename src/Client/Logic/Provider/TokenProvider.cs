@@ -118,8 +118,8 @@ namespace Shared.Client.Logic.Provider {
         /// and changes nothing.
         /// </summary>
         public bool RefreshClaimsToken(string tokenId) {
-            var refreshTokenId = ClaimsToken?.Info.TokenId;
-            if (refreshTokenId != tokenId) {
+            var claimsTokenId = ClaimsToken?.Info.TokenId;
+            if (claimsTokenId != tokenId) {
                 return false;
             }
             ClaimsTokenValidity = TokenValidity.NeedsRefresh;
