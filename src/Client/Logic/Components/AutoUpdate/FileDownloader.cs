@@ -103,26 +103,26 @@ namespace Shared.Client.Logic.Components.AutoUpdate
                         throw new Exception($"Download failed with status code '{(int)response.StatusCode} {response.StatusCode}'.");
                     }
 
-                    await using var fs = new FileStream(filePath, FileMode.CreateNew);
-                    await response.Content.CopyToAsync(fs).WithTimeout(_timeout);
+                    await using var fileStream = new FileStream(filePath, FileMode.CreateNew);
+                    await response.Content.CopyToAsync(fileStream).WithTimeout(_timeout);
 
                     _lastETag = response.Headers.ETag;
                 }
 
                 var size = new FileInfo(filePath).Length;
-                await using (var fs2 = new FileStream(filePath, FileMode.Open))
-                await using (var bs = new BufferedStream(fs2))
+                await using (var fileStream = new FileStream(filePath, FileMode.Open))
+                await using (var bufferedStream = new BufferedStream(fileStream))
                 using (var sha256 = SHA256.Create())
                 {
-                    var r = await sha256.ComputeHashAsync(bs);
+                    var hash = await sha256.ComputeHashAsync(bufferedStream);
 
-                    var s = new StringBuilder(2 * r.Length);
-                    foreach (var x in r)
+                    var hashHex = new StringBuilder(2 * hash.Length);
+                    foreach (var hashByte in hash)
                     {
-                        s.AppendFormat("{0:x2}", x);
+                        hashHex.AppendFormat("{0:x2}", hashByte);
                     }
 
-                    Log.Info($"Download completed, file is in '{filePath}'. filesize: {size} sha256: {s}");
+                    Log.Info($"Download completed, file is in '{filePath}'. filesize: {size} sha256: {hashHex}");
                 }
 
                 await OnDownloadCompletedAsync.InvokeAsync(filePath, forceUpdate, false);
