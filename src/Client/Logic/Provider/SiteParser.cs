@@ -37,7 +37,7 @@ namespace Shared.Client.Logic.Provider
 
             bool entitlementBasedRouting = entitlementToken.SiteInfo.EntitlementBasedRouting;
 
-            Site site = new(
+            return new Site(
                 name,
                 overlappingIpv4,
                 overlappingIpv6,
@@ -48,8 +48,6 @@ namespace Shared.Client.Logic.Provider
                 excludedRoutes,
                 spaConfigWithMode
             );
-
-            return site;
         }
     }
 }

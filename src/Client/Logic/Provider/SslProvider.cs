@@ -13,13 +13,11 @@ namespace Shared.Client.Logic.Provider {
             // The shim returns both keys as one comma-joined string; the second part goes to
             // RsaKeyPair first, so this order must match that constructor.
             var keypair = SslWrapper.shim_rsa_keygen(4096).Split(',');
-            var result = new RsaKeyPair(keypair[1], keypair[0]);
-            return result;
+            return new RsaKeyPair(keypair[1], keypair[0]);
         }
 
         public string CreateCertificate(RsaKeyPair rsaKeyPair, string signedClientCertificate) {
-            var result = SslWrapper.shim_pkcs12_create(signedClientCertificate, rsaKeyPair.PrivateKey);
-            return result;
+            return SslWrapper.shim_pkcs12_create(signedClientCertificate, rsaKeyPair.PrivateKey);
         }
     }    
 }
