@@ -745,16 +745,16 @@ namespace Shared.Client.Logic.Components.Session
 			return Task.CompletedTask;
 		}
 
-		private async Task AddConsumableAsync(IConsumable updateConsumable)
+		private async Task AddConsumableAsync(IConsumable consumable)
 		{
 			if (_userActionLifeCycleLogic == null)
 			{
 				// Action center is not ready yet, hold onto the action until it's ready.
-				_loginData.Consumables.Add(updateConsumable);
+				_loginData.Consumables.Add(consumable);
 			}
 			else
 			{
-				await _userActionLifeCycleLogic.ConsumeAsync(updateConsumable);
+				await _userActionLifeCycleLogic.ConsumeAsync(consumable);
 			}
 		}
 
