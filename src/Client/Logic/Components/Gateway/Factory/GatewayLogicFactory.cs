@@ -27,8 +27,8 @@ public class GatewayLogicFactory(
     /// </summary>
     public IGatewayLogic? CreateGatewayLogic(string siteId, string gatewayName, string debugName,  ClientAppSource clientAppSource)
     {
-        var site = tokenProvider.AuthorizationData?.Tokens.Find(token => token.SiteInfo.Name == siteId);
-        var gateway = site?.SiteInfo.Gateways.Find(gateway => gateway.Name == gatewayName);
+        var entitlementToken = tokenProvider.AuthorizationData?.Tokens.Find(token => token.SiteInfo.Name == siteId);
+        var gateway = entitlementToken?.SiteInfo.Gateways.Find(gateway => gateway.Name == gatewayName);
 
         if (gateway == null)
         {
@@ -36,7 +36,7 @@ public class GatewayLogicFactory(
         }
 
         // The null-forgiving operator holds because a gateway can only be found through a site.
-        var controlChannelFactory = new ControlChannelFactory(site!.SiteInfo.ApiVersion, siteId, gatewayName, debugName, vpnCommunicationFactory, remedyConsumer, siteStatusProvider, tokenProvider, clientAppSource, logPackageHandler, remedyActionHandler);
+        var controlChannelFactory = new ControlChannelFactory(entitlementToken!.SiteInfo.ApiVersion, siteId, gatewayName, debugName, vpnCommunicationFactory, remedyConsumer, siteStatusProvider, tokenProvider, clientAppSource, logPackageHandler, remedyActionHandler);
         // Reconnect retries and keepalives each get their own increasing timer, bounded at 1–30
         // and 3–10 seconds.
         var reconnectTimer = new RetryTimerIncreasing(minSeconds: 1, maxSeconds: 30);
@@ -47,8 +47,8 @@ public class GatewayLogicFactory(
 
     public int GetNumberOfGateways(string siteId)
     {
-        var site = tokenProvider.AuthorizationData?.Tokens.Find(token => token.SiteInfo.Name == siteId);
+        var entitlementToken = tokenProvider.AuthorizationData?.Tokens.Find(token => token.SiteInfo.Name == siteId);
         // Returns 0 when there is no authorization data or the site is unknown.
-        return site?.SiteInfo.Gateways.Count ?? 0;
+        return entitlementToken?.SiteInfo.Gateways.Count ?? 0;
     }
 }
