@@ -48,7 +48,7 @@ public class LogicFactory
     {
         // Mobile builds use the Full client type, but with a no-op update logic instead of a
         // caller-supplied one.
-        return new LogicFactory(appConfig, createVpnDriver, new NullVersionUpdateLogic() as IVersionUpdateLogic,
+        return new LogicFactory(appConfig, createVpnDriver, new NullVersionUpdateLogic(),
             ClientType.Full);
     }
 
@@ -87,7 +87,7 @@ public class LogicFactory
         // A local function rather than a value: each call builds a separate device claims handler,
         // one for the profile-creation controller API and one per session through the delegate
         // passed below.
-        DeviceClaimsHandler Handler() =>
+        DeviceClaimsHandler CreateDeviceClaimsHandler() =>
             _appConfig.CreateDeviceClaimsHandler(setup, _appConfig, clientType);
 
         OverrideSrcIpProvider = new OverrideSrcIpProvider();
@@ -105,7 +105,7 @@ public class LogicFactory
             certificateProviderForProfileCreation,
             tokenProvider,
             setup,
-            Handler(),
+            CreateDeviceClaimsHandler(),
             OverrideSrcIpProvider,
             settingsManager.TimeoutSettings.ConnectionTimeout);
 
@@ -137,7 +137,7 @@ public class LogicFactory
             createVpnDriver,
             appConfig.ExternalAuthenticationHandler,
             versionUpdateLogic,
-            Handler,
+            CreateDeviceClaimsHandler,
             clientType,
             logPackageHandler,
             OverrideSrcIpProvider);
@@ -161,7 +161,7 @@ public class LogicFactory
     public BusinessLogic CreateBusinessLogic(bool waitForReady = true)
     {
         // Passes the configured logic timeout and forwards waitForReady unchanged.
-        return BusinessLogic.CreateAsync(_setupLogic, StatusProvider, _sessionCollectionLogic,
+        return BusinessLogic.Create(_setupLogic, StatusProvider, _sessionCollectionLogic,
             _appConfig.SettingsManager.TimeoutSettings.LogicTimeout,
             waitForReady);
     }
