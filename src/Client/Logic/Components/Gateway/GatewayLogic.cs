@@ -480,14 +480,14 @@ namespace Shared.Client.Logic.Components.Gateway
 			IControlChannelClient controlChannelClient
 		)
 		{
-			var tokenInfo = _tokenProvider.GetEntitlementToken(_siteId)?.TokenInfo;
+			var et = _tokenProvider.GetEntitlementToken(_siteId)?.TokenInfo;
 			// Expiry is checked against the local clock. An expired token asks the provider for
 			// renewal and skips the login this round.
-			if (tokenInfo.HasValue && tokenInfo.GetValueOrDefault().ExpirationTime < DateTime.Now)
+			if (et.HasValue && et.GetValueOrDefault().ExpirationTime < DateTime.Now)
 			{
 				Log.Warn(_debugName.CreateCallerLog(@"Entitlement Token has expired. Will renew."));
 				_reconnectRetryTimer.Reset();
-				_tokenProvider.UpdateTokenId(tokenInfo.Value.TokenId);
+				_tokenProvider.UpdateTokenId(et.Value.TokenId);
 				return ProcessResult.Aborted;
 			}
 
