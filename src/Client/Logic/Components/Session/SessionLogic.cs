@@ -896,7 +896,7 @@ namespace Shared.Client.Logic.Components.Session
 			}
 
 			Log.Info("Collective failover triggered.");
-			DateTimeOffset firstUnavailableAt = _statusProvider.GetFirstUnavailableAtAtInGroup();
+			DateTimeOffset firstUnavailableAt = _statusProvider.GetFirstUnavailableAtInGroup();
 			// Both sides are DateTimeOffset, so the subtraction compares instants regardless of
 			// offset. For example, a first failure 30 s ago gives 0.5 minutes, so the failover
 			// waits.

@@ -65,7 +65,7 @@ namespace Shared.Client.Logic.Components.Ui
             return _sessionCollectionLogic.IsFallbackSession();
         }
 
-        public DateTimeOffset GetFirstUnavailableAtAtInGroup()
+        public DateTimeOffset GetFirstUnavailableAtInGroup()
         {
             return _sessionCollectionLogic.GetFirstUnavailableAtInGroup();
         }
