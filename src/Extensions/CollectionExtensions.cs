@@ -25,12 +25,17 @@ public static class CollectionExtensions
     /// </summary>
     public static int GetSequenceHashCode<T>(this IEnumerable<T>? items)
     {
+        if (items == null)
+        {
+            return 0;
+        }
+
         var hashCode = new HashCode();
-        foreach (var item in items ?? Enumerable.Empty<T>())
+        foreach (var item in items)
         {
             hashCode.Add(item);
         }
-        return items == null ? 0 : hashCode.ToHashCode();
+        return hashCode.ToHashCode();
     }
 
     public static bool CaseInsensitiveContains(this IEnumerable<string> items, string value)
