@@ -1,3 +1,5 @@
+using Shared.Extensions;
+
 namespace Shared.Base.Types;
 
 /// <summary>
@@ -21,9 +23,6 @@ public class ComparableList : List<string?>
 
     public override int GetHashCode()
     {
-        var hash = new HashCode();
-        foreach (var item in this)
-            hash.Add(item);
-        return hash.ToHashCode();
+        return this.GetSequenceHashCode();
     }
 }
