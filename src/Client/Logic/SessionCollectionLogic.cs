@@ -296,7 +296,10 @@ namespace Shared.Client.Logic
         
         public void Resume()
         {
-            CurrentSessionLogic?.Resume();
+            if (CurrentSessionLogic?.IsSuspended == true)
+            {
+                CurrentSessionLogic.Resume();
+            }
         }
 
         public void Logout(bool removeCredentials, ErrorMessage errorMessage = null)

@@ -141,7 +141,13 @@ public class PolicyTests(StandInFixture fixture) : IClassFixture<StandInFixture>
         ui.Resume();
         Assert.False(status.Suspended);
         Assert.Equal(ConnectionStatus.Connecting, status.ConnectionStatus);
-        await client.RunUntilAsync(() => status.SessionDetailsHandler.Sites.Count(site => site.Connected) == 2);
+        await client.RunUntilAsync(() => status.ConnectionStatus == ConnectionStatus.Connected);
+        Assert.Equal(2, status.SessionDetailsHandler.Sites.Count(site => site.Connected));
+
+        // A resume of a session that is not suspended changes nothing.
+        ui.Resume();
+        Assert.Equal(ConnectionStatus.Connected, status.ConnectionStatus);
+        Assert.Equal(2, status.SessionDetailsHandler.Sites.Count(site => site.Connected));
     }
 
     /// <summary>
